@@ -1,0 +1,6 @@
+#region Using
+
+
+#endregion
+
+public delegate void CTRefereeCall();

@@ -1,0 +1,501 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using System.Security;
+using UnityEditor;
+using Bootstrap;
+
+/// <summary>
+/// Runs the static constructor on every editor load and script reload, registering all editor
+/// callbacks below.
+/// </summary>
+[InitializeOnLoad]
+public class Autorun {
+	
+	static Autorun()
+	{
+		kLoadTab = RLMenuItem.CreateLoadTab();
+		
+		m_bIsPreviewing = false;
+		m_kPreSceneName = "";
+		m_bSceneFlag = false;	
+		SceneChanged = null;
+		
+		DXChanged = null;
+		
+		RLMenuItem.CheckRLShaderExists();	
+		m_bPreDx11Used = PlayerSettings.useDirect3D11;
+		// Soon after editor start the stored states and login flag are reset, so a fresh session
+		// needs a new login; a script reload later in the session keeps them.
+		if (EditorApplication.timeSinceStartup < 6)
+		{
+			EditorPrefs.SetBool("StateRegister", false);
+			EditorPrefs.SetBool("StateExtension", false);		
+			EditorPrefs.SetBool("StatePlugin", false);
+			EditorPrefs.SetBool("StateMachine", false);
+
+			EditorPrefs.SetBool("IsLogSuccess", false);
+			
+		}
+				
+		RLMenuItem.CheckLib();
+
+		// Every handler is added with +=, and the constructor runs again on each reload.
+		EditorApplication.projectWindowItemOnGUI += ProjectItemCB;
+		EditorApplication.hierarchyWindowItemOnGUI += HierarchyItemCB;		
+		SceneView.onSceneGUIDelegate += SceneviewGUI;		
+		EditorApplication.playmodeStateChanged += DoPlayModeChange;
+		EditorApplication.hierarchyWindowChanged += DeleteFolders;		
+		EditorApplication.update += DetectBuildPlatform;
+		
+		EditorApplication.projectWindowChanged += ShaderChecker;
+		EditorApplication.update += SceneChangeDetector;
+		EditorApplication.update += DXChangeDetector;
+
+		SceneChanged += RLOnSceneShange;
+		DXChanged += RLOnDXChange;
+	}
+	
+    /// Gets the major, minor, and build numbers of the Unity editor
+    public static int UnityBigVersion
+        { get { return m_nUnityBigVer; } }
+    public static int UnityMiddleVersion
+        { get { return m_nUnityMidVer; } }
+    public static int UnitySmallVersion
+        { get { return m_nUnitySmallVer; } }
+	public static String UnityVersionPatch
+		{ get { return m_kUnityVerPatch; } }
+		
+	private static void DetectUnityVersion()
+	{
+		// detect unity version, eg. BigVersion 3, MiddleVersion 5, SmallVersion 2, UnityVersionPatch "f2"
+		String version = Application.unityVersion;
+		// Only a three-part version string is parsed; any other form leaves the fields at their
+		// defaults.
+		String[] array1 = version.Split(new char[1] { '.' });
+		if( array1.Length != 3 )
+			return;
+		
+		// detect patch version, eg. "f2"
+		if( array1[2].Length >= 2 )
+		{
+			// For "2f2" the patch becomes "f2" and the small version 2; only a single leading
+			// digit is read, so a two-digit build number is cut.
+			m_kUnityVerPatch = array1[2].Substring(1, array1[2].Length-1);			
+			int.TryParse( array1[2].Substring(0, 1), out m_nUnitySmallVer );
+		}			
+		
+		// big, middle
+		int.TryParse( array1[0], out m_nUnityBigVer );
+		int.TryParse( array1[1], out m_nUnityMidVer );
+	}	
+
+    private static void DoPlayModeChange () {
+        
+		GameObject[] kALLtestObjs = Importor.GetAllCTActor ();
+		RLMenuItem.CheckCTActorBoolParam( kALLtestObjs );
+    }
+    /// <summary>
+    /// Polled every update and removes itself after the first frame in play mode, so the actor
+    /// flags are set once per play session.
+    /// </summary>
+    private static void DetectBuildPlatform () {
+		
+		if( Application.isPlaying )
+		{
+			bool bUnityPluginInstall = false;
+	        if (EditorPrefs.HasKey("StatePlugin"))
+	            bUnityPluginInstall = EditorPrefs.GetBool("StatePlugin");
+	        
+	        BuildTargetGroup buildTargetGroup = EditorUserBuildSettings.selectedBuildTargetGroup;
+	        GameObject[] kALLtestObjs = Importor.GetAllCTActor ();
+			CTActorProperty kCTActor;
+			foreach (GameObject kTestObj in kALLtestObjs)
+	        {		
+				kCTActor = kTestObj.GetComponent <CTActorProperty>();
+				if( buildTargetGroup == BuildTargetGroup.Standalone )///pc platform
+	            {
+				}
+				else if( buildTargetGroup == BuildTargetGroup.WebPlayer )
+	            {
+				}
+	            else if(!bUnityPluginInstall && kCTActor!=null)
+	            {
+					//Adjust m_bStatePlugin at the beginning
+					kCTActor.m_bStatePlugin = false;
+					kCTActor.m_bCommandFoemEditor = true;
+	            }
+				// This runs for every actor, including one without a CTActorProperty component.
+				kCTActor.m_bIsAutoRunUpdated = true;
+			}
+	        EditorApplication.update -= DetectBuildPlatform;
+		}
+    }
+
+    private static void DeleteFolders () {
+        
+        LoadTabRefresher.Refresh( kLoadTab );
+    }
+    private static void SceneviewGUI (SceneView sceneView) {
+		
+		Vector2 mousePosition = Event.current.mousePosition;
+        if (Event.current.type == EventType.DragUpdated) {
+            m_kPosBeforeDragExitScene = mousePosition;
+        }
+        // A ray is cast from the last drag position every scene GUI event, not only while
+        // dragging.
+        Ray ray = HandleUtility.GUIPointToWorldRay(m_kPosBeforeDragExitScene);
+        RaycastHit hit;
+        Transform trans = null;
+        if (Physics.Raycast(ray, out hit)) {
+            Transform t = hit.transform;
+            // The actor root is taken as the great-grandparent of the hit object; if that chain is
+            // shorter, no target is used.
+            if (t != null && t.parent != null) {
+                trans = t.parent;
+                for (int i = 0; i < 2; ++i) {
+                    if (trans.parent != null) {
+                        trans = trans.parent;
+                    }
+                    else {
+                        trans = null;
+                        break;
+                    }
+                }
+            }
+        }
+        DragAndDrop.visualMode = DragAndDropVisualMode.Copy; //Always activate the copy mode during the drag-drop process (when the mouse cursor is over the window).
+        if (Event.current.type == EventType.DragPerform) {
+			UnityEngine.Object[] kDragObjs = DragAndDrop.objectReferences;
+            // Only the first dragged object's extension decides how the whole drop is handled.
+            string path = AssetDatabase.GetAssetPath(kDragObjs[0]);
+			string ext = System.IO.Path.GetExtension(path);
+            if (string.Compare(ext, ".uctProject", true) == 0 || string.Compare(ext, ".uctModel", true) == 0) {
+                // A project or model dropped on a non-character hit is ignored, but a drop on
+                // empty space creates a new character.
+                if (trans != null) {
+                    if (RLMenuItem.IsCrazyTalkObj(trans.gameObject)) {
+                        ClasifyAndParse(trans.gameObject, kDragObjs);
+                    }
+                }
+                else {
+                    ClasifyAndParse(null, kDragObjs);
+                }
+                DragAndDrop.AcceptDrag();
+                Event.current.Use();
+            }
+            else if (string.Compare(ext, ".uctMotion", true) == 0 || string.Compare(ext, ".uctScript", true) == 0 || string.Compare(ext, ".uctIdle", true) == 0) {
+				// Motions and scripts need an existing character under the cursor; otherwise the
+				// drop is accepted and discarded.
+				if (trans != null)
+					ClasifyAndParse(trans.gameObject, kDragObjs);
+                DragAndDrop.AcceptDrag();
+                Event.current.Use();
+            }
+        }
+			
+		return;
+	}
+
+    /// <summary>
+    /// Resets the window flags and closes the tool window once, outside play mode, then removes
+    /// itself from update.
+    /// </summary>
+    private static void RunOnce () {
+        if (!EditorApplication.isPlaying)
+        {
+	        EditorPrefs.SetBool("IsLogOpen", true) ;
+	        EditorPrefs.SetBool("IsLoadOpen", false) ;
+	        EditorPrefs.SetBool("IsLoadMotionOpen", false) ;
+       
+	        EditorPrefs.SetBool("IsLogSuccess", false) ;
+	        EditorWindow.GetWindow(typeof(CrazyTalkTool)).Close();        
+      	}
+        EditorApplication.update -= RunOnce;
+    }
+
+    private static void ProjectItemCB (string instanceString, Rect selectionRect) {
+        if (instanceString != "") {
+            String path = AssetDatabase.GUIDToAssetPath(instanceString);
+            // Icons take the top-left quarter of the project item rect.
+            String ext = Path.GetExtension(path).ToLower();
+            Rect tr = new Rect(selectionRect);
+            tr.width = tr.width / 2;
+            tr.height = tr.height / 2;
+            if (string.Compare(ext, ".uctproject", true) == 0) {
+                GUI.Label(tr, TextureLoader.Load("Project_icon"), EditorStyles.label);
+            }
+            else if (string.Compare(ext, ".uctmodel", true) == 0) {
+                GUI.Label(tr, TextureLoader.Load("Model_icon"), EditorStyles.label);
+            }
+            else if (string.Compare(ext, ".uctscript", true) == 0) {
+                GUI.Label(tr, TextureLoader.Load("Script_icon"), EditorStyles.label);
+            }
+            else if (string.Compare(ext, ".uctmotion", true) == 0) {
+                GUI.Label(tr, TextureLoader.Load("Motion_icon"), EditorStyles.label);
+            }
+			else if (string.Compare(ext, ".uctIdle", true) == 0) {
+                GUI.Label(tr, TextureLoader.Load("Idle_icon"), EditorStyles.label);
+            }			
+        }
+    }
+
+    private static void HierarchyItemCB (int instanceID, Rect kSelectionRect) {
+		
+		Vector2 mousePosition = Event.current.mousePosition;
+        if (Event.current.type == EventType.DragUpdated) {
+            m_kPosBeforeDragExit = mousePosition;
+        }
+        GameObject gameObj = EditorUtility.InstanceIDToObject(instanceID) as GameObject;
+        if( gameObj == null )
+            return;
+        Rect tr = new Rect(kSelectionRect);
+        // The icon sits 36 pixels from the right edge of the hierarchy row, 18 by 18.
+        tr.x += (kSelectionRect.width - 36);
+        tr.width = 18;
+        tr.height = 18;
+        if (RLMenuItem.IsCrazyTalkObj(gameObj)) {
+            GUI.Label(tr, TextureLoader.Load("crazytalk_icon"));
+            if (kSelectionRect.Contains(m_kPosBeforeDragExit)) {
+                DragAndDrop.visualMode = DragAndDropVisualMode.Copy;
+                if (Event.current.type == EventType.DragPerform) {
+                    UnityEngine.Object[] kDragObjs = DragAndDrop.objectReferences;
+                    ClasifyAndParse(gameObj, kDragObjs);
+                }
+            }
+        }
+        else {
+            // A non-character row still shows the icon if any descendant is a character, but drops
+            // on it create a new character.
+            Transform[] allTraverssals = gameObj.GetComponentsInChildren<Transform>();
+            foreach (Transform traverssal in allTraverssals) {
+                if (RLMenuItem.IsCrazyTalkObj(traverssal.gameObject)) {
+                    GUI.Label(tr, TextureLoader.Load("crazytalk_icon"));
+                    break;
+                }
+            }
+            if (kSelectionRect.Contains(m_kPosBeforeDragExit)) {
+                DragAndDrop.visualMode = DragAndDropVisualMode.Copy;
+                if (Event.current.type == EventType.DragPerform) {
+                    UnityEngine.Object[] kDragObjs = DragAndDrop.objectReferences;
+                    ClasifyAndParse(null, kDragObjs);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Goes on only when a drop is made entirely of motions or entirely of scripts, or contains
+    /// exactly one project or one model; mixed drops are dropped.
+    /// </summary>
+    static void ClasifyAndParse (GameObject kTestGameObj, UnityEngine.Object[] kDragObjs) {
+        if (m_bIsPreviewing) {
+            EditorUtility.DisplayDialog("CrazyTalk", "Please turn off previewing.", "OK");
+            return;
+        }
+        List<UnityEngine.Object> testList = new List<UnityEngine.Object>();
+        bool zipOrMotionScript = false;
+        int scriptNum = 0;
+        int motionNum = 0;
+        int zipNum = 0;
+        int modelNum = 0;
+        foreach (UnityEngine.Object kDragObj in kDragObjs) {
+            String path = AssetDatabase.GetAssetPath(kDragObj);
+            String ext = System.IO.Path.GetExtension(path);
+            if (string.Compare(ext, ".uctScript", true) == 0) {
+                scriptNum += 1;
+                testList.Add(kDragObj);
+            }
+            if (string.Compare(ext, ".uctMotion", true) == 0 || string.Compare(ext, ".uctIdle", true) == 0) {
+                motionNum += 1;
+                testList.Add(kDragObj);
+            }
+            if (string.Compare(ext, ".uctProject", true) == 0) {
+                zipNum += 1;
+                testList.Add(kDragObj);
+            }
+            if (string.Compare(ext, ".uctModel", true) == 0) {
+                modelNum += 1;
+                testList.Add(kDragObj);
+            }
+        }
+        // Nothing recognised in the drop means nothing happens.
+        if ((scriptNum + motionNum + zipNum + modelNum) == 0)
+            return;
+        if (motionNum == kDragObjs.Length || scriptNum == kDragObjs.Length || zipNum == 1 || modelNum == 1)
+            zipOrMotionScript = true;
+        else
+            testList.Clear();
+        if (zipOrMotionScript) {
+            ParseObj(kTestGameObj, kDragObjs);
+        }
+    }
+    
+    static void ParseObj (GameObject kSelectGameObj, UnityEngine.Object[] kObjs) {
+        List<string> list = new List<string>();
+        // Import is blocked until the login flag is true; a missing key counts as not logged in.
+        if (EditorPrefs.HasKey("IsLogSuccess")) {
+            if (EditorPrefs.GetBool("IsLogSuccess") == false) {
+                bool bCheckLogin = EditorUtility.DisplayDialog("CrazyTalk", " You need to login CrazyTalk Unity Plug-in", "OK");
+                return;
+            }
+        }
+        else {
+            bool bCheckLogin = EditorUtility.DisplayDialog("CrazyTalk", " You need to login CrazyTalk Unity Plug-in", "OK");
+            return;
+        }
+        EditorWindow.focusedWindow.Focus();
+        foreach (UnityEngine.Object kObj in kObjs) {
+            String path = AssetDatabase.GetAssetPath(kObj);
+            String ext = System.IO.Path.GetExtension(path);
+            if (string.Compare(ext, ".uctScript", true) == 0) {
+                if (!ScriptFileLoader.ImportUCS(ref kSelectGameObj, kObj, null)) {
+                    list.Add(kObj.name);
+					// This runs when the import returns false, and uses the last clip of the
+					// character's Animation.
+					ImportedCheck.DoImportedCheck (kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
+                }
+            }
+            if (string.Compare(ext, ".uctMotion", true) == 0 || string.Compare(ext, ".uctIdle", true) == 0) {
+                if (!MotionFileLoader.ImportUCM(ref kSelectGameObj, kObj, null)) {
+                    list.Add(kObj.name);
+					ImportedCheck.DoImportedCheck (kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
+                }
+            }
+            // Project and model files go on to character creation; the rest are finished here.
+            if (string.Compare(ext, ".uctProject", true) != 0 && string.Compare(ext, ".uctModel", true) != 0)
+                continue;
+            Camera camera = new Camera();
+            int iNowLayer = 0;
+            if ( kSelectGameObj != null )
+                iNowLayer = kSelectGameObj.layer;
+
+            // Without a target character, the layer window opens and does the load when Apply is
+            // pressed.
+            if ( kSelectGameObj == null )
+            {
+                AddLayerWindow window = EditorWindow.GetWindow<AddLayerWindow>(true, "Select Layer");
+                Vector2 kMousePos = RLMenuItem.GetFocusedWindowPositionXY();
+                window.position = new Rect(kMousePos.x, kMousePos.y, 300, 100);
+                window.Camera = camera;
+                window.UCTFile = kObj;
+            }
+            else
+                Importor.LoadUCT( kLoadTab, ref kSelectGameObj, ref camera, kObj, iNowLayer );
+        }
+        AppliedItemsReporter.ShowObjMsg(list);
+		EditorGUIUtility.PingObject(kSelectGameObj);
+    }
+	
+	private static void TestGetPrefab(){
+		List<string> list = new List<string>();
+		string[] files = Directory.GetFiles(Application.dataPath + "/", "*.prefab", SearchOption.AllDirectories);
+		list.AddRange(files);
+		string fullPath = Application.dataPath;
+		int i = fullPath.Length;
+		string actualPath = files[0].Substring(i-6);//get relative directoties in stead of absolutely one
+		UnityEngine.Object kObj = AssetDatabase.LoadAssetAtPath(actualPath, typeof(UnityEngine.Object));
+		GameObject kActor = (GameObject)kObj;
+		CTActorProperty kCTActor = kActor.GetComponent<CTActorProperty>();
+		kCTActor.m_bStateRegister = true;
+		GameObject[] kALLtestObjs = Importor.GetAllCTActor ();
+		foreach (GameObject kTestObj in kALLtestObjs)
+	  	{  
+		   kCTActor = kTestObj.GetComponent<CTActorProperty>();
+		if(kCTActor!=null)
+		   {
+			   kCTActor.m_bStateRegister = true;
+			   kCTActor.m_bStateExtension = false;
+			   kCTActor.m_bStateMachine = true;         
+		   }
+	  	}
+	}
+
+    public static Dictionary<GameObject, String> m_kCTActorList = new Dictionary<GameObject, String>();
+    /// <summary>
+    /// Rebuilds the actor-to-folder map and checks each actor's shader against the current DirectX
+    /// 11 setting; runs on project window changes.
+    /// </summary>
+    private static void ShaderChecker () {
+        if (Application.isPlaying) {
+            EditorApplication.update -= ShaderChecker;
+            return;
+        }
+        m_kCTActorList.Clear();
+        GameObject[] kTestObjs = Importor.GetAllCTActor();
+		CTActorProperty kCTActor;
+        foreach (GameObject kTestObj in kTestObjs) {
+            kCTActor = kTestObj.GetComponent<CTActorProperty>();
+            // Dictionary.Add throws if the same actor appears twice.
+            m_kCTActorList.Add(kTestObj, kCTActor.m_kMainFolderPath);
+            bool okRL = RLMenuItem.CheckRLShader(kTestObj, kCTActor, PlayerSettings.useDirect3D11);
+        }
+        EditorApplication.update -= ShaderChecker;
+    }
+
+    static EditorWindow m_kNowFocusWindow = null;
+    static EditorWindow m_kHierachyWindow = null;
+    static Vector2 m_kPosBeforeDragExit = Vector2.zero;
+	static Vector2 m_kPosBeforeDragExitScene = Vector2.zero;
+	
+	static LoadTab kLoadTab;
+    public static bool m_bIsPreviewing = false;
+	
+	static string		m_kPreSceneName = "";
+	static bool			m_bSceneFlag = false;
+
+	static bool			m_bPreDx11Used = false;
+	
+	static SceneChangedDelegate	SceneChanged;
+	static DXChangedDelegate	DXChanged;
+	
+	static int			m_nUnityBigVer;
+	static int			m_nUnityMidVer;
+	static int			m_nUnitySmallVer;
+	static string		m_kUnityVerPatch;
+	
+	static void RLOnSceneShange()
+	{
+		RLMenuItem.UpdateTexObjList();
+	}
+	
+	static void RLOnDXChange()
+	{
+		RLMenuItem.UpdateTexObjList();
+	}
+	
+	static void DXChangeDetector()
+	{
+		// Fires DXChanged only on a change of the DirectX 11 setting, not at start.
+		if (m_bPreDx11Used != PlayerSettings.useDirect3D11)
+		{
+			m_bPreDx11Used = PlayerSettings.useDirect3D11;
+			
+			DXChanged();
+		}
+	}
+	
+	static void SceneChangeDetector()
+	{
+		String kSceneName = EditorApplication.currentScene;
+		
+		// The first call only records the current scene, so opening the editor does not count as a
+		// scene change.
+		if (m_bSceneFlag == false)
+		{
+			m_bSceneFlag = true;
+			m_kPreSceneName = kSceneName;
+		}
+		else
+		{
+			if (m_kPreSceneName != kSceneName)
+			{
+				m_kPreSceneName = kSceneName;
+				SceneChanged();
+			}
+		}
+	}
+	
+}
