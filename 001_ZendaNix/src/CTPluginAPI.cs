@@ -1,7 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using CT;
+using GazeState = CTLookAtControl.GazeState;
+using LookatState = CTLookAtControl.LookatState;
+using TranState = CTKeyframeControl.TranState;
+using ShowState = CTMaterialControl.ShowState;
 //-------------------------------------------------------------------------------------------------
 
 public class CTPluginAPI:MonoBehaviour

@@ -146,7 +146,7 @@ class CTToolKit : RLBaseWebReader
             for (i = 0; i < m_kRoot.transform.childCount; i++)
             {
                 if (m_kRoot.transform.GetChild(i).name == "Background")
-                    GameObject.Destroy(m_kRoot.transform.GetChild(i).gameObject);
+                    GameObject.DestroyImmediate(m_kRoot.transform.GetChild(i).gameObject);
             }
             kPropBg.transform.parent = m_kRoot.transform;
             m_kPropBg = kPropBg;
@@ -165,7 +165,7 @@ class CTToolKit : RLBaseWebReader
             {
                 if (!Application.isEditor)
                 {
-                    GameObject.Destroy(kActor);
+                    GameObject.DestroyImmediate(kActor);
                     Resources.UnloadUnusedAssets();
                     return null;
                 }
@@ -232,8 +232,8 @@ class CTToolKit : RLBaseWebReader
             if (!ValidateFileProcess())
             {
                 CTUBAnimation[] pkCTClipArray = kCharacter.GetComponents<CTUBAnimation>();
-                GameObject.Destroy(pkCTClipArray[pkCTClipArray.Length - 1]);
-                GameObject.Destroy(kCharacter.GetComponent<AudioSource>().clip);
+                GameObject.DestroyImmediate(pkCTClipArray[pkCTClipArray.Length - 1]);
+                GameObject.DestroyImmediate(kCharacter.GetComponent<AudioSource>().clip);
                 kCharacter.GetComponent<Animation>().RemoveClip(pkCTClipArray[pkCTClipArray.Length - 1].MotionName);
                 Resources.UnloadUnusedAssets();
                 return false;
@@ -267,7 +267,7 @@ class CTToolKit : RLBaseWebReader
         if (!ValidateFileProcess())
         {
             CTUBAnimation[] pkCTClipArray = kCharacter.GetComponents<CTUBAnimation>();
-            GameObject.Destroy(pkCTClipArray[pkCTClipArray.Length - 1]);
+            GameObject.DestroyImmediate(pkCTClipArray[pkCTClipArray.Length - 1]);
             AsyncOperation kUnloadTemp = Resources.UnloadUnusedAssets();
             return false;
         }
@@ -397,8 +397,7 @@ class CTToolKit : RLBaseWebReader
                                 // 보통 3DS Max의 Tooth up/down은 Material이 하나만 물려 있기 때문에
                                 // 하나는 clone material을 쓰든지, 새로운 material을 쓰든지는 해야 하는데, 이
                                 // case는 head material을 물리는 것으로 구현.
-                                if (kActRenderer)
-                                    akSrc = kActRenderer.sharedMaterials;
+                                akSrc = kActRenderer ? kActRenderer.sharedMaterials : kRLMesh.GetMaterial();
                             }
                             else
                             {
@@ -523,7 +522,8 @@ class CTToolKit : RLBaseWebReader
             // Regist ParsingMotion Data
             CTMotionReader kMotionReader = new CTMotionReader();
             kMotionReader.ImportCharacter(kCharacter); // IMPORTANT! - 대상 캐릭터 정보를 전달
-            kMotionReader.LoadFile(ReadBytes(ReadInt32()));
+            if (!kMotionReader.LoadFile(ReadBytes(ReadInt32())) || !kMotionReader.m_bMotionFile)
+                return false;
 
             m_sMotionName = kMotionName;
 

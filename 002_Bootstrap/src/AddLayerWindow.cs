@@ -85,8 +85,8 @@ public class AddLayerWindow : EditorWindow {
 		bool bApply = GUILayout.Button("Apply", GUILayout.Width(100));	
 		if (bApply)
         {
-			LoadTab kTab = RLMenuItem.CreateLoadTab();
-			Importor.LoadUCT( kTab, ref m_kSelectGameObj, ref m_kCam, m_kObj, m_iNowLayerNum );
+			LoadTab kTab = new LoadTab();
+			kTab.Loading( ref m_kSelectGameObj, ref m_kCam, m_kObj, m_iNowLayerNum );
 			base.Close();
 		}
 		

@@ -16,7 +16,7 @@ public class Autorun {
 	
 	static Autorun()
 	{
-		kLoadTab = RLMenuItem.CreateLoadTab();
+		kLoadTab = new LoadTab();
 		
 		m_bIsPreviewing = false;
 		m_kPreSceneName = "";
@@ -25,7 +25,7 @@ public class Autorun {
 		
 		DXChanged = null;
 		
-		RLMenuItem.CheckRLShaderExists();	
+		CheckRLShaderExists();	
 		m_bPreDx11Used = PlayerSettings.useDirect3D11;
 		// Soon after editor start the stored states and login flag are reset, so a fresh session
 		// needs a new login; a script reload later in the session keeps them.
@@ -40,7 +40,7 @@ public class Autorun {
 			
 		}
 				
-		RLMenuItem.CheckLib();
+		CheckLib();
 
 		// Every handler is added with +=, and the constructor runs again on each reload.
 		EditorApplication.projectWindowItemOnGUI += ProjectItemCB;
@@ -94,8 +94,7 @@ public class Autorun {
 
     private static void DoPlayModeChange () {
         
-		GameObject[] kALLtestObjs = Importor.GetAllCTActor ();
-		RLMenuItem.CheckCTActorBoolParam( kALLtestObjs );
+		CUnityGUIFunction.ResetCTActorsState();
     }
     /// <summary>
     /// Polled every update and removes itself after the first frame in play mode, so the actor
@@ -110,7 +109,7 @@ public class Autorun {
 	            bUnityPluginInstall = EditorPrefs.GetBool("StatePlugin");
 	        
 	        BuildTargetGroup buildTargetGroup = EditorUserBuildSettings.selectedBuildTargetGroup;
-	        GameObject[] kALLtestObjs = Importor.GetAllCTActor ();
+	        GameObject[] kALLtestObjs = IdentifyCTObjectMono.FindCTActorGameObject();
 			CTActorProperty kCTActor;
 			foreach (GameObject kTestObj in kALLtestObjs)
 	        {		
@@ -136,7 +135,7 @@ public class Autorun {
 
     private static void DeleteFolders () {
         
-        LoadTabRefresher.Refresh( kLoadTab );
+        kLoadTab.DestoryUselessGameObject();
     }
     private static void SceneviewGUI (SceneView sceneView) {
 		
@@ -176,7 +175,7 @@ public class Autorun {
                 // A project or model dropped on a non-character hit is ignored, but a drop on
                 // empty space creates a new character.
                 if (trans != null) {
-                    if (RLMenuItem.IsCrazyTalkObj(trans.gameObject)) {
+                    if (IdentifyCTObjectMono.IdentifyCTActor(trans.gameObject)) {
                         ClasifyAndParse(trans.gameObject, kDragObjs);
                     }
                 }
@@ -225,19 +224,19 @@ public class Autorun {
             tr.width = tr.width / 2;
             tr.height = tr.height / 2;
             if (string.Compare(ext, ".uctproject", true) == 0) {
-                GUI.Label(tr, TextureLoader.Load("Project_icon"), EditorStyles.label);
+                GUI.Label(tr, CTPluginResource.GetResourceTexture("Project_icon"), EditorStyles.label);
             }
             else if (string.Compare(ext, ".uctmodel", true) == 0) {
-                GUI.Label(tr, TextureLoader.Load("Model_icon"), EditorStyles.label);
+                GUI.Label(tr, CTPluginResource.GetResourceTexture("Model_icon"), EditorStyles.label);
             }
             else if (string.Compare(ext, ".uctscript", true) == 0) {
-                GUI.Label(tr, TextureLoader.Load("Script_icon"), EditorStyles.label);
+                GUI.Label(tr, CTPluginResource.GetResourceTexture("Script_icon"), EditorStyles.label);
             }
             else if (string.Compare(ext, ".uctmotion", true) == 0) {
-                GUI.Label(tr, TextureLoader.Load("Motion_icon"), EditorStyles.label);
+                GUI.Label(tr, CTPluginResource.GetResourceTexture("Motion_icon"), EditorStyles.label);
             }
 			else if (string.Compare(ext, ".uctIdle", true) == 0) {
-                GUI.Label(tr, TextureLoader.Load("Idle_icon"), EditorStyles.label);
+                GUI.Label(tr, CTPluginResource.GetResourceTexture("Idle_icon"), EditorStyles.label);
             }			
         }
     }
@@ -256,8 +255,8 @@ public class Autorun {
         tr.x += (kSelectionRect.width - 36);
         tr.width = 18;
         tr.height = 18;
-        if (RLMenuItem.IsCrazyTalkObj(gameObj)) {
-            GUI.Label(tr, TextureLoader.Load("crazytalk_icon"));
+        if (IdentifyCTObjectMono.IdentifyCTActor(gameObj)) {
+            GUI.Label(tr, CTPluginResource.GetResourceTexture("crazytalk_icon"));
             if (kSelectionRect.Contains(m_kPosBeforeDragExit)) {
                 DragAndDrop.visualMode = DragAndDropVisualMode.Copy;
                 if (Event.current.type == EventType.DragPerform) {
@@ -271,8 +270,8 @@ public class Autorun {
             // on it create a new character.
             Transform[] allTraverssals = gameObj.GetComponentsInChildren<Transform>();
             foreach (Transform traverssal in allTraverssals) {
-                if (RLMenuItem.IsCrazyTalkObj(traverssal.gameObject)) {
-                    GUI.Label(tr, TextureLoader.Load("crazytalk_icon"));
+                if (IdentifyCTObjectMono.IdentifyCTActor(traverssal.gameObject)) {
+                    GUI.Label(tr, CTPluginResource.GetResourceTexture("crazytalk_icon"));
                     break;
                 }
             }
@@ -350,18 +349,18 @@ public class Autorun {
         foreach (UnityEngine.Object kObj in kObjs) {
             String path = AssetDatabase.GetAssetPath(kObj);
             String ext = System.IO.Path.GetExtension(path);
-            if (string.Compare(ext, ".uctScript", true) == 0) {
-                if (!ScriptFileLoader.ImportUCS(ref kSelectGameObj, kObj, null)) {
+            if (kSelectGameObj != null && string.Compare(ext, ".uctScript", true) == 0) {
+                if (!CUnityGUIFunction.LoadScript(ref kSelectGameObj, kObj, null)) {
                     list.Add(kObj.name);
 					// This runs when the import returns false, and uses the last clip of the
 					// character's Animation.
-					ImportedCheck.DoImportedCheck (kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
+					DoImportedCheck (kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
                 }
             }
-            if (string.Compare(ext, ".uctMotion", true) == 0 || string.Compare(ext, ".uctIdle", true) == 0) {
-                if (!MotionFileLoader.ImportUCM(ref kSelectGameObj, kObj, null)) {
+            if (kSelectGameObj != null && (string.Compare(ext, ".uctMotion", true) == 0 || string.Compare(ext, ".uctIdle", true) == 0)) {
+                if (!CUnityGUIFunction.LoadMotion(ref kSelectGameObj, kObj, null)) {
                     list.Add(kObj.name);
-					ImportedCheck.DoImportedCheck (kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
+					DoImportedCheck (kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
                 }
             }
             // Project and model files go on to character creation; the rest are finished here.
@@ -377,15 +376,15 @@ public class Autorun {
             if ( kSelectGameObj == null )
             {
                 AddLayerWindow window = EditorWindow.GetWindow<AddLayerWindow>(true, "Select Layer");
-                Vector2 kMousePos = RLMenuItem.GetFocusedWindowPositionXY();
+                Vector2 kMousePos = GetFocusedWindowPositionXY();
                 window.position = new Rect(kMousePos.x, kMousePos.y, 300, 100);
                 window.Camera = camera;
                 window.UCTFile = kObj;
             }
             else
-                Importor.LoadUCT( kLoadTab, ref kSelectGameObj, ref camera, kObj, iNowLayer );
+                kLoadTab.Loading( ref kSelectGameObj, ref camera, kObj, iNowLayer );
         }
-        AppliedItemsReporter.ShowObjMsg(list);
+        CUnityGUIFunction.ShowMotionInvalid(list);
 		EditorGUIUtility.PingObject(kSelectGameObj);
     }
 	
@@ -400,7 +399,7 @@ public class Autorun {
 		GameObject kActor = (GameObject)kObj;
 		CTActorProperty kCTActor = kActor.GetComponent<CTActorProperty>();
 		kCTActor.m_bStateRegister = true;
-		GameObject[] kALLtestObjs = Importor.GetAllCTActor ();
+		GameObject[] kALLtestObjs = IdentifyCTObjectMono.FindCTActorGameObject();
 		foreach (GameObject kTestObj in kALLtestObjs)
 	  	{  
 		   kCTActor = kTestObj.GetComponent<CTActorProperty>();
@@ -424,13 +423,13 @@ public class Autorun {
             return;
         }
         m_kCTActorList.Clear();
-        GameObject[] kTestObjs = Importor.GetAllCTActor();
+        GameObject[] kTestObjs = IdentifyCTObjectMono.FindCTActorGameObject();
 		CTActorProperty kCTActor;
         foreach (GameObject kTestObj in kTestObjs) {
             kCTActor = kTestObj.GetComponent<CTActorProperty>();
             // Dictionary.Add throws if the same actor appears twice.
             m_kCTActorList.Add(kTestObj, kCTActor.m_kMainFolderPath);
-            bool okRL = RLMenuItem.CheckRLShader(kTestObj, kCTActor, PlayerSettings.useDirect3D11);
+            bool okRL = IdentifyCTObjectMono.CheckShaderTypeAndProperty(kTestObj, kCTActor, PlayerSettings.useDirect3D11);
         }
         EditorApplication.update -= ShaderChecker;
     }
@@ -456,14 +455,54 @@ public class Autorun {
 	static int			m_nUnitySmallVer;
 	static string		m_kUnityVerPatch;
 	
+	/// <summary>
+	/// Editor-load check of the plug-in shaders; nothing is checked.
+	/// </summary>
+	static void CheckRLShaderExists()
+	{
+	}
+
+	/// <summary>
+	/// Editor-load library check; nothing is checked.
+	/// </summary>
+	static void CheckLib()
+	{
+	}
+
+	/// <summary>
+	/// Screen position (x, y) of the focused editor window.
+	/// </summary>
+	static Vector2 GetFocusedWindowPositionXY()
+	{
+		return new Vector2(EditorWindow.focusedWindow.position.x, EditorWindow.focusedWindow.position.y);
+	}
+
+	/// <summary>
+	/// Removes the clip slot iIndex when it is empty (left by a refused import).
+	/// </summary>
+	static void DoImportedCheck(GameObject kGameObj, int iIndex)
+	{
+		if (iIndex >= 0 && AnimationUtility.GetAnimationClips(kGameObj)[iIndex] == null)
+			CUnityGUIFunction.RemoveAnimation(kGameObj, iIndex);
+	}
+
+	/// <summary>
+	/// Re-applies each actor's lit or unlit shader path for the current DirectX 11 setting.
+	/// </summary>
+	static void UpdateTexObjList()
+	{
+		foreach (GameObject kActor in IdentifyCTObjectMono.FindCTActorGameObject())
+			IdentifyCTObjectMono.CheckShaderTypeAndProperty(kActor, kActor.GetComponent<CTActorProperty>(), PlayerSettings.useDirect3D11);
+	}
+	
 	static void RLOnSceneShange()
 	{
-		RLMenuItem.UpdateTexObjList();
+		UpdateTexObjList();
 	}
 	
 	static void RLOnDXChange()
 	{
-		RLMenuItem.UpdateTexObjList();
+		UpdateTexObjList();
 	}
 	
 	static void DXChangeDetector()

@@ -40,16 +40,16 @@ public class AvatarShaderControlerEditor : Editor {
 			m_kCTProperty = kCTProperty;
 			
 			if (m_kCTProperty.m_bIlluminatedShader == true)
-				kMyTarget.bOriginState = true;
+				kMyTarget.IsIlluminatedShder = true;
 			else
-				kMyTarget.bOriginState = false;
+				kMyTarget.IsIlluminatedShder = false;
 		}
 		// The current depth is read back from the Y scale of the CtmRoot child so the slider
 		// starts from the scene state.
 		Transform kTransCtpRoot = kMyTarget.gameObject.transform.Find("CtActor/CtmRoot");
 		if (kTransCtpRoot != null)
 		{
-			kMyTarget.fZScale = kTransCtpRoot.localScale.y;
+			kMyTarget.ZDepth = kTransCtpRoot.localScale.y;
 		}
 		
 		m_bEnableDone = true;
@@ -60,15 +60,15 @@ public class AvatarShaderControlerEditor : Editor {
 	  	bool bLastIsIlluminated = m_bIsIlluminatedShder;
     	float fLastZDepth = m_fZDepth;
 		
-		m_bIsIlluminatedShder = kMyTarget.bOriginState;
-		m_fZDepth = kMyTarget.fZScale;
-		m_bIsPreview = kMyTarget.bIsPreview;
-		m_bIsOldVersion = kMyTarget.bIsVersionTooOld;
+		m_bIsIlluminatedShder = kMyTarget.IsIlluminatedShder;
+		m_fZDepth = kMyTarget.ZDepth;
+		m_bIsPreview = kMyTarget.IsPreview;
+		m_bIsOldVersion = kMyTarget.IsOldVersion;
 		EditorGUILayout.Space();
 		
 		if( m_bIsOldVersion == true )
 		{
-			Texture2D warningSign = TextureLoader.Load("Alert");
+			Texture2D warningSign = CTPluginResource.GetResourceTexture("Alert");
 			GUIStyle textStyle = new GUIStyle("textfield");
 			textStyle.wordWrap = true;
 			GUILayout.Space(10f);
@@ -100,12 +100,12 @@ public class AvatarShaderControlerEditor : Editor {
 			if (m_bIsIlluminatedShder == true)
 			{
 				m_kCTProperty.m_bIlluminatedShader = true;
-				RLMenuItem.SetIlluminatedShader(kMyTarget.gameObject, PlayerSettings.useDirect3D11);
+				IdentifyCTObjectMono.ChangeToLightShaderPath(kMyTarget.gameObject, PlayerSettings.useDirect3D11);
 			}
 			else
 			{
 				m_kCTProperty.m_bIlluminatedShader = false;
-				RLMenuItem.SetUnlitShader(kMyTarget.gameObject, PlayerSettings.useDirect3D11);
+				IdentifyCTObjectMono.ChangeToUnLightShaderPath(kMyTarget.gameObject, PlayerSettings.useDirect3D11);
 			}
 		}
 		
@@ -116,7 +116,7 @@ public class AvatarShaderControlerEditor : Editor {
 			
 		// While the slider is dragged, updates wait for mouse up so the scale is applied once per
 		// drag.
-		if (Event.current.type == EventType.MouseDrag)
+		if (Event.current.type == EventType.MouseDrag && !m_bDragDepthSlider)
 		{
 			m_bDragDepthSlider = true;
 			m_fZDepthDragStart = m_fZDepth;
@@ -160,14 +160,14 @@ public class AvatarShaderControlerEditor : Editor {
             // CtmRoot's Y scale is set to the full 2.
             Vector3 vSale = new Vector3(1, 1, m_fZDepth / 4);
             kTransPoseRoot.localScale = new Vector3(kTransPoseRoot.localScale.x, m_fZDepth, kTransPoseRoot.localScale.z);
-            RLMenuItem.SetShaderZScale(kMyTarget.gameObject, vSale);
+            CUnityGUIFunction.ScaleMeshAndRecalculateNormal(kMyTarget.gameObject, vSale);
 			}
 			bShouldUpdate = false;
 		}
 
 		// The chosen values are written back so they survive the next inspector redraw.
-		kMyTarget.bOriginState = m_bIsIlluminatedShder;
-        kMyTarget.fZScale = m_fZDepth;
+		kMyTarget.IsIlluminatedShder = m_bIsIlluminatedShder;
+        kMyTarget.ZDepth = m_fZDepth;
     }
 
 	void OnSceneGUI () 

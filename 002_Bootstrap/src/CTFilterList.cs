@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using RLApi;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -155,7 +154,7 @@ public class CTFilterList : EditorWindow
 		{
 			if (m_kMotionTag != null)
 			{
-				DoUnityTools.ToggleActorTag(m_kMotionTag, -1);
+				m_kMotionTag.EditTurnBlueIndex = -1;
 			}
 			Close();
 		}
@@ -188,11 +187,28 @@ public class CTFilterList : EditorWindow
 				break;
 		}
 	}
+	/// <summary>
+	/// Keeps the 200x300 popup inside the screen, with the rule of CUnityGUIFunction.CTFilterWindowAdjust:
+	/// a position already off screen is left as it is.
+	/// </summary>
+	static void ResizeCTAView(EditorWindow kWindow)
+	{
+		Rect kRect = kWindow.position;
+		Resolution kResolution = Screen.currentResolution;
+		if (kRect.x > kResolution.width || kRect.x < 0f || kRect.y > kResolution.height || kRect.y < 0f)
+			return;
+		if (kRect.x + 200f > kResolution.width)
+			kRect.x = kResolution.width - 200f;
+		if (kRect.y + 300f > kResolution.height)
+			kRect.y = kResolution.height - 300f;
+		kWindow.position = kRect;
+	}
+
 	void OnGUI()
 	{
 		if (!m_bHasInItial)
 		{
-			DoGUIHelper.ResizeCTAView(this);
+			ResizeCTAView(this);
 			m_bHasInItial = true;
 		}
 
@@ -334,11 +350,12 @@ public class CTFilterList : EditorWindow
 					switch (m_iFilterMode)
 					{
 						case 0:	//actor	
-							GameObject kActorObj = DoUnityTools.GetActorRootObj(kLoadTab);
+							GameObject kActorObj = kLoadTab.SelectGameObj;
 							Camera kMainCamera = null;
 
-							DoCTConvert.LoadingActorFromCTAsset(m_kLoadingActorFun, ref kActorObj, ref kMainCamera, obj, DoUnityTools.GetCTParentObj(kLoadTab));
-							DoUnityTools.LoadActorDone(kLoadTab);
+							if (m_kLoadingActorFun != null) m_kLoadingActorFun(ref kActorObj, ref kMainCamera, obj, kLoadTab.NowLayerNum);
+							kLoadTab.DestoryUselessGameObject();
+							kLoadTab.TabOnSelectChange();
 							break;
 						case 1:	//motion
 							if (m_bMutiSelect)
@@ -354,7 +371,7 @@ public class CTFilterList : EditorWindow
 							{
 								loadFailList.Add(obj.name);
 							}
-							DoUnityTools.ToggleActorTag(m_kMotionTag, -1);
+							if (m_kMotionTag != null) m_kMotionTag.EditTurnBlueIndex = -1;
 							break;
 						default:
 							break;
@@ -362,7 +379,7 @@ public class CTFilterList : EditorWindow
 				}
 			}
 		}
-		DoWindowsManager.ApplyFail(loadFailList);
+		CUnityGUIFunction.ShowMotionInvalid(loadFailList);
 		Close();
 	}
 
@@ -391,7 +408,7 @@ public class CTFilterList : EditorWindow
 		if( string.Compare(Path.GetExtension(path), ".uctMotion", true) == 0 || string.Compare(Path.GetExtension(path), ".uctIdle", true) == 0)
 		{
 	//		load Animation
-			if (!DoCTConvert.LoadingAnimationClipFromCTAsset(ref kSelectGameObj, kMotionObj, null))
+			if (!CUnityGUIFunction.LoadMotion(ref kSelectGameObj, kMotionObj, null))
 			{
 				exitStatus = 2;
 			}
@@ -399,7 +416,7 @@ public class CTFilterList : EditorWindow
 		if( string.Compare(Path.GetExtension(path), ".uctScript", true) == 0)
 		{
 	//		load Animation script
-			if (!DoCTConvert.LoadingAnimationScriptFromCTAsset(ref kSelectGameObj, kMotionObj, null))
+			if (!CUnityGUIFunction.LoadScript(ref kSelectGameObj, kMotionObj, null))
 			{
 				exitStatus = 2;
 			}
@@ -552,7 +569,7 @@ public class CTFilterList : EditorWindow
 
 	public int SetFilterMode
 	{
-		set{ m_iFilterMode = value; }
+		set{ m_iFilterMode = value; Initial(); }
 	}
 
 	public UnityEngine.Object SetMotionObj

@@ -1,4 +1,3 @@
-using RLApi;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEditorInternal;

@@ -91,7 +91,7 @@ internal class CUnityGUIFunction
         // indexes into it.
         if (m_kCTActorProperty.m_kXYZMap.Count == 0)
         {
-            Bootstrap.XyzMapBuilder.Build(m_kCTActorProperty);
+            m_kCTActorProperty.GetSerialize();
         }
         Matrix4x4 kScaleMatrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, kScale);
         foreach (MeshFilter kFilter in m_aMeshFilter)
@@ -381,12 +381,12 @@ internal class CUnityGUIFunction
 
     public static void ChangeToUnLightShaderPath(GameObject kCTActor, bool bD3D11Used)
     {
-        Bootstrap.UnlitShaderPathChanger.Apply(kCTActor, bD3D11Used);
+        IdentifyCTObjectMono.ChangeToUnLightShaderPath(kCTActor, bD3D11Used);
     }
 
     public static void ChangeToLightShaderPath(GameObject kCTActor, bool bD3D11Used)
     {
-        Bootstrap.LitShaderPathChanger.Apply(kCTActor, bD3D11Used);
+        IdentifyCTObjectMono.ChangeToLightShaderPath(kCTActor, bD3D11Used);
     }
 
     /// <summary>
@@ -471,7 +471,7 @@ internal class CUnityGUIFunction
         Transform[] aTransforms = kTestRoot.GetComponentsInChildren<Transform>();
         foreach (Transform kTransform in aTransforms)
         {
-            if (Bootstrap.BackgroundIdentifier.Identify(kTransform.gameObject))
+            if (IdentifyCTObjectMono.IdentifyCTBackGroundObj(kTransform.gameObject))
             {
                 if (kTransform.parent.gameObject.Equals(kActor.transform.parent.gameObject))
                 {
@@ -721,32 +721,32 @@ internal class CUnityGUIFunction
 
     public static GameObject FindCTActorGameObjectFromRoot(GameObject kTestRoot)
     {
-        return Bootstrap.ActorRootFinder.Find(kTestRoot);
+        return IdentifyCTObjectMono.FindCTActorGameObjectFromRoot(kTestRoot);
     }
 
     public static Camera FindCTCameraFormmRoot(GameObject kRoot)
     {
-        return Bootstrap.CameraRootFinder.Find(kRoot);
+        return IdentifyCTObjectMono.FindCTCameraFormmRoot(kRoot);
     }
 
     public static bool IdentifyCTMeshObj(GameObject kTestGameObj)
     {
-        return Bootstrap.MeshObjectIdentifier.Identify(kTestGameObj);
+        return IdentifyCTObjectMono.IdentifyCTMeshObj(kTestGameObj);
     }
 
     public static GameObject[] FindCTActorGameObject()
     {
-        return Bootstrap.ActorFinder.FindAll();
+        return IdentifyCTObjectMono.FindCTActorGameObject();
     }
 
     public static bool IdentifyCTActor(GameObject kTestGameObj)
     {
-        return Bootstrap.ActorIdentifier.Identify(kTestGameObj);
+        return IdentifyCTObjectMono.IdentifyCTActor(kTestGameObj);
     }
 
     public static bool IdentifyCTCamera(GameObject kTestCam)
     {
-        return Bootstrap.CameraIdentifier.Identify(kTestCam);
+        return IdentifyCTObjectMono.IdentifyCTCamera(kTestCam);
     }
 
     /// <summary>
@@ -858,9 +858,9 @@ internal class CUnityGUIFunction
         if (kCTMotion != null)
         {
             string sAssetPath = AssetDatabase.GetAssetPath(kCTMotion);
-            // dataPath ends in "Assets" and the asset path begins with "Assets/", so the replace
-            // yields an absolute file path.
-            sMotionPath = sDataPath.Replace("Assets", sAssetPath);
+            // dataPath ends in "Assets" and the asset path begins with "Assets/", so replacing
+            // that last "Assets" yields an absolute file path.
+            sMotionPath = sDataPath.Substring(0, sDataPath.LastIndexOf("Assets")) + sAssetPath;
         }
         else if (sPathway != null)
         {
@@ -883,26 +883,24 @@ internal class CUnityGUIFunction
         {
             if (string.Compare(Path.GetExtension(sMotionPath), ".uctMotion", true) == 0 || string.Compare(Path.GetExtension(sMotionPath), ".uctIdle", true) == 0)
             {
-                CTToolKit kToolKit = Bootstrap.ToolKitFactory.Create(null);
+                CTToolKit kToolKit = new CTToolKit(null);
                 WWW kFile = new WWW("file://" + sMotionPath);
-                Bootstrap.ToolKitLoader.Load(kToolKit, kFile.bytes);
+                kToolKit.LoadFile(kFile.bytes);
                 DrawPressBar("Loading Motion... Hold On", 0.85f);
                 Undo.RecordObject(kTargetObj.GetComponent<Animation>(), "CUnityFunction");
                 // Reads kCTMotion.name, so a motion passed only by sPathway needs a non-null
-                // kCTMotion by this point.
-                Bootstrap.MotionImporter.Import(kToolKit, kTargetObj, "Script", kCTMotion.name);
+                // kCTMotion by this point. An idle goes on the looping "Idle" channel.
+                bool bLoaded = kToolKit.LoadCTMotion(kTargetObj, string.Compare(Path.GetExtension(sMotionPath), ".uctIdle", true) == 0 ? "Idle" : "Script", kCTMotion.name);
                 DrawPressBar("Done...", 1f);
-                // Without the extension pref, only toolkit edition 4 keeps the import. Any other
-                // edition has its clip, audio and matching CTUBAnimation removed, and the call
-                // returns false.
-                if (!ValidateCTActor() && Bootstrap.ToolKitEdition.Get(kToolKit) != 4)
+                // A file the toolkit refused, or without the extension pref any edition but 4, has
+                // its clip and matching CTUBAnimation removed, and the call returns false.
+                if (!bLoaded || (!ValidateCTActor() && kToolKit.FileEdition != 4))
                 {
                     Object.DestroyImmediate(kTargetObj.GetComponent<Animation>().GetClip(kCTMotion.name));
-                    kTargetObj.GetComponent<AudioSource>().clip = null;
                     CTUBAnimation[] aAnimations = kTargetObj.GetComponents<CTUBAnimation>();
                     foreach (CTUBAnimation kAnimation in aAnimations)
                     {
-                        if (string.Compare(Bootstrap.AnimationNameResolver.Resolve(kAnimation), kCTMotion.name) == 0)
+                        if (string.Compare(kAnimation.MotionName, kCTMotion.name) == 0)
                         {
                             Object.DestroyImmediate(kAnimation);
                             break;
@@ -955,7 +953,7 @@ internal class CUnityGUIFunction
         {
             foreach (CTUBAnimation kAnimation in aAnimations)
             {
-                if (string.Compare(Bootstrap.AnimationNameResolver.Resolve(kAnimation), aClips[iIndex].name) == 0)
+                if (string.Compare(kAnimation.MotionName, aClips[iIndex].name) == 0)
                 {
                     Object.DestroyImmediate(kAnimation);
                 }
@@ -1067,7 +1065,7 @@ internal class CUnityGUIFunction
         if (kCTScript != null)
         {
             string sAssetPath = AssetDatabase.GetAssetPath(kCTScript);
-            sScriptPath = sDataPath.Replace("Assets", sAssetPath);
+            sScriptPath = sDataPath.Substring(0, sDataPath.LastIndexOf("Assets")) + sAssetPath;
         }
         else if (sPathway != null)
         {
@@ -1091,16 +1089,17 @@ internal class CUnityGUIFunction
         {
             if (string.Compare(Path.GetExtension(sScriptPath), ".uctScript", true) == 0)
             {
-                CTToolKit kToolKit = Bootstrap.ToolKitFactory.Create(null);
+                CTToolKit kToolKit = new CTToolKit(null);
                 WWW kFile = new WWW("file://" + sScriptPath);
+                bool bLoaded = false;
                 // Any exception during load or import restores the pose and returns false without
                 // saving.
                 try
                 {
-                    Bootstrap.ToolKitLoader.Load(kToolKit, kFile.bytes);
+                    kToolKit.LoadFile(kFile.bytes);
                     DrawPressBar("Loading Script... Hold On", 0.85f);
                     Undo.RecordObject(kTargetObj.GetComponent<Animation>(), "CUnityFunction");
-                    Bootstrap.ScriptImporter.Import(kToolKit, kTargetObj, kCTScript.name);
+                    bLoaded = kToolKit.LoadCTScript(kTargetObj, kCTScript.name);
                 }
                 catch
                 {
@@ -1115,7 +1114,9 @@ internal class CUnityGUIFunction
                     EditorUtility.ClearProgressBar();
                     return false;
                 }
-                if (!ValidateCTActor() && Bootstrap.ToolKitEdition.Get(kToolKit) != 4)
+                // A file the toolkit refused, or without the extension pref any edition but 4, is
+                // removed again.
+                if (!bLoaded || (!ValidateCTActor() && kToolKit.FileEdition != 4))
                 {
                     AnimationClip kClip = kTargetObj.GetComponent<Animation>().GetClip(kCTScript.name);
                     Object.DestroyImmediate(kClip);
@@ -1123,7 +1124,7 @@ internal class CUnityGUIFunction
                     CTUBAnimation[] aAnimations = kTargetObj.GetComponents<CTUBAnimation>();
                     foreach (CTUBAnimation kAnimation in aAnimations)
                     {
-                        if (string.Compare(Bootstrap.AnimationNameResolver.Resolve(kAnimation), kCTScript.name) == 0)
+                        if (string.Compare(kAnimation.MotionName, kCTScript.name) == 0)
                         {
                             Object.DestroyImmediate(kAnimation);
                             break;
@@ -1220,14 +1221,14 @@ internal class CUnityGUIFunction
     public static void SaveToKeyframeControl(GameObject kGobj)
     {
         GameObject kRoot = kGobj.transform.FindChild("CtActor/CtmRoot").gameObject;
-        Bootstrap.KeyframeScaleSetter.Set(kRoot.GetComponent<RLKeyframeControl>(), kRoot.transform.localScale);
+        kRoot.GetComponent<RLKeyframeControl>().LocalS = kRoot.transform.localScale;
         kGobj.transform.up = new Vector3(0f, 0f, 1f);
         kGobj.transform.forward = new Vector3(0f, 1f, 0f);
         RLKeyframeControl kKeyframe = kGobj.AddComponent<RLKeyframeControl>();
         kKeyframe.Channel = "BonePose";
-        Bootstrap.KeyframeRotationSetter.Set(kKeyframe, kGobj.transform.localRotation);
-        Bootstrap.KeyframePositionSetter.Set(kKeyframe, kGobj.transform.localPosition);
-        Bootstrap.KeyframeScaleSetter.Set(kKeyframe, kGobj.transform.localScale);
+        kKeyframe.LocalR = kGobj.transform.localRotation;
+        kKeyframe.LocalT = kGobj.transform.localPosition;
+        kKeyframe.LocalS = kGobj.transform.localScale;
         CTPluginAPI kPlugin = kGobj.GetComponent<CTPluginAPI>();
         Transform[] aTransforms = kGobj.GetComponentsInChildren<Transform>();
         foreach (Transform kTransform in aTransforms)
@@ -1237,12 +1238,12 @@ internal class CUnityGUIFunction
             {
                 if (string.Compare(kControl.Channel, "Deform") == 0)
                 {
-                    Bootstrap.KeyframeRegistrar.Register(kPlugin, kControl);
+                    kPlugin.AddKeyFrameControl(kControl);
                     break;
                 }
                 if (string.Compare(kControl.Channel, "BonePose") == 0)
                 {
-                    Bootstrap.KeyframeRegistrar.Register(kPlugin, kControl);
+                    kPlugin.AddKeyFrameControl(kControl);
                     break;
                 }
             }
@@ -1263,7 +1264,7 @@ internal class CUnityGUIFunction
         CTPluginAPI kPlugin = kGobj.GetComponent<CTPluginAPI>();
         if (kPlugin != null)
         {
-            Bootstrap.DefaultFacePose.Apply(kGobj.GetComponent<CTPluginAPI>());
+            kPlugin.SetDefaultPos();
         }
     }
 
@@ -1282,14 +1283,14 @@ internal class CUnityGUIFunction
         {
             return null;
         }
-        CTToolKit kToolkit = Bootstrap.ToolKitFactory.Create(kRootObj);
+        CTToolKit kToolkit = new CTToolKit(kRootObj);
         DrawPressBar("Loading Actor Prepare... Check Mode", 0.1f);
         try
         {
             WWW kFile = new WWW("file://" + sPath);
-            if (Bootstrap.ToolKitLoader.Load(kToolkit, kFile.bytes))
+            if (kToolkit.LoadFile(kFile.bytes))
             {
-                kGobj = Bootstrap.ProjectBuilder.Build(kToolkit, kDrawProgress, ref fProgress, 1f, 1f);
+                kGobj = kToolkit.GetCTProject(kDrawProgress, ref fProgress, 1f, 1f);
                 kGobj.transform.parent = kRootObj.transform;
             }
             else
@@ -1346,14 +1347,14 @@ internal class CUnityGUIFunction
         {
             return null;
         }
-        CTToolKit kToolkit = Bootstrap.ToolKitFactory.Create(kRootObj);
+        CTToolKit kToolkit = new CTToolKit(kRootObj);
         DrawPressBar("Loading Actor Prepare... Check Mode", 0.1f);
         try
         {
             WWW kFile = new WWW("file://" + sPath);
-            if (Bootstrap.ToolKitLoader.Load(kToolkit, kFile.bytes))
+            if (kToolkit.LoadFile(kFile.bytes))
             {
-                kGobj = Bootstrap.ActorBuilder.Build(kToolkit, kDrawProgress, 1f);
+                kGobj = kToolkit.GetCTActor(kDrawProgress, 1f);
                 kGobj.transform.parent = kRootObj.transform;
             }
             else
@@ -1368,7 +1369,7 @@ internal class CUnityGUIFunction
             return null;
         }
         DrawPressBar("Loading Actor Prepare... Check Mode", 1f);
-        Bootstrap.ActorAttacher.Attach(ref kRootObj, ref kGobj);
+        AddParent(ref kRootObj, ref kGobj);
         return LoadingCTModelPostProcess(ref kRootObj, ref kGobj, sPath, ref kToolkit);
     }
 
@@ -1404,7 +1405,7 @@ internal class CUnityGUIFunction
             }
             // Clears previously loaded models and any "Background" child, so each load starts from
             // an empty root.
-            if (!Bootstrap.LoadedModelIdentifier.Identify(kTransform.gameObject) && string.Compare(kTransform.name, "Background") != 0)
+            if (!IdentifyCTObjectMono.IdentifyCTGameObj(kTransform.gameObject) && string.Compare(kTransform.name, "Background") != 0)
             {
                 continue;
             }
@@ -1414,7 +1415,7 @@ internal class CUnityGUIFunction
         {
             string sDataPath = Application.dataPath;
             string sAssetPath = AssetDatabase.GetAssetPath(kChildObj);
-            sPath = sDataPath.Replace("Assets", sAssetPath);
+            sPath = sDataPath.Substring(0, sDataPath.LastIndexOf("Assets")) + sAssetPath;
         }
         else if (sPathway != null)
         {
@@ -1450,7 +1451,7 @@ internal class CUnityGUIFunction
         CTActorProperty kProperty = kGobj.GetComponent<CTActorProperty>();
         if (!ValidateCTActor())
         {
-            if (Bootstrap.ToolKitEdition.Get(kToolkit) != 4)
+            if (kToolkit.FileEdition != 4)
             {
                 EditorUtility.ClearProgressBar();
                 if (EditorUtility.DisplayDialog("CrazyTalk", "You cannot parse this actor before buying CrazyTalk Extension", "Purchase", "Close"))
@@ -1488,49 +1489,55 @@ internal class CUnityGUIFunction
             ResetAudio(kGobj, sName, kClip.name);
             SaveAnimation(kGobj, sName);
         }
-        Bootstrap.ActorPreparationA.Apply(kGobj);
-        Bootstrap.ActorPreparationB.Apply(kGobj);
-        DrawPressBar("Save Materials...", 0.4f);
-        Bootstrap.MaterialSaver.Save(kGobj);
+        SetParsingFromEditor(kGobj);
+        CombineEyeTexture(kGobj);
         ExtendMasks(kGobj, "CtActor/CtmRoot/Throat", -0.02f);
-        Mesh kMakeupMesh = Object.Instantiate<Mesh>(kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>().sharedMesh);
-        SkinnedMeshRenderer kMakeup = kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>();
-        Vector3[] aVertices = new Vector3[kMakeupMesh.vertices.Length];
-        for (int i = 0; i < aVertices.Length; i++)
+        // An actor without make-up skips the offset.
+        if (kGobj.transform.FindChild("CtActor/CtmRoot/Make_up") != null)
         {
-            aVertices[i] = kMakeupMesh.vertices[i];
-            // Moves the makeup mesh 1e-05 along +z so it is not coplanar with the face.
-            aVertices[i].z = aVertices[i].z + 1e-05f;
+            Mesh kMakeupMesh = Object.Instantiate<Mesh>(kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>().sharedMesh);
+            SkinnedMeshRenderer kMakeup = kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>();
+            Vector3[] aVertices = new Vector3[kMakeupMesh.vertices.Length];
+            for (int i = 0; i < aVertices.Length; i++)
+            {
+                aVertices[i] = kMakeupMesh.vertices[i];
+                // Moves the makeup mesh 1e-05 along +z so it is not coplanar with the face.
+                aVertices[i].z = aVertices[i].z + 1e-05f;
+            }
+            kMakeupMesh.vertices = aVertices;
+            // The old makeup mesh is destroyed only after the copy has been made from it.
+            Object.DestroyImmediate(kMakeup.sharedMesh);
+            kMakeup.sharedMesh = kMakeupMesh;
         }
-        kMakeupMesh.vertices = aVertices;
-        // The old makeup mesh is destroyed only after the copy has been made from it.
-        Object.DestroyImmediate(kMakeup.sharedMesh);
-        kMakeup.sharedMesh = kMakeupMesh;
+        // Saved after the mask and make-up meshes were replaced, so the new meshes become the
+        // assets and no asset is destroyed.
+        DrawPressBar("Save Materials...", 0.4f);
+        ResetAllMaterials(kGobj);
         RLBlinkMorphControl[] aBlinkControls = kGobj.GetComponentsInChildren<RLBlinkMorphControl>();
         // Runs each control's Awake, Start, Update and LateUpdate once, in that order, so they
         // reach a posed state in the editor.
         foreach (RLBlinkMorphControl kBlink in aBlinkControls)
         {
-            Bootstrap.BlinkMorphAwake.Run(kBlink);
-            Bootstrap.BlinkMorphStart.Run(kBlink);
-            Bootstrap.BlinkMorphUpdate.Run(kBlink);
-            Bootstrap.BlinkMorphLateUpdate.Run(kBlink);
+            kBlink.EditorAwake();
+            kBlink.EditorStart();
+            kBlink.EditorUpdate();
+            kBlink.EditorLateUpdate();
         }
         RLConnectControl[] aConnectControls = kGobj.GetComponentsInChildren<RLConnectControl>();
         foreach (RLConnectControl kConnect in aConnectControls)
         {
-            Bootstrap.ConnectAwake.Run(kConnect);
-            Bootstrap.ConnectStart.Run(kConnect);
-            Bootstrap.ConnectUpdate.Run(kConnect);
-            Bootstrap.ConnectLateUpdate.Run(kConnect);
+            kConnect.EditorAwake();
+            kConnect.EditorStart();
+            kConnect.EditorUpdate();
+            kConnect.EditorLateUpdate();
         }
-        Bootstrap.ActorAdjustmentA.Apply(kGobj);
-        Bootstrap.ActorAdjustmentB.Apply(kGobj);
-        Bootstrap.ActorAdjustmentC.Apply(kGobj);
-        Bootstrap.ActorAdjustmentD.Apply(kGobj);
-        Bootstrap.ActorAdjustmentE.Apply(kGobj);
-        Bootstrap.ActorAdjustmentF.Apply(kGobj);
-        Bootstrap.ShaderPathInitializer.Apply(kGobj, PlayerSettings.useDirect3D11);
+        AdjustEyePosition(kGobj);
+        AdjustTeethPosition(kGobj);
+        MeshPatcher(kGobj);
+        EyeLashMeshModify(kGobj);
+        MakeupModify(kGobj);
+        MoveEye(kGobj);
+        IdentifyCTObjectMono.ChangeToUnLightShaderPath(kGobj, PlayerSettings.useDirect3D11);
         float fDepthScale = kGobj.transform.FindChild("CtActor/CtmRoot").transform.localScale.y / 4f;
         // Must run after the adjustments above, because it recomputes normals on the final meshes.
         ScaleMeshAndRecalculateNormal(kGobj, new Vector3(1f, 1f, fDepthScale));
@@ -1622,7 +1629,7 @@ internal class CUnityGUIFunction
             kRenderer.sharedMaterial.renderQueue = 3000;
         }
         RLMeshPropertyControl kMeshProperty = kPlane.AddComponent<RLMeshPropertyControl>();
-        Bootstrap.MeshOpacitySetter.Set(kMeshProperty, 1f);
+        kMeshProperty.DefaultOpacity = 1f;
         Resources.UnloadUnusedAssets();
         // Returns the actor, not the plane.
         return kCTObject;
@@ -1717,7 +1724,7 @@ internal class CUnityGUIFunction
                     RLMeshPropertyControl kControl = kRenderer.gameObject.GetComponent<RLMeshPropertyControl>();
                     if (kControl)
                     {
-                        Bootstrap.MeshOpacityRestorer.Restore(kControl);
+                        kControl.RestoreOpacity();
                     }
                 }
             }
@@ -1752,7 +1759,7 @@ internal class CUnityGUIFunction
         RLKeyframeControl[] aKeyframes = kTarget.GetComponentsInChildren<RLKeyframeControl>();
         foreach (RLKeyframeControl kKeyframe in aKeyframes)
         {
-            Bootstrap.KeyframeParsingSetter.Set(kKeyframe, true);
+            kKeyframe.SetParsingFromEditorState = true;
         }
         return true;
     }
@@ -1871,11 +1878,40 @@ internal class CUnityGUIFunction
             return false;
         }
         string sMainFolder = GetMainFolderPath(kTargetObj);
-        string sFullFolder = Application.dataPath.Replace("Assets", "") + sMainFolder;
-        Bootstrap.WavWriter.Save(sFullFolder + "/Audio/" + sAudioName + "Audio.wav", kSource.clip);
+        string sFullFolder = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf("Assets")) + sMainFolder;
+        SaveWav(sFullFolder + "/Audio/" + sAudioName + "Audio.wav", kSource.clip);
         AssetDatabase.Refresh();
         LoadCTAudio(kTargetObj, sMainFolder + "/Audio/" + sAudioName + "Audio");
         return true;
+    }
+
+    /// <summary>
+    /// Writes the clip as a 16-bit PCM WAV file, creating its folder first.
+    /// </summary>
+    private static void SaveWav(string sFilePath, AudioClip kClip)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(sFilePath));
+        float[] aSamples = new float[kClip.samples * kClip.channels];
+        kClip.GetData(aSamples, 0);
+        using (BinaryWriter kWriter = new BinaryWriter(File.Create(sFilePath)))
+        {
+            kWriter.Write("RIFF".ToCharArray());
+            kWriter.Write(36 + aSamples.Length * 2);
+            kWriter.Write("WAVEfmt ".ToCharArray());
+            kWriter.Write(16);
+            kWriter.Write((short)1);
+            kWriter.Write((short)kClip.channels);
+            kWriter.Write(kClip.frequency);
+            kWriter.Write(kClip.frequency * kClip.channels * 2);
+            kWriter.Write((short)(kClip.channels * 2));
+            kWriter.Write((short)16);
+            kWriter.Write("data".ToCharArray());
+            kWriter.Write(aSamples.Length * 2);
+            foreach (float fSample in aSamples)
+            {
+                kWriter.Write((short)(System.Math.Max(-1f, System.Math.Min(1f, fSample)) * 32767f));
+            }
+        }
     }
 
     /// <summary>
@@ -2421,7 +2457,7 @@ internal class CUnityGUIFunction
     {
         string sTempPath = "Assets/NewFolder/" + kMesh.name + "Mesh.asset";
         AssetDatabase.CreateAsset(kMesh, sTempPath);
-        string sProjectPath = Application.dataPath.Replace("Assets", "");
+        string sProjectPath = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf("Assets"));
         File.Copy(sProjectPath + sTempPath, sProjectPath + kDstPath, true);
     }
 
@@ -2456,22 +2492,22 @@ internal class CUnityGUIFunction
             kLookAt.m_kSceneCam = SceneView.lastActiveSceneView.camera;
             if (bIsLookAtNeedAwake)
             {
-                Bootstrap.LookAtAwake.Run(kLookAt);
-                Bootstrap.LookAtStart.Run(kLookAt);
-                Bootstrap.LookAtDurationSetter.Set(kLookAt, fDuration);
+                kLookAt.EditorAwake();
+                kLookAt.EditorStart();
+                kLookAt.GazeDuration = fDuration;
                 // The time step is half of one target-frame interval. Example: 30 fps gives 1/60.
                 kLookAt.m_fDeltatime = 1f / (Application.targetFrameRate * 2);
                 kLookAt.m_kScreenWH.x = SceneView.lastActiveSceneView.position.width;
                 kLookAt.m_kScreenWH.y = SceneView.lastActiveSceneView.position.height;
-                Bootstrap.LookAtGazeSetter.Set(kLookAt, fDegree, nRadiusRatio, fDuration);
+                kLookAt.Gaze(fDegree, nRadiusRatio, fDuration);
                 bIsLookAtNeedAwake = false;
             }
             kLookAt.m_fDeltatime = 1f / (Application.targetFrameRate * 2);
             kLookAt.m_kScreenWH.x = SceneView.lastActiveSceneView.position.width;
             kLookAt.m_kScreenWH.y = SceneView.lastActiveSceneView.position.height;
-            Bootstrap.LookAtUpdate.Run(kLookAt);
-            Bootstrap.LookAtLateUpdate.Run(kLookAt);
-            if (Bootstrap.LookAtProgress.Get(kLookAt) < 0f)
+            kLookAt.EditorUpdate();
+            kLookAt.EditorLateUpdate();
+            if (kLookAt.GetGazeTime < 0f)
             {
                 return false;
             }
@@ -2538,11 +2574,11 @@ internal class CUnityGUIFunction
         m_kRLConnectControls = kCTActor.GetComponentsInChildren<RLConnectControl>();
         foreach (RLBlinkMorphControl kBlink in m_kRLBlinkMorphControls)
         {
-            Bootstrap.BlinkMorphAwake.Run(kBlink);
+            kBlink.EditorAwake();
         }
         foreach (RLConnectControl kConnect in m_kRLConnectControls)
         {
-            Bootstrap.ConnectAwake.Run(kConnect);
+            kConnect.EditorAwake();
         }
     }
 
@@ -2558,11 +2594,11 @@ internal class CUnityGUIFunction
         }
         foreach (RLBlinkMorphControl kBlink in m_kRLBlinkMorphControls)
         {
-            Bootstrap.BlinkMorphStart.Run(kBlink);
+            kBlink.EditorStart();
         }
         foreach (RLConnectControl kConnect in m_kRLConnectControls)
         {
-            Bootstrap.ConnectStart.Run(kConnect);
+            kConnect.EditorStart();
         }
     }
 
@@ -2578,11 +2614,11 @@ internal class CUnityGUIFunction
         }
         foreach (RLBlinkMorphControl kBlink in m_kRLBlinkMorphControls)
         {
-            Bootstrap.BlinkMorphUpdate.Run(kBlink);
+            kBlink.EditorUpdate();
         }
         foreach (RLConnectControl kConnect in m_kRLConnectControls)
         {
-            Bootstrap.ConnectUpdate.Run(kConnect);
+            kConnect.EditorUpdate();
         }
     }
 
@@ -2598,12 +2634,25 @@ internal class CUnityGUIFunction
         }
         foreach (RLBlinkMorphControl kBlink in m_kRLBlinkMorphControls)
         {
-            Bootstrap.BlinkMorphLateUpdate.Run(kBlink);
+            kBlink.EditorLateUpdate();
         }
         foreach (RLConnectControl kConnect in m_kRLConnectControls)
         {
-            Bootstrap.ConnectLateUpdate.Run(kConnect);
+            kConnect.EditorLateUpdate();
         }
+    }
+
+    /// <summary>
+    /// Forgets the cached controls and meshes, so the next actor is looked up afresh.
+    /// </summary>
+    public static void ResetSingletonData()
+    {
+        m_kRLBlinkMorphControls = null;
+        m_kRLConnectControls = null;
+        m_aMeshFilter = null;
+        m_kSkinnrender = null;
+        m_kPreActorSARN = null;
+        m_kCTActorProperty = null;
     }
 
     /// <summary>
@@ -2623,9 +2672,9 @@ internal class CUnityGUIFunction
             foreach (AnimationState kState in kCharacter.GetComponent<Animation>())
             {
                 string sClipName = kState.clip.name;
-                if (Bootstrap.AnimationNameResolver.Resolve(aAnimations[i]) == sClipName)
+                if (aAnimations[i].MotionName == sClipName)
                 {
-                    Bootstrap.UBAnimationReset.Run(aAnimations[i]);
+                    aAnimations[i].UpdateActorLocalKeys();
                 }
             }
         }
@@ -2674,7 +2723,7 @@ internal class CUnityGUIFunction
             }
         }
         RLKeyframeControl kKeyframe = kCharacter.GetComponent<RLKeyframeControl>();
-        Bootstrap.KeyframeTargetSetter.Set(kKeyframe, fDuration, kWorldTargetT, kWorldTargetS);
+        kKeyframe.SetTarget3D(fDuration, kWorldTargetT, kWorldTargetS);
         return true;
     }
 
@@ -2959,7 +3008,7 @@ internal class CUnityGUIFunction
 
     private static void ResetMaskID(GameObject kCTActor)
     {
-        Bootstrap.MaskIdResetter.Reset(kCTActor);
+        IdentifyCTObjectMono.ResetMaskID(kCTActor);
     }
 
     /// <summary>
@@ -3175,21 +3224,21 @@ internal class CUnityGUIFunction
             {
                 // Every image is resized to the background size so one pixel index n addresses all
                 // four arrays.
-                kBackgroundAlpha = Bootstrap.TextureResizer.Resize(kBackgroundAlpha, kBackgroundTex.width, kBackgroundTex.height);
+                kBackgroundAlpha = RLData.CTMeshData.ResizeTexture2D(kBackgroundAlpha, kBackgroundTex.width, kBackgroundTex.height);
             }
         }
         if (null != kOverlayTex)
         {
             if (kOverlayTex.width != kBackgroundTex.width || kOverlayTex.height != kBackgroundTex.height)
             {
-                kOverlayTex = Bootstrap.TextureResizer.Resize(kOverlayTex, kBackgroundTex.width, kBackgroundTex.height);
+                kOverlayTex = RLData.CTMeshData.ResizeTexture2D(kOverlayTex, kBackgroundTex.width, kBackgroundTex.height);
             }
         }
         if (null != kOverlayAlpha)
         {
             if (kOverlayAlpha.width != kBackgroundTex.width || kOverlayAlpha.height != kBackgroundTex.height)
             {
-                kOverlayAlpha = Bootstrap.TextureResizer.Resize(kOverlayAlpha, kBackgroundTex.width, kBackgroundTex.height);
+                kOverlayAlpha = RLData.CTMeshData.ResizeTexture2D(kOverlayAlpha, kBackgroundTex.width, kBackgroundTex.height);
             }
         }
         Color32[] aOverlay = kOverlayTex.GetPixels32();

@@ -168,8 +168,8 @@ public partial class CameraEditor
     {
         // The preview callback is added only while the delegate is empty, so it is never added
         // twice.
-        if(null == MotherWindow.m_LookAtPreviewDelegate)
-            MotherWindow.m_LookAtPreviewDelegate += SetXYValeOnPreviewStartAndEnd;
+        if(null == MotherWindow.PreviewDelegate)
+            MotherWindow.PreviewDelegate += SetXYValeOnPreviewStartAndEnd;
 
         GUILayout.BeginArea(kRect);
         Texture2D temp;
@@ -352,7 +352,7 @@ public partial class CameraEditor
 
     public Vector3 CalculateDestination(GameObject kSelectGameObj, Camera kOurCam)
     {
-        m_fBaseDistance = CalculateBaseDistance(kSelectGameObj, kOurCam);
+        m_fBaseDistance = CUnityGUIFunction.CalculateBaseDistance(kSelectGameObj, kOurCam);
         // Percent is turned back into 0..1 viewport units, with the base distance used as depth in
         // front of the camera.
         Vector3 kDestinationWorldV3 = kOurCam.ViewportToWorldPoint(new Vector3(m_kCamTranV3.x / 100f, m_kCamTranV3.y / 100f, m_fBaseDistance));
@@ -380,6 +380,20 @@ public partial class CameraEditor
         m_kCamTranV3.x = kTempViewPortV3.x * 100f;
         m_kCamTranV3.y = kTempViewPortV3.y * 100f;
         return;
+    }
+
+    /// <summary>
+    /// Takes the actors out of the editor selection so their inspectors close, and repaints the
+    /// tool window. The actors are not destroyed here; the caller queues them.
+    /// </summary>
+    public static void DestoryCTActorEditor(GameObject[] aActors)
+    {
+        List<Object> kSelection = new List<Object>(Selection.objects);
+        foreach (GameObject kActor in aActors)
+            kSelection.Remove(kActor);
+        Selection.objects = kSelection.ToArray();
+        if (null != m_kMotherWindow)
+            m_kMotherWindow.Repaint();
     }
 
     public GameObject GetSelectGameObject

@@ -35,7 +35,7 @@ public class CrazyTalkTool : EditorWindow
 
 	public static bool IsOpen
 	{
-		get { return Bootstrap.ToolWindowLocator.Find() != null; }
+		get { return CUnityGUIFunction.GetWindowByName(typeof(CrazyTalkTool).ToString()) != null; }
 	}
 
 	[MenuItem("Tools/CrazyTalk Avatar")]
@@ -48,7 +48,7 @@ public class CrazyTalkTool : EditorWindow
 	{
 		if (null == kCTWin)
 		{
-			Bootstrap.ToolWindowOpener.Open();
+			ShowRLTab();
 		}
 		kCTWin.Focus();
 	}
@@ -79,7 +79,7 @@ public class CrazyTalkTool : EditorWindow
 			AvatarShaderControl kShaderControl = m_kGlobalkSelectGameObj.GetComponent<AvatarShaderControl>();
 			if (kShaderControl != null)
 			{
-				Bootstrap.AvatarShaderPreview.SetPreviewing(kShaderControl, false);
+				kShaderControl.IsPreview = false;
 			}
 		}
 	}
@@ -88,7 +88,7 @@ public class CrazyTalkTool : EditorWindow
 	{
 		if (Event.current.commandName == "UndoRedoPerformed")
 		{
-			Bootstrap.UndoRedoInvoker.Invoke(m_kUnDoReDoDelegate, Event.current.commandName);
+			if (m_kUnDoReDoDelegate != null) m_kUnDoReDoDelegate(Event.current.commandName);
 			Repaint();
 		}
 
@@ -155,7 +155,7 @@ public class CrazyTalkTool : EditorWindow
 
 		// The frame rate is capped at 30 while a motion plays or the load tab is busy, and -1
 		// restores the platform default otherwise.
-		if (Bootstrap.MotionPlayback.GetPlayingIndex(m_kMotionTab) != -1 || Bootstrap.LoadTabState.IsBusy(m_kLoadTab))
+		if (m_kMotionTab.ToggleUpIndex != -1 || m_kLoadTab.LookPreview)
 		{
 			Application.targetFrameRate = 30;
 		}
@@ -165,12 +165,12 @@ public class CrazyTalkTool : EditorWindow
 		}
 
 		string sBannerName = "CrazyTalk7";
-		if (Bootstrap.LoginState.IsLoggedIn(m_kLogTab) && !Bootstrap.LicenseState.IsPaid(m_kLogTab))
+		if (m_kLogTab.GetIsLogSuccess && !m_kLogTab.GetStatePluginInReg)
 		{
 			sBannerName = "CrazyTalk7_Free";
 		}
 
-		bool bBannerClicked = GUILayout.Button(Bootstrap.TextureLoader.Load(sBannerName), GUILayout.Height(80));
+		bool bBannerClicked = GUILayout.Button(CTPluginResource.GetResourceTexture(sBannerName), GUILayout.Height(80));
 		if (bBannerClicked)
 		{
 			Application.OpenURL("http://www.vendor.example/linkcount/linkcount.aspx?lid=cu1en01");
@@ -204,14 +204,14 @@ public class CrazyTalkTool : EditorWindow
 		}
 
 		GUIContent kContent = new GUIContent();
-		kContent.image = Bootstrap.TextureLoader.Load(m_bIsLogOpen ? "Login_Click" : "Login");
+		kContent.image = CTPluginResource.GetResourceTexture(m_bIsLogOpen ? "Login_Click" : "Login");
 		kContent.text = "User LogIn";
 		kButtonStyle.imagePosition = ImagePosition.ImageAbove;
 		kButtonStyle.normal.textColor = m_bIsLogOpen ? kActiveColor : kNormalColor;
 		bool bLogClicked = GUILayout.Button(kContent, kButtonStyle, GUILayout.Width(iButtonWidth), GUILayout.Height(60));
 		if (bLogClicked)
 		{
-			Bootstrap.WindowRefresher.Refresh(this);
+			RefreshWindow();
 			m_bIsLogOpen = true;
 			EditorPrefs.SetBool("IsLogOpen", m_bIsLogOpen);
 			m_bIsLoadOpen = false;
@@ -222,7 +222,7 @@ public class CrazyTalkTool : EditorWindow
 		GUI.color = Color.white;
 		// Load Actor is enabled only with a signed-in session, and every tab button is disabled in
 		// Play mode.
-		GUI.enabled = Bootstrap.LoginState.IsLoggedIn(m_kLogTab);
+		GUI.enabled = m_kLogTab.GetIsLogSuccess;
 
 		if (m_bIsLoadOpen)
 		{
@@ -234,13 +234,13 @@ public class CrazyTalkTool : EditorWindow
 			GUI.enabled = false;
 		}
 
-		kContent.image = Bootstrap.TextureLoader.Load(m_bIsLoadOpen ? "Actor_Click" : "Actor");
+		kContent.image = CTPluginResource.GetResourceTexture(m_bIsLoadOpen ? "Actor_Click" : "Actor");
 		kContent.text = "Load Actor";
 		kButtonStyle.normal.textColor = m_bIsLoadOpen ? kActiveColor : kNormalColor;
 		bool bLoadClicked = GUILayout.Button(kContent, kButtonStyle, GUILayout.Width(iButtonWidth), GUILayout.Height(60));
 		if (bLoadClicked)
 		{
-			Bootstrap.WindowRefresher.Refresh(this);
+			RefreshWindow();
 			m_bIsLoadOpen = true;
 			EditorPrefs.SetBool("IsLoadOpen", m_bIsLoadOpen);
 			m_bIsLogOpen = false;
@@ -259,9 +259,9 @@ public class CrazyTalkTool : EditorWindow
 		// overwrites it below, and -1 keeps Load Motion disabled.
 		if (m_LoadLayer < 0 && m_kMotionTab != null)
 		{
-			if (Bootstrap.MotionTargetLocator.GetTarget(m_kMotionTab) != null)
+			if (m_kMotionTab.selectGameObject != null)
 			{
-				m_LoadLayer = Bootstrap.MotionTargetLocator.GetTarget(m_kMotionTab).layer;
+				m_LoadLayer = m_kMotionTab.selectGameObject.layer;
 			}
 		}
 
@@ -270,13 +270,13 @@ public class CrazyTalkTool : EditorWindow
 			GUI.enabled = false;
 		}
 
-		kContent.image = Bootstrap.TextureLoader.Load(m_bIsLoadMotionOpen ? "Motion_Click" : "Motion");
+		kContent.image = CTPluginResource.GetResourceTexture(m_bIsLoadMotionOpen ? "Motion_Click" : "Motion");
 		kContent.text = "Load Motion";
 		kButtonStyle.normal.textColor = m_bIsLoadMotionOpen ? kActiveColor : kNormalColor;
 		bool bMotionClicked = GUILayout.Button(kContent, kButtonStyle, GUILayout.Width(iButtonWidth), GUILayout.Height(60));
 		if (bMotionClicked)
 		{
-			Bootstrap.WindowRefresher.Refresh(this);
+			RefreshWindow();
 			m_bIsLoadMotionOpen = true;
 			EditorPrefs.SetBool("IsLoadMotionOpen", m_bIsLoadMotionOpen);
 			m_bIsLogOpen = false;
@@ -302,29 +302,29 @@ public class CrazyTalkTool : EditorWindow
 
 		if (m_bIsLogOpen)
 		{
-			Bootstrap.LogTabDrawer.Draw(m_kLogTab, position);
+			m_kLogTab.CreatLogTab(position);
 			Autorun.m_bIsPreviewing = false;
 		}
 
 		// The Log In tab asks for repaints itself. The other tabs repaint while busy or playing so
 		// progress keeps moving.
-		if (m_bIsLogOpen && Bootstrap.LogTabState.NeedsRepaint(m_kLogTab))
+		if (m_bIsLogOpen && m_kLogTab.Connecting)
 		{
 			Repaint();
 		}
 
 		if (m_bIsLoadOpen)
 		{
-			if (Bootstrap.LoadTabState.IsBusy(m_kLoadTab))
+			if (m_kLoadTab.LookPreview)
 			{
 				Repaint();
 			}
-			Bootstrap.LoadTabDrawer.Draw(m_kLoadTab, position);
+			m_kLoadTab.CreatLoadingTag(position);
 
 			// Without a loaded actor the layer resets to -1, which disables Load Motion.
-			if (Bootstrap.ActorLoader.GetActor(m_kLoadTab) != null)
+			if (m_kLoadTab.SelectGameObj != null)
 			{
-				m_LoadLayer = Bootstrap.ActorLoader.GetActor(m_kLoadTab).layer;
+				m_LoadLayer = m_kLoadTab.SelectGameObj.layer;
 			}
 			else
 			{
@@ -334,24 +334,24 @@ public class CrazyTalkTool : EditorWindow
 
 		if (m_bIsLoadMotionOpen)
 		{
-			if (Bootstrap.MotionPlayback.GetPlayingIndex(m_kMotionTab) != -1)
+			if (m_kMotionTab.ToggleUpIndex != -1)
 			{
 				Repaint();
 			}
 
-			Bootstrap.MotionTabDrawer.Draw(m_kMotionTab, position);
+			m_kMotionTab.LoadMotionTab(position);
 		}
 
 		// Tabs that are not shown are closed on every GUI pass, so switching tabs always releases
 		// the hidden tab's state.
 		if (!m_bIsLoadOpen)
 		{
-			Bootstrap.LoadTabCloser.Close(m_kLoadTab);
+			m_kLoadTab.NotShowThisTab();
 		}
 
 		if (!m_bIsLoadMotionOpen)
 		{
-			Bootstrap.MotionTabCloser.Close(m_kMotionTab);
+			m_kMotionTab.NotShowThisTab();
 		}
 
 		GUIStyle kLabelStyle = new GUIStyle("label");
@@ -367,9 +367,9 @@ public class CrazyTalkTool : EditorWindow
 		// The footer splits the width minus 20 into two halves for the version and licence labels.
 		// The licence label is shown only when signed in.
 		GUILayout.Label("Version 1.03.1726.1", GUILayout.Width((position.width - 20) / 2));
-		if (Bootstrap.LoginState.IsLoggedIn(m_kLogTab))
+		if (m_kLogTab.GetIsLogSuccess)
 		{
-			if (Bootstrap.LicenseState.IsPaid(m_kLogTab))
+			if (m_kLogTab.GetStatePluginInReg)
 			{
 				GUILayout.Label("Paid Version", kLabelStyle, GUILayout.Width((position.width - 20) / 2));
 			}
@@ -387,10 +387,10 @@ public class CrazyTalkTool : EditorWindow
 		// selection.
 		if (m_kGlobalkSelectGameObj != UnityEditor.Selection.activeGameObject)
 		{
-			Bootstrap.WindowRefresher.Refresh(this);
+			RefreshWindow();
 		}
 
-		Bootstrap.LogTabUpdater.Update(m_kLogTab);
+		m_kLogTab.Update();
 	}
 
 	void OnInspectorUpdate()
@@ -412,7 +412,7 @@ public class CrazyTalkTool : EditorWindow
 		{
 			if (m_kSelectGameObj != null)
 			{
-				if (object.Equals(m_kSelectGameObj, Bootstrap.ActorLoader.GetActor(m_kLoadTab)))
+				if (object.Equals(m_kSelectGameObj, m_kLoadTab.SelectGameObj))
 				{
 					// The focused window is matched by its ToString text, so an edit counts only
 					// while the Inspector has focus and the actor's position or scale differs from
@@ -420,19 +420,19 @@ public class CrazyTalkTool : EditorWindow
 					// refresh the actor again.
 					if (EditorWindow.focusedWindow != null && EditorWindow.focusedWindow.ToString() == " (UnityEditor.InspectorWindow)" && (!object.Equals(m_kSelectGameObj.transform.position, m_kTemPos) || !object.Equals(m_kSelectGameObj.transform.localScale, m_kTemScale)))
 					{
-						Bootstrap.ActorRefresher.Refresh(Bootstrap.ActorSettingsProvider.Get(m_kLoadTab));
+						m_kLoadTab.CameEditor.SetInspectPosChangeViewPortPos();
 						m_kTemPos = m_kSelectGameObj.transform.position;
 						m_kTemScale = m_kSelectGameObj.transform.localScale;
 					}
 				}
 				else
 				{
-					m_kSelectGameObj = Bootstrap.ActorLoader.GetActor(m_kLoadTab);
+					m_kSelectGameObj = m_kLoadTab.SelectGameObj;
 				}
 			}
 			else
 			{
-				m_kSelectGameObj = Bootstrap.ActorLoader.GetActor(m_kLoadTab);
+				m_kSelectGameObj = m_kLoadTab.SelectGameObj;
 			}
 		}
 
@@ -444,11 +444,11 @@ public class CrazyTalkTool : EditorWindow
 			{
 				if (m_kSelectGameObj != null)
 				{
-					if (object.Equals(m_kSelectGameObj, Bootstrap.ActorLoader.GetActor(m_kLoadTab)))
+					if (object.Equals(m_kSelectGameObj, m_kLoadTab.SelectGameObj))
 					{
 						if (!object.Equals(m_kSelectGameObj.transform.position, m_kTemPos) || !object.Equals(m_kSelectGameObj.transform.localScale, m_kTemScale))
 						{
-							Bootstrap.ActorRefresher.Refresh(Bootstrap.ActorSettingsProvider.Get(m_kLoadTab));
+							m_kLoadTab.CameEditor.SetInspectPosChangeViewPortPos();
 							m_kTemPos = m_kSelectGameObj.transform.position;
 							m_kTemScale = m_kSelectGameObj.transform.localScale;
 						}
@@ -459,12 +459,12 @@ public class CrazyTalkTool : EditorWindow
 					}
 					else
 					{
-						m_kSelectGameObj = Bootstrap.ActorLoader.GetActor(m_kLoadTab);
+						m_kSelectGameObj = m_kLoadTab.SelectGameObj;
 					}
 				}
 				else
 				{
-					m_kSelectGameObj = Bootstrap.ActorLoader.GetActor(m_kLoadTab);
+					m_kSelectGameObj = m_kLoadTab.SelectGameObj;
 				}
 			}
 		}
@@ -472,14 +472,14 @@ public class CrazyTalkTool : EditorWindow
 
 	void OnSelectionChange()
 	{
-		Bootstrap.MotionSelectionHandler.OnSelectionChange(m_kMotionTab);
-		Bootstrap.LoadSelectionHandler.OnSelectionChange(m_kLoadTab);
+		m_kMotionTab.TabOnSelectChange();
+		m_kLoadTab.TabOnSelectChange();
 
 		// A repaint is requested only when idle, because the playing and busy states already
 		// repaint from OnGUI.
-		if (Bootstrap.MotionPlayback.GetPlayingIndex(m_kMotionTab) == -1)
+		if (m_kMotionTab.ToggleUpIndex == -1)
 		{
-			if (!Bootstrap.LoadTabState.IsBusy(m_kLoadTab))
+			if (!m_kLoadTab.LookPreview)
 			{
 				Repaint();
 			}
@@ -490,12 +490,12 @@ public class CrazyTalkTool : EditorWindow
 	{
 		if (m_bIsLoadOpen)
 		{
-			Bootstrap.LoadHierarchyHandler.OnHierarchyChange(m_kLoadTab);
+			m_kLoadTab.TabOnHierachy();
 		}
 
 		if (m_bIsLoadMotionOpen)
 		{
-			Bootstrap.MotionHierarchyHandler.OnHierarchyChange(m_kMotionTab);
+			m_kMotionTab.TabOnHierachy();
 		}
 	}
 
@@ -505,10 +505,20 @@ public class CrazyTalkTool : EditorWindow
 	/// </summary>
 	void OnDestroy()
 	{
-		Bootstrap.LoadTabDisposer.Dispose(m_kLoadTab);
-		Bootstrap.MotionTabDisposer.Dispose(m_kMotionTab);
+		m_kLoadTab.TabOnDestroy();
+		m_kMotionTab.TabOnDestroy();
 		Autorun.m_bIsPreviewing = false;
-		Bootstrap.WindowRefresher.Refresh(this);
+		RefreshWindow();
+	}
+
+	/// <summary>
+	/// Stores the editor selection as the global selection and repaints, so Update refreshes again
+	/// only when the selection changes.
+	/// </summary>
+	void RefreshWindow()
+	{
+		m_kGlobalkSelectGameObj = Selection.activeGameObject;
+		Repaint();
 	}
 
 	Vector2 TranMousePosOnWindow(Vector2 kScreenPos, Vector2 WindowPos)

@@ -16,7 +16,7 @@ public partial class LoadTab
 	public LoadTab()
 	{
 		// Set the member
-		m_kCamEditor.SetFatherTab( this );
+		m_kCamEditor.MotherWindow = this;
 	}
 	
 	/// <summary>
@@ -57,7 +57,7 @@ public partial class LoadTab
 		if( m_kSelectGameObj == null && m_iLayer == -1 )
 		{
 			// Load the texture of warning
-			Texture2D kAlert = (Texture2D)Bootstrap.TextureLoader.GetImageTexture( "Alert" );
+			Texture2D kAlert = (Texture2D)CTPluginResource.GetResourceTexture( "Alert" );
 			if( kAlert != null )
 			{
 				// Set the label style
@@ -78,7 +78,7 @@ public partial class LoadTab
 		}
 		
 		// Draw the actor selection section
-		if( !BeginSelectActorArea( new Rect( 25, 15 + fOffest, fBoarder - 0, 400 ) ) ){ GUI.enabled = false; }
+		if( !SelectLayer( new Rect( 25, 15 + fOffest, fBoarder - 0, 400 ) ) ){ GUI.enabled = false; }
 		
 		// Draw the loading section
 		BeginLoadingArea( new Rect( 25, 40 + fOffest, fBoarder, 600 ) );
@@ -125,16 +125,16 @@ public partial class LoadTab
 		{
 			if( m_kOurCam )
 			{
-				m_kCamEditor.MakeCamera( m_kSelectGameObj, m_kOurCam , new Rect( 25, 290 + fOffest, 450, 400 ) );
+				m_kCamEditor.Set3By3GridFramework( m_kSelectGameObj, m_kOurCam , new Rect( 25, 290 + fOffest, 450, 400 ) );
 			}
 			else
 			{
-				m_kCamEditor.DisableControl( new Rect( 25, 290 + fOffest, 450, 400 ) );
+				m_kCamEditor.Set3By3FakeGridFramework( new Rect( 25, 290 + fOffest, 450, 400 ) );
 			}
 		}
 		else
 		{
-			m_kCamEditor.DisableControl( new Rect( 25, 290 + fOffest, 450, 400 ) );
+			m_kCamEditor.Set3By3FakeGridFramework( new Rect( 25, 290 + fOffest, 450, 400 ) );
 		}
 		
 		//  create actor depth
@@ -222,6 +222,18 @@ public partial class LoadTab
 		int iResult = -1;
 		CTActorProperty kProp = null;
 		
+		// Get the Path of actor
+		string sPath = AssetDatabase.GetAssetPath( kActorObj );
+	
+		// Check if extension is CrazyTalk extension.
+		if( string.Compare( Path.GetExtension( sPath ), ".uctProject", true ) != 0 &&
+			string.Compare( Path.GetExtension( sPath ), ".uctModel", true ) != 0 )
+		{
+			// Only files ending in .uctProject or .uctModel, in any letter case, are loaded.
+			// Anything else returns before the replace question, with nothing created.
+			return;
+		}		
+		
 		// If have a gameobject , copy the gameobject component to new gameobject
 		if( kSelectGameObj != null )
 		{
@@ -237,27 +249,11 @@ public partial class LoadTab
 		// for replace actor project 
 		GameObject kOrigSelectGameObj = kSelectGameObj;
 		
-		// Get the Path of actor
-		string sPath = AssetDatabase.GetAssetPath( kActorObj );
-	
-		// Check if extension is CrazyTalk extension.
-		if( string.Compare( Path.GetExtension( sPath ), ".uctProject", true ) != 0 &&
-			string.Compare( Path.GetExtension( sPath ), ".uctModel", true ) != 0 )
-		{
-			// Only files ending in .uctProject or .uctModel, in any letter case, are loaded.
-			// Anything else returns with nothing created.
-			kActorObj = null;
-			return;
-		}		
-		
 		// load actor process
 		bool bIsNewActor = CheckModelAndLoad( kActorObj , m_kRootObj , ref kSelectGameObj );
 		
 		// if load project fail
 		if( kSelectGameObj == null ) return;
-		
-		//  Add Icon
-		HierachyIconGUI.SetIconOnObject( kSelectGameObj , Bootstrap.TextureLoader.GetImageTexture( "crazytalk_icon" ) );
 
 		// Add box collider must do here
 		kSelectGameObj.transform.FindChild( "CtActor/CtmRoot/Face" ).gameObject.AddComponent<BoxCollider>();
@@ -269,20 +265,20 @@ public partial class LoadTab
 		// for replace material
 		m_kProperty = kProp;
 		
-		// Is the actor is light shader
-		if( kSelectGameObj.transform.FindChild( "CtActor/CtmRoot/Face" ).gameObject.GetComponent<SkinnedMeshRenderer>().sharedMaterial.shader.name.Contains( "Lit-Opacity" ) )
-		{
-			kProp.m_bIsLightShader = true;
-		}
-		else
-		{
-			kProp.m_bIsLightShader = false;
-		}
-		
 		if( kProp )
 		{
 			// Set the project path
 			kProp.m_sProjectPath = sPath;
+		
+			// Is the actor is light shader ( the unlit shaders are named "...UnLit..." )
+			if( !kSelectGameObj.transform.FindChild( "CtActor/CtmRoot/Face" ).gameObject.GetComponent<SkinnedMeshRenderer>().sharedMaterial.shader.name.Contains( "UnLit" ) )
+			{
+				kProp.m_bIsLightShader = true;
+			}
+			else
+			{
+				kProp.m_bIsLightShader = false;
+			}
 		
 			// Load the state from EditorPrefs
 			if( EditorPrefs.HasKey( "StateRegister" ) ){ kProp.m_bStateRegister = 
@@ -326,9 +322,6 @@ public partial class LoadTab
 		Transform kTran = kSelectGameObj.transform.parent;
 		kTran.position = new Vector3( 0, fMostHeightPos - 50, 0 );
 		
-		// Save the project in editor prefs
-		SaveInPrefs( kSelectGameObj );
-		
 		// Save the project in my project
 		if( InternalEditorUtility.HasPro() )
 		{
@@ -339,13 +332,13 @@ public partial class LoadTab
 		SetActorLayer( iNowLayerNum );
 		
 		// Create ctmouselookat script and camera
-		Camera kExitCam = GetCameraFromSelectedSelf( kSelectGameObj.transform.parent.gameObject );
+		Camera kExitCam = IdentifyCTObjectMono.FindCTCameraFormmRoot( kSelectGameObj.transform.parent.gameObject );
 		
 		// A camera is created only when the actor's parent has none. BaseDistance is recorded only
 		// for a newly created camera.
 		if( kExitCam == null )
 		{
-			GameObject kCamObj = botchCameraToActor( kSelectGameObj , iNowLayerNum );
+			GameObject kCamObj = CUnityGUIFunction.CreatRLCamera( kSelectGameObj , iNowLayerNum );
 
 			kCTCam = kCamObj.GetComponent<Camera>();
 
@@ -358,22 +351,24 @@ public partial class LoadTab
 		}
 		
 		// Add ctmouselook script to the actor
-		addMouseLookAtScriptToCameraAndActor( kSelectGameObj , iNowLayerNum );
+		CUnityGUIFunction.SetLayer( kSelectGameObj , iNowLayerNum );
 
 		// Set the parent layer
 		if( kSelectGameObj.transform.parent != null )
 		{
-			addMouseLookAtScriptToCameraAndActor( CustomUtility.GetBackgroundFromSelectedSelf( kSelectGameObj.transform.parent.gameObject ) , iNowLayerNum );
+			CUnityGUIFunction.SetLayer( IdentifyCTObjectMono.FindCTBackGroundGameObject( kSelectGameObj.transform.parent.gameObject ) , iNowLayerNum );
 		}
 		
 		// Replace the original actor
 		if( iResult == 0 )
 		{
 			ReplaceCTActorEditor( kSelectGameObj , kOrigSelectGameObj );
+			// The camera made above stays under the root queued for destruction; take the one beside the actor now
+			kCTCam = IdentifyCTObjectMono.FindCTCameraFormmRoot( kSelectGameObj.transform.parent.gameObject );
 		}
 		
 		// CamEditor Set
-		m_kCamEditor.SetChoosePos( true );
+		m_kCamEditor.NewLoad = true;
 		
 		// Clear the selection of editor
 		Selection.activeGameObject = kSelectGameObj;
@@ -411,8 +406,8 @@ public partial class LoadTab
 	/// </summary>																					
 	public void TabOnHierachy()
 	{
-		// Update the tab when the hierarchy changes
-		RefreshHierarchy();
+		// Update the tab when the hierarchy changes ( also re-reads a destroyed camera )
+		FindCTActorAndSetting();
 	}
 	
 	/// <summary>
@@ -438,7 +433,7 @@ public partial class LoadTab
 	{
 		// The selection is cleared only while the look preview is off. While previewing, the
 		// chosen actor is kept even if the hierarchy selection moves.
-		if( !GetActorFromGameObject( Selection.activeGameObject ) && !m_bLookPreview )
+		if( !IdentifyCTObjectMono.FindCTActorGameObjectFromRoot( Selection.activeGameObject ) && !m_bLookPreview )
 		{
 			m_iLayer = -1;
 			m_iNowLayerNum = -1;
@@ -463,12 +458,12 @@ public partial class LoadTab
 			// unchanged.
 			if( string.Compare( Path.GetExtension( AssetDatabase.GetAssetPath( kChildObj ) ), ".uctModel", true ) == 0 )
 			{
-				kSelectGameObj = CustomUtility.LoadModelFromProject( ref kRootObj, kChildObj );
+				kSelectGameObj = CUnityGUIFunction.LoadActor( ref kRootObj, kChildObj );
 				return true;
 			}
 			else if( string.Compare( Path.GetExtension( AssetDatabase.GetAssetPath( kChildObj ) ), ".uctProject", true ) == 0 )
 			{
-				kSelectGameObj = CustomUtility.LoadPrefabFromProject( ref kRootObj, ref fLoadScale, kChildObj );
+				kSelectGameObj = CUnityGUIFunction.LoadProj( ref kRootObj, ref fLoadScale, kChildObj );
 				return true;
 			}
 		}
@@ -519,7 +514,7 @@ public partial class LoadTab
 		if( m_aSaveBonesP.Length == 0 || m_aSaveBonesR.Length == 0 || m_aSaveBonesS.Length == 0 ) return;
 		
 		// Do Set back the transform		
-		bool bResult = CustomUtility.RespondBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
+		bool bResult = CUnityGUIFunction.ResetBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
 		
 		// Clear the useless data
 		m_aSaveBonesP = null;
@@ -527,9 +522,100 @@ public partial class LoadTab
 		m_aSaveBonesS = null;
 		
 		// Repaint the window
-		RepaintWindow();
+		CUnityGUIFunction.RepaintGameView();
 		// Repaint the scene
 		SceneView.RepaintAll();
+	}
+	
+	/// <summary>
+	/// Clear the tab when the selected actor was destroyed
+	/// </summary>
+	private void CheckSelectGameObjNull( GameObject kSelectGameObj )
+	{
+		// A destroyed actor is still referenced but compares equal to null
+		if( kSelectGameObj != null || object.ReferenceEquals( kSelectGameObj, null ) ) return;
+		
+		RemoveLookPreview( this );
+		m_bLookPreview = false;
+		m_kSelectGameObj = null;
+		m_kOurCam = null;
+		m_kProperty = null;
+		m_kImage = null;
+		m_sActorName = "";
+	}
+	
+	/// <summary>
+	/// Begin the loading area ( the caller ends it ), then draw the actor info and the loading section in it
+	/// </summary>
+	private void BeginLoadingArea( Rect kRect )
+	{
+		// LoadActor leaves kRect open
+		LoadActor( kRect );
+		DoLoadingActor();
+	}
+	
+	/// <summary>
+	/// Undo what turning the look preview on did; does nothing when no preview ran
+	/// </summary>
+	private static void RemoveLookPreview( LoadTab kTab )
+	{
+		// Only a preview that ran has saved bones
+		if( kTab.m_aSaveBonesP == null ) return;
+		
+		if( kTab.m_kSelectGameObj != null )
+		{
+			AvatarShaderControl kShaderControl = kTab.m_kSelectGameObj.GetComponent<AvatarShaderControl>();
+			if( kShaderControl != null ) kShaderControl.IsPreview = false;
+		}
+		
+		// Put the background back
+		if( kTab.m_kSelectGameObj != null && kTab.m_kSelectGameObj.transform.parent != null )
+		{
+			GameObject kBackgroundParent = IdentifyCTObjectMono.FindCTBackGroundGameObject( kTab.m_kSelectGameObj.transform.parent.gameObject );
+			if( kBackgroundParent != null && kBackgroundParent.GetComponent<CTBackgroundProperty>() != null )
+			{
+				kBackgroundParent.transform.position = kBackgroundParent.GetComponent<CTBackgroundProperty>().m_kPos;
+			}
+		}
+		
+		kTab.SetBoneToSelectGameObj();
+		// A destroyed actor keeps its saved bones
+		kTab.m_aSaveBonesP = null;
+		
+		AddLookAtPreview( kTab.m_kLookAtPreviewCallback , false );
+		kTab.m_kGameview = null;
+		Autorun.m_bIsPreviewing = false;
+	}
+	
+	/// <summary>
+	/// Tell the listeners ( the camera editor ) that the look preview starts or ends
+	/// </summary>
+	private static void AddLookAtPreview( LookAtPreviewDelegate kCallback , bool bIsOn )
+	{
+		if( kCallback != null ) kCallback( bIsOn );
+	}
+	
+	/// <summary>
+	/// Save the actor as a prefab in Assets/Prefabs
+	/// </summary>
+	private void SaveInProject( GameObject kSelectGameObj )
+	{
+		if( !Directory.Exists( "Assets/Prefabs" ) ) AssetDatabase.CreateFolder( "Assets", "Prefabs" );
+		CUnityGUIFunction.CreatePrefab( kSelectGameObj );
+	}
+	
+	/// <summary>
+	/// Put the selected actor, its background and its camera on the layer, and hide the layer from the other cameras
+	/// </summary>
+	private void SetActorLayer( int iLayer )
+	{
+		CUnityGUIFunction.SetLayer( m_kSelectGameObj, iLayer );
+		if( m_kSelectGameObj != null && m_kSelectGameObj.transform.parent != null )
+		{
+			CUnityGUIFunction.SetLayer( IdentifyCTObjectMono.FindCTBackGroundGameObject( m_kSelectGameObj.transform.parent.gameObject ), iLayer );
+		}
+		if( m_kOurCam != null ) m_kOurCam.cullingMask = 1 << iLayer;
+		CUnityGUIFunction.AllCamLayerSetting( iLayer );
 	}
 	
 	/// <summary>
@@ -547,11 +633,8 @@ public partial class LoadTab
 		GUILayout.BeginArea( kRect );
 		GUIStyle kBoarderStyle = new GUIStyle( ( GUIStyle ) "textfield" );
 		kBoarderStyle.border = new RectOffset( 2, 2, 2, 2 );
-		kBoarderStyle.normal.background = Bootstrap.TextureLoader.GetImageTexture( "Border" );
+		kBoarderStyle.normal.background = CTPluginResource.GetResourceTexture( "Border" );
 		GUI.Box( new Rect( 20, 85, kRect.width - 25, 110 ), "", kBoarderStyle );
-		
-		// Draw the Thumbnail Image section
-		DrawThumbnailImageSection( this );
 		
 		GUILayout.BeginArea( new Rect( 20 + fImageWidth + 25, 100, kRect.width - fImageWidth - 65, 100 ) );
 		if( m_bLookPreview == true ) GUI.enabled = false;								
@@ -755,7 +838,7 @@ public partial class LoadTab
 		}
 		
 		// Drag Drop target
-		CustomUtility.DragAndDrop( m_kObjectRegion , Event.current.mousePosition , 0 );
+		CUnityGUIFunction.ShowRejectIcon( m_kObjectRegion , Event.current.mousePosition , 0 );
 		
 		// Create the section
 		GUILayout.BeginArea( new Rect( 0 , 18 , 383 , 400 ) );
@@ -776,16 +859,16 @@ public partial class LoadTab
 			CTFilterList window = (CTFilterList)EditorWindow.GetWindow( typeof( CTFilterList ) , true , "Select CrazyTalk file", true );
 			if( m_bUseDefaultFilterWindowPos )
 			{
-				Vector2 kPos = GetDefualtWindowPos();
+				Vector2 kPos = CUnityGUIFunction.CTFilterWindowAdjust();
 				window.position = new Rect( kPos.x , kPos.y , 200 , 300 );
 				m_bUseDefaultFilterWindowPos = false;
 			}
-			window.SetFatherTab( this );
+			window.SetLoadTab = this;
 			Loadingdelegate aa = new Loadingdelegate(Loading);
-			window.SetMode(0);
+			window.SetFilterMode = 0;
 			
 			// Set the call back script
-			window.SetLoadingdelegate( aa );
+			window.ConnectLoadingActorFunction( aa );
 		}
 		GUILayout.EndArea();
 		
@@ -818,7 +901,7 @@ public partial class LoadTab
 			// layer, would fail the lookup.
 			m_iNowLayerNum = m_aLayerName[ m_aLayerList[ m_iLayer ] ];
 			Loading( ref m_kSelectGameObj , ref m_kOurCam , m_kActorObj , m_iNowLayerNum );
-			Bootstrap.LoadTabRefresher.Refresh( this );
+			DestoryUselessGameObject();
 		}
 	}
 	
@@ -843,7 +926,7 @@ public partial class LoadTab
 		// Look at mouse
 		GUILayout.BeginHorizontal();
 		GUILayout.Label( "Preview mouse look at:", GUILayout.Width( 145 ) );
-		bool bResult = GUILayout.Toggle(  m_bLookPreview , ( Texture2D )Bootstrap.TextureLoader.GetImageTexture( "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(22));
+		bool bResult = GUILayout.Toggle(  m_bLookPreview , ( Texture2D )CTPluginResource.GetResourceTexture( "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(22));
 		GUILayout.EndHorizontal();
 		
 		GUILayout.EndArea();
@@ -895,7 +978,7 @@ public partial class LoadTab
 					GUILayout.Label( "Look at Strength:", GUILayout.Width( 145 ) );
 					// Strength is re-read from the component each frame, and the user's edit is
 					// clamped to 0 through 2.
-					m_fStrenth = GetStrength( kMouseLookAt );
+					m_fStrenth = kMouseLookAt.GetLookStrength();
 					float fStrenth = m_fStrenth;
 					m_fStrenth = GUILayout.HorizontalSlider( m_fStrenth, 0.0f, 2, GUILayout.Width( 163 ) );
 					m_fStrenth = EditorGUI.FloatField( new Rect( 318, 20, 48, 17 ), m_fStrenth );
@@ -908,7 +991,7 @@ public partial class LoadTab
 					GUILayout.BeginHorizontal();
 					bool bDrawGameView = m_bLookPreview;
 					GUILayout.Label( "Preview mouse look at:", GUILayout.Width( 145 ) );
-					m_bLookPreview = GUILayout.Toggle(  m_bLookPreview , ( Texture2D )Bootstrap.TextureLoader.GetImageTexture( ( m_bLookPreview )? "playBT_icon_20x20_click" : "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(17));
+					m_bLookPreview = GUILayout.Toggle(  m_bLookPreview , ( Texture2D )CTPluginResource.GetResourceTexture( ( m_bLookPreview )? "playBT_icon_20x20_click" : "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(17));
 					Autorun.m_bIsPreviewing = m_bLookPreview;
 					GUILayout.EndHorizontal();
 					
@@ -923,18 +1006,18 @@ public partial class LoadTab
 							AvatarShaderControl kShaderControk = m_kSelectGameObj.GetComponent<AvatarShaderControl>();								
 							if( kShaderControk )
 							{
-								ActiveBlinkAndMouth( kShaderControk , true );
+								kShaderControk.IsPreview = true;
 							}
 							
 							Selection.activeGameObject = m_kSelectGameObj;
 							m_kPreSelectGameObj2 = m_kSelectGameObj;
 							
 							// Get the original transform data
-							bool bIsSuccess = CustomUtility.GetGameObjectTransforms( m_kSelectGameObj, ref m_kBoneTrans, 
+							bool bIsSuccess = CUnityGUIFunction.SaveBones( m_kSelectGameObj, ref m_kBoneTrans, 
 												 ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
 							
 							// fixed bounding box side effection
-							GameObject kBackgroundParent = CustomUtility.GetBackgroundFromSelectedSelf( m_kSelectGameObj.transform.parent.gameObject );
+							GameObject kBackgroundParent = IdentifyCTObjectMono.FindCTBackGroundGameObject( m_kSelectGameObj.transform.parent.gameObject );
 							if( kBackgroundParent != null )
 							{
 								CTBackgroundProperty kBackgroundProp = kBackgroundParent.GetComponent<CTBackgroundProperty>();
@@ -948,7 +1031,7 @@ public partial class LoadTab
 							
 							m_kParentOfSelectGameTran = m_kSelectGameObj.transform.parent;
 
-							AddMouseLookAt( m_kEditorLookAt , m_kSelectGameObj , PreviewMode.GameView );
+							m_kEditorLookAt.Initial( m_kSelectGameObj , PreviewMode.GameView );
 							
 							// Set look at callcack script.
 							AddLookAtPreview( m_kLookAtPreviewCallback , true );
@@ -959,20 +1042,20 @@ public partial class LoadTab
 							AvatarShaderControl kShaderControk = m_kSelectGameObj.GetComponent<AvatarShaderControl>();								
 							if( kShaderControk != null )
 							{
-								ActiveBlinkAndMouth( kShaderControk , false );
+								kShaderControk.IsPreview = false;
 							}
 							
 							if( m_aSaveBonesP != null && m_aSaveBonesR != null && m_aSaveBonesS != null )
 							{
 								// Do Set back the transform		
-								bool bResult = CustomUtility.RespondBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
+								bool bResult = CUnityGUIFunction.ResetBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
 								
 								// Clear the useless data
 								m_aSaveBonesP = null;
 								m_aSaveBonesR = null;
 								m_aSaveBonesS = null;
 							
-								GameObject kBackgroundParent = CustomUtility.GetBackgroundFromSelectedSelf( m_kSelectGameObj.transform.parent.gameObject );
+								GameObject kBackgroundParent = IdentifyCTObjectMono.FindCTBackGroundGameObject( m_kSelectGameObj.transform.parent.gameObject );
 								if( kBackgroundParent != null )
 								{
 									CTBackgroundProperty kBackgroundProp = kBackgroundParent.GetComponent<CTBackgroundProperty>();
@@ -993,7 +1076,7 @@ public partial class LoadTab
 					if( fStrenth != m_fStrenth )
 					{
 						Undo.RecordObject( kMouseLookAt , "LoadTab" );
-						SetStrength( kMouseLookAt , m_fStrenth );
+						kMouseLookAt.SetLookStrength( m_fStrenth );
 					}
 					
 					GUILayout.EndArea();
@@ -1016,13 +1099,13 @@ public partial class LoadTab
 						// Get the mouse position
 						Vector3 vecMousePosition = GetGameViewMousePosInEditor( ref m_kGameView );
 						
-						if( GetUpdateLookPreview( m_kEditorLookAt ) )
+						if( m_kEditorLookAt.IsDataLost() )
 						{
-							AddMouseLookAt( m_kEditorLookAt , m_kSelectGameObj , PreviewMode.GameView );
+							m_kEditorLookAt.Initial( m_kSelectGameObj , PreviewMode.GameView );
 						}
 						
 						// Do look at process
-						SetMousePosition( m_kEditorLookAt , m_kOurCam.gameObject , vecMousePosition , "null" );
+						m_kEditorLookAt.UpdateAnimationWithLookAt( m_kOurCam.gameObject , vecMousePosition , "null" );
 					}
 					
 					SceneView.RepaintAll();
@@ -1097,11 +1180,11 @@ public partial class LoadTab
 
 		if( m_bShowActor ) 
 		{
-			UpAllPhysiqueRenderer( m_kSelectGameObj );
+			CUnityGUIFunction.EditorRestoreOpacity( m_kSelectGameObj );
 		}
 		else
 		{
-			DownAllPhysiqueRenderer( m_kSelectGameObj , 0 );
+			CUnityGUIFunction.EditorFade( m_kSelectGameObj , 0 );
 		}
 	}
 	
@@ -1244,25 +1327,24 @@ public partial class LoadTab
 		if( kNewStrenth != null && kOriStrenth != null )
 		{
 			kNewStrenth.m_nMode = kOriStrenth.m_nMode;
-			SetStrength( kNewStrenth, GetStrength( kOriStrenth ) );
+			kNewStrenth.SetLookStrength( kOriStrenth.GetLookStrength() );
 		}
 
 		//Respond the basedistance
 		CTActorProperty kNewProp = kNewActor.GetComponent<CTActorProperty>();
-		// kOrigProp is used here before its null check below.
-		kNewProp.m_BaseDistance = kOrigProp.m_BaseDistance;
 		
 		// set the new character's visibility
 		if( kNewProp != null )
 		{
 			if( kOrigProp != null )
 			{	
+				kNewProp.m_BaseDistance = kOrigProp.m_BaseDistance;
 				kNewProp.m_bShowActor = kOrigProp.m_bShowActor;
 				if( !kNewProp.m_bShowActor )
 				{
-					DownAllPhysiqueRenderer( kNewActor, 0.0f );
+					CUnityGUIFunction.EditorFade( kNewActor, 0.0f );
 				}else{
-					UpAllPhysiqueRenderer( kNewActor );
+					CUnityGUIFunction.EditorRestoreOpacity( kNewActor );
 				}
 			}
 		}
@@ -1272,16 +1354,16 @@ public partial class LoadTab
 		AvatarShaderControl kNewAvatarShaderControl = kNewActor.GetComponent<AvatarShaderControl>();
 		if( kOrigAvatarShaderControl != null )
 		{
-			SetIsEditor( kNewAvatarShaderControl , GetIsEditor( kOrigAvatarShaderControl ) );
+			kNewAvatarShaderControl.IsIlluminatedShder = kOrigAvatarShaderControl.IsIlluminatedShder;
 			// The shader path follows the editor flag copied from the original actor, and both
 			// paths pass the Direct3D 11 player setting.
-			if( GetIsEditor( kNewAvatarShaderControl ) )
+			if( kNewAvatarShaderControl.IsIlluminatedShder )
 			{
-				ChangeAvatarShader( kNewActor , PlayerSettings.useDirect3D11 );
+				IdentifyCTObjectMono.ChangeToLightShaderPath( kNewActor , PlayerSettings.useDirect3D11 );
 			}
 			else
 			{
-				FindAvatarChager( kNewActor , PlayerSettings.useDirect3D11 );
+				IdentifyCTObjectMono.ChangeToUnLightShaderPath( kNewActor , PlayerSettings.useDirect3D11 );
 			}
 		}
 	}
@@ -1303,8 +1385,8 @@ public partial class LoadTab
 		if( kNTransform == null || kOTransform == null ) return;
 		
 		// If the father's father is null
-		GameObject kNewBackground = CustomUtility.GetBackgroundFromSelectedSelf( kNTransform.gameObject );
-		GameObject kOriBackGround = CustomUtility.GetBackgroundFromSelectedSelf( kOTransform.gameObject );
+		GameObject kNewBackground = IdentifyCTObjectMono.FindCTBackGroundGameObject( kNTransform.gameObject );
+		GameObject kOriBackGround = IdentifyCTObjectMono.FindCTBackGroundGameObject( kOTransform.gameObject );
 		
 		if( kOriBackGround != null && kNewBackground != null )
 		{
@@ -1375,7 +1457,7 @@ public partial class LoadTab
 			// serch if the new actor has the same ctmotion and break it
 			foreach( CTUBAnimation kTemp in kNewActor.GetComponents<CTUBAnimation>() )
 			{
-				if( Bootstrap.AnimationNameResolver.GetCTMotionFilename( kTemp ) == Bootstrap.AnimationNameResolver.GetCTMotionFilename( kMotions[ i ] ) )
+				if( kTemp.MotionName == kMotions[ i ].MotionName )
 				{
 					kMotion = kTemp;
 					break;
@@ -1387,17 +1469,17 @@ public partial class LoadTab
 			if( iCount == iTotal ) kMotion = kNewActor.AddComponent<CTUBAnimation>();						
 			
 			// copy the ctmotion
-			bool bResult = CopyCTUBmotionComponents( kMotions[ i ], kMotion );
-			CTMotionCommandHandler( kMotion );
+			bool bResult = kMotions[ i ].CopyTo( kMotion );
+			kMotion.AddAnimationClip();
 
 			// Prevent the animation clip haven't wrape mode							
 			if( kMotion.m_Channel == "Idle" )
 			{
-				kNewActor.GetComponent<Animation>()[ Bootstrap.AnimationNameResolver.GetCTMotionFilename( kMotions[ i ] ) ].wrapMode = WrapMode.Loop;
+				kNewActor.GetComponent<Animation>()[ kMotions[ i ].MotionName ].wrapMode = WrapMode.Loop;
 			}
 			else
 			{
-				kNewActor.GetComponent<Animation>()[ Bootstrap.AnimationNameResolver.GetCTMotionFilename( kMotions[ i ] ) ].wrapMode = WrapMode.Once;
+				kNewActor.GetComponent<Animation>()[ kMotions[ i ].MotionName ].wrapMode = WrapMode.Once;
 			}
 		}
 		
@@ -1458,7 +1540,7 @@ public partial class LoadTab
 			}
 				
 			// Copy animations
-			bool bFlag = MoveAnimationSection( kNewActor, sProjectRoot + "/Animation" );
+			bool bFlag = CUnityGUIFunction.SaveAnimation( kNewActor, sProjectRoot + "/Animation" );
 			
 			// Refresh the asset path
 			AssetDatabase.Refresh();
@@ -1474,10 +1556,10 @@ public partial class LoadTab
 		CameraEditor.DestoryCTActorEditor( new GameObject[] { kOrigActor } );
 
 		// Update the camera editor control
-		m_kCamEditor.UpdateDate();
+		m_kCamEditor.SetInspectPosChangeViewPortPos();
 		
 		// Show the replacing info
-		ShowProgressBar( "Replacing", 0.0f );
+		CUnityGUIFunction.DrawPressBar( "Replacing", 0.0f );
 		
 		// The original CrazyTalk actors's father
 		Transform kNTransform = null;
@@ -1492,17 +1574,17 @@ public partial class LoadTab
 		}
 		
 		// Do copy Background				
-		ShowProgressBar( "Replacing Background" , 20.0f );
+		CUnityGUIFunction.DrawPressBar( "Replacing Background" , 0.2f );
 		ReplaceBackground( kNewActor, kOrigActor );
 
 		// Do copy CTMotion //need to be before of component copy( Because CTActorProperty's CHanged )
-		ShowProgressBar( "Replacing Animation" , 70.0f );	
+		CUnityGUIFunction.DrawPressBar( "Replacing Animation" , 0.7f );	
 		// Motions are replaced before components are copied, because the copy step changes the
 		// CTActorProperty values that this step reads.
 		ReplaceCTMotion( kNewActor , kOrigActor );							
 		
 		// Do copy component into orignal source actor's face skin mesh renderer, physique renderer, box collider
-		ShowProgressBar( "Replacing Components" , 100.0f );										
+		CUnityGUIFunction.DrawPressBar( "Replacing Components" , 1.0f );										
 		CopyComPonents( kNewActor , kOrigActor );								
 		
 		// Resize
@@ -1549,7 +1631,7 @@ public partial class LoadTab
 		if( !Application.isPlaying && m_bLookPreview == false )
 		{
 			// Get the selection game object
-			m_kSelectGameObj = GetActorFromGameObject( Selection.activeGameObject );
+			m_kSelectGameObj = IdentifyCTObjectMono.FindCTActorGameObjectFromRoot( Selection.activeGameObject );
 		}
 		
 		if( m_kSelectGameObj != null )
@@ -1562,7 +1644,7 @@ public partial class LoadTab
 				m_kProperty = m_kSelectGameObj.GetComponent<CTActorProperty>();
 				if( m_kProperty != null ){m_bShowActor = m_kProperty.m_bShowActor;}
 				m_kSelectParent = m_kSelectGameObj.transform.parent;
-				if( m_kSelectParent != null ){ m_kOurCam = GetCameraFromSelectedSelf( m_kSelectGameObj.transform.parent.gameObject ); }
+				if( m_kSelectParent != null ){ m_kOurCam = IdentifyCTObjectMono.FindCTCameraFormmRoot( m_kSelectGameObj.transform.parent.gameObject ); }
 			}
 		}
 		
@@ -1605,7 +1687,7 @@ public partial class LoadTab
 		{
 			if( m_kSelectGameObj.transform.parent != null ) 
 			{
-				m_kOurCam = GetCameraFromSelectedSelf( m_kSelectGameObj.transform.parent.gameObject );
+				m_kOurCam = IdentifyCTObjectMono.FindCTCameraFormmRoot( m_kSelectGameObj.transform.parent.gameObject );
 			}
 		}
 		
@@ -1640,11 +1722,11 @@ public partial class LoadTab
 			Folders kCurrentFolder = kFolders.Pop();
 			
 			// Get the selected folder name
-			string sFolderName = Path.GetFileName( kCurrentFolder.m_kSource );
+			string sFolderName = Path.GetFileName( kCurrentFolder.Source );
 	
 			// Create the folder
-			DirectoryInfo kTargetFolders = Directory.CreateDirectory( kCurrentFolder.m_kTarget + "/" + sFolderName );
-			foreach( string kCurrentFile in Directory.GetFiles( kCurrentFolder.m_kSource, "*.*" ) )
+			DirectoryInfo kTargetFolders = Directory.CreateDirectory( kCurrentFolder.Target + "/" + sFolderName );
+			foreach( string kCurrentFile in Directory.GetFiles( kCurrentFolder.Source, "*.*" ) )
 			{
 				// Check if file type is anim or meta
 				if( string.Compare( Path.GetExtension( kCurrentFile ), ".anim" ) != 0 )
@@ -1652,7 +1734,7 @@ public partial class LoadTab
 					if( string.Compare( Path.GetExtension( kCurrentFile ), ".meta" ) != 0 )
 					{
 						// Get the path
-						string kTargetFile = Path.Combine( kCurrentFolder.m_kTarget + "/" + sFolderName, Path.GetFileName( kCurrentFile ) );
+						string kTargetFile = Path.Combine( kCurrentFolder.Target + "/" + sFolderName, Path.GetFileName( kCurrentFile ) );
 					
 						// Move the file
 						if( !File.Exists( kTargetFile ) )
@@ -1663,10 +1745,10 @@ public partial class LoadTab
 				}
 			}
 
-			foreach( string kCurrentFolders in Directory.GetDirectories( kCurrentFolder.m_kSource ) )
+			foreach( string kCurrentFolders in Directory.GetDirectories( kCurrentFolder.Source ) )
 			{
 				// Set the search path
-				kFolders.Push( new Folders( kCurrentFolders, kCurrentFolder.m_kTarget + "/" + sFolderName ) );
+				kFolders.Push( new Folders( kCurrentFolders, kCurrentFolder.Target + "/" + sFolderName ) );
 			}
 		}
 		
@@ -1685,7 +1767,7 @@ public partial class LoadTab
 		// The flag stays true until the end of the next CreatLoadingTag pass, which clears it.
 		m_bDoUnDoReDo = true; 
 		
-		m_kCamEditor.CameraEditorCommandHandler( kCommand );
+		m_kCamEditor.UnDoReDoProcess( kCommand );
 		
 		CTMouseLookAt kMouseLook = m_kSelectGameObj.GetComponent<CTMouseLookAt>();
 		m_iLookAtMode = kMouseLook.m_nMode;

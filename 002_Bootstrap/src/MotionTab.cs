@@ -3,7 +3,6 @@ using UnityEditor;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Bootstrap;
 
 
 /// <summary>
@@ -64,7 +63,7 @@ public class MotionTab
         if (object.Equals(m_kSelectGameObj2, m_kPreSelectGameObj2) == false)
         {
             m_kPreSelectGameObj2 = m_kSelectGameObj2;
-            CrazyTalkUnityUtility.DoBindBackAllSelectGameCom(m_kSelectGameObj);
+            BindParentWithSelectGameObj();
         }
 
         EditorGUILayout.LabelField("", GUILayout.MinWidth(400f));
@@ -84,7 +83,7 @@ public class MotionTab
             }
             if (Application.isPlaying == false)
             {
-                m_kSelectGameObj = CrazyTalkUnityUtility.GetSelectGameObj(Selection.activeGameObject);
+                m_kSelectGameObj = IdentifyCTObjectMono.FindCTActorGameObjectFromRoot(Selection.activeGameObject);
                 if (object.Equals(m_kSelectGameObj, m_kPreSelectGameObj) == false)
                 {
                     m_kMotionScriptObj = null;
@@ -102,7 +101,7 @@ public class MotionTab
             m_iPreToggleUpIndex = -1;
 
             GUI.enabled = false;
-            Texture2D kIcon = TextureLoader.Find("Alert");
+            Texture2D kIcon = CTPluginResource.GetResourceTexture("Alert");
             GUIStyle boldcenter = new GUIStyle("textfield");
             boldcenter.wordWrap = true;
             boldcenter.padding = new RectOffset(15 + kIcon.width + 5, 15, 15, 15);
@@ -112,7 +111,7 @@ public class MotionTab
         }
 
         GUI.Label(new Rect(25f, 15f + fOffsetY, 200f, 20f), " 1. Load Animation");
-        EditorObjDrawManager.DrawLine(new Rect(25f, 35f, 400f, 20f), Event.current.mousePosition, EditorObjDrawManager.E_ANCHOR.MIDDLE);
+        CUnityGUIFunction.ShowRejectIcon(new Rect(25f, 35f, 400f, 20f), Event.current.mousePosition, 1);
 
         bool bLoadMotio = false;
         // A drop only counts when released inside the strip under "1. Load Animation" (x 25..400,
@@ -183,17 +182,17 @@ public class MotionTab
                 CTFilterList kCTFileList = EditorWindow.GetWindow<CTFilterList>(true, "Select CrazyTalk file", true);
                 if (m_bUseDefaultFilterWindowPos)
                 {
-                    Vector2 Pos = CrazyTalkUnityUtility.CTPopupWindowPos_Default();
+                    Vector2 Pos = CUnityGUIFunction.CTFilterWindowAdjust();
 
                     kCTFileList.position = new Rect(Pos.x, Pos.y, 200, 300);
 
                     m_bUseDefaultFilterWindowPos = false;
                 }
-                CrazyTalkUnityUtility.SetCTFileListType(kCTFileList, CrazyTalkUnityUtility.E_CTFILETYPE.MOTION_FILE);
-                CrazyTalkUnityUtility.SetGameObj(kCTFileList, m_kSelectGameObj);
-                CrazyTalkUnityUtility.SetExtensionName(kCTFileList, m_kSelectGameObj.GetComponent<Animation>().GetClipCount());
-                CrazyTalkUnityUtility.SetMotionTab(kCTFileList, true);
-                CrazyTalkUnityUtility.SetEditMotionTab(kCTFileList, this);
+                kCTFileList.SetFilterMode = 1;
+                kCTFileList.SetSelectGameObj = m_kSelectGameObj;
+                kCTFileList.SetOrder = m_kSelectGameObj.GetComponent<Animation>().GetClipCount();
+                kCTFileList.MutiSelect = true;
+                kCTFileList.SetMotionTab = this;
             }
             GUILayout.EndArea();
             m_kMotionScriptObj = EditorGUI.ObjectField(new Rect(20f, 0f, 363f, 17f), m_kMotionScriptObj, typeof(UnityEngine.Object), true);
@@ -235,10 +234,10 @@ public class MotionTab
         {
             sAssetMotionPath = AssetDatabase.GetAssetPath(m_kMotionScriptObj);
             int iResult = 2;
-            iResult = CrazyTalkUnityUtility.LoadMotionData(ref m_kSelectGameObj, m_kMotionScriptObj, sAssetMotionPath);
-            // In both branches the clip at the end of the Animation is removed after
-            // LoadMotionData returns. On -1 the first null slot found also gets its preview time
-            // from that last clip first.
+            int iClipCount = m_kSelectGameObj.GetComponent<Animation>().GetClipCount();
+            iResult = CUnityGUIFunction.LoadScriptOrMotion(ref m_kSelectGameObj, m_kMotionScriptObj, sAssetMotionPath);
+            // On -1 the new clip at the end moves into the first null slot, which is then dropped
+            // from the end. On failure only a slot the loader appended is dropped.
             if (iResult == -1)
             {
                 AnimationClip[] kAnimationClips = AnimationUtility.GetAnimationClips(m_kSelectGameObj);
@@ -246,7 +245,7 @@ public class MotionTab
                 {
                     if (kAnimationClips[i] == null)
                     {
-                        CrazyTalkUnityUtility.UpdateAnimationPreviewTime(this, m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1, i);
+                        SwarpAnimaiton(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1, i);
                         RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1);
                         break;
                     }
@@ -254,7 +253,7 @@ public class MotionTab
             }
             else
             {
-                RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1);
+                if (m_kSelectGameObj.GetComponent<Animation>().GetClipCount() > iClipCount) { RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1); }
                 string sWarmingMessageMotion = "Motion:";
                 sWarmingMessageMotion += m_kMotionScriptObj.name;
                 sWarmingMessageMotion += " is invalid! You cannot parse this motion with the free version of CrazyTalk Unity Plug-in.";
@@ -286,7 +285,7 @@ public class MotionTab
                     UnityEngine.Object kTemObj = new UnityEngine.Object();
                     m_aListMotionScript.Add(kTemObj);
                     m_aListButtonState.Add(false);
-                    CrazyTalkUnityUtility.UpdateAnimationPreviewTime(this, m_kSelectGameObj);
+                    AddEmptyAnimation(m_kSelectGameObj);
                 }
                 if (m_aListMotionScript[i] != null)
                 {
@@ -303,18 +302,18 @@ public class MotionTab
                     CTFilterList kCTFileList = EditorWindow.GetWindow<CTFilterList>(true, "Select CrazyTalk file", true);
                     if (m_bUseDefaultFilterWindowPos)
                     {
-                        Vector2 Pos = CrazyTalkUnityUtility.CTPopupWindowPos_Default();
+                        Vector2 Pos = CUnityGUIFunction.CTFilterWindowAdjust();
 
                         kCTFileList.position = new Rect(Pos.x, Pos.y, 200, 300);
 
                         m_bUseDefaultFilterWindowPos = false;
                     }
-                    CrazyTalkUnityUtility.SetCTFileListType(kCTFileList, CrazyTalkUnityUtility.E_CTFILETYPE.MOTION_FILE);
-                    CrazyTalkUnityUtility.SetGameObj(kCTFileList, m_kSelectGameObj);
+                    kCTFileList.SetFilterMode = 1;
+                    kCTFileList.SetSelectGameObj = m_kSelectGameObj;
 
-                    CrazyTalkUnityUtility.SetMotionClip(kCTFileList, m_aListMotionScript[i]);
-                    CrazyTalkUnityUtility.SetExtensionName(kCTFileList, i);
-                    CrazyTalkUnityUtility.SetEditMotionTab(kCTFileList, this);
+                    kCTFileList.SetMotionObj = m_aListMotionScript[i];
+                    kCTFileList.SetOrder = i;
+                    kCTFileList.SetMotionTab = this;
                     // This marks the row whose replace button was pressed. Its label is drawn blue
                     // until EditTurnBlueIndex is assigned.
                     m_iTurnBlueIndex = i;
@@ -326,14 +325,14 @@ public class MotionTab
                         GUI.enabled = true;
                     }
                 }
-                m_aListButtonState[i] = GUI.Toggle(new Rect(372f, 0f, 20f, 20f), m_aListButtonState[i], TextureLoader.Find(m_aListButtonState[i] ? "playBT_icon_20x20_click" : "playBT_icon_20x20"), "button");
+                m_aListButtonState[i] = GUI.Toggle(new Rect(372f, 0f, 20f, 20f), m_aListButtonState[i], CTPluginResource.GetResourceTexture(m_aListButtonState[i] ? "playBT_icon_20x20_click" : "playBT_icon_20x20"), "button");
                 if (m_iTurnBlueIndex == i)
                 {
                     m_kStyle.normal.textColor = Color.blue;
                 }
                 GUILayout.Label("          Animation " + i.ToString() + ":", GUILayout.Width(120f));
                 m_kStyle.normal.textColor = Color.black;
-                EditorObjDrawManager.DrawLine(new Rect(120f, 0f, 250f, 20f), Event.current.mousePosition, EditorObjDrawManager.E_ANCHOR.MIDDLE);
+                CUnityGUIFunction.ShowRejectIcon(new Rect(120f, 0f, 250f, 20f), Event.current.mousePosition, 1);
                 if (m_iToggleUpIndex > -1)
                 {
                     GUI.enabled = false;
@@ -398,7 +397,7 @@ public class MotionTab
                         RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1);
                     }
                     m_aListMotionScript.RemoveRange(m_iCountOfMotionList, m_aListMotionScript.Count - m_iCountOfMotionList);
-                    m_aListButtonState.RemoveRange(m_iCountOfMotionList, m_aListMotionScript.Count - m_iCountOfMotionList);
+                    m_aListButtonState.RemoveRange(m_iCountOfMotionList, m_aListButtonState.Count - m_iCountOfMotionList);
                     Resources.UnloadUnusedAssets();
                 }
             }
@@ -415,9 +414,9 @@ public class MotionTab
                 AvatarShaderControl kASCtempSetBehindFace = m_kSelectGameObj.GetComponent<AvatarShaderControl>();
                 if (kASCtempSetBehindFace != null)
                 {
-                    CrazyTalkUnityUtility.SetShader(kASCtempSetBehindFace, true);
+                    kASCtempSetBehindFace.IsPreview = true;
                 }
-                m_kEditorLookAt.Init(m_kSelectGameObj, ZendaNix.PreviewMode.certainAnim);
+                m_kEditorLookAt.Initial(m_kSelectGameObj, ZendaNix.PreviewMode.certainAnim);
                 Selection.activeGameObject = m_kSelectGameObj;
                 m_kPreSelectGameObj2 = m_kSelectGameObj;
             }
@@ -444,24 +443,23 @@ public class MotionTab
             {
                 if (m_aListMotionScript[m_iToggleUpIndex] != null)
                 {
-                    CrazyTalkUnityUtility.SetPaticleOff(new GameObject[] { m_kSelectGameObj });
                     // Any pose still saved from an earlier preview is written back first and then
                     // cleared. SetParentBone therefore always captures the untouched pose, not one
                     // left over from an animation.
                     if (m_aSaveBonesP != null && m_aSaveBonesR != null && m_aSaveBonesS != null)
                     {
-                        CrazyTalkUnityUtility.SetCTBoneToGameObject(ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
+                        CUnityGUIFunction.ResetBones(ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
                         m_aSaveBonesP = null;
                         m_aSaveBonesR = null;
                         m_aSaveBonesS = null;
                     }
-                    bool bSetParentBone = CrazyTalkUnityUtility.SetParentBone(m_kSelectGameObj, ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
+                    bool bSetParentBone = CUnityGUIFunction.SaveBones(m_kSelectGameObj, ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
                     
 
                     m_kSelectGameObj.GetComponent<Animation>().wrapMode = WrapMode.Loop;
                     if (m_kSelectGameObj.transform.parent != null)
                     {
-                        m_kOurCam = CrazyTalkUnityUtility.GetOurDefaultCamera(m_kSelectGameObj.transform.parent.gameObject);
+                        m_kOurCam = IdentifyCTObjectMono.FindCTCameraFormmRoot(m_kSelectGameObj.transform.parent.gameObject);
                     }
 
                     // An existing camera found under the avatar's parent is preferred. Otherwise a
@@ -470,14 +468,14 @@ public class MotionTab
                     { // Set up preview camera
                         if (m_kPreviewCamera == null)
                         {
-                            m_kPreviewCamera = CrazyTalkUnityUtility.InstallDefaultCameraForTab(m_kSelectGameObj, m_kSelectGameObj.layer).GetComponent<Camera>();
+                            m_kPreviewCamera = CUnityGUIFunction.CreatRLCamera(m_kSelectGameObj, m_kSelectGameObj.layer).GetComponent<Camera>();
                             float fBaseDistance = CalculateBaseDistance(m_kPreviewCamera);
                             // The camera goes on the avatar's local -Y axis at the computed
                             // distance. TransformPoint applies the avatar's real scale again here.
                             m_kPreviewCamera.transform.position = m_kSelectGameObj.transform.TransformPoint(0f, -fBaseDistance, 0f);
                             // The depth sits just above the provided base depth, so this camera
                             // draws after cameras at that base depth.
-                            m_kPreviewCamera.depth = PreviewDepthProvider.GetBaseDepth() + 0.01f;
+                            m_kPreviewCamera.depth = CUnityGUIFunction.FindMaxCameraDepth() + 0.01f;
                         }
                         m_kOurCam = m_kPreviewCamera;
 
@@ -491,12 +489,12 @@ public class MotionTab
                 AvatarShaderControl kASCtempSetBehindFace = m_kSelectGameObj.GetComponent<AvatarShaderControl>();
                 if (kASCtempSetBehindFace != null)
                 {
-                    CrazyTalkUnityUtility.SetShader(kASCtempSetBehindFace, false);
+                    kASCtempSetBehindFace.IsPreview = false;
                 }
 
                 if (m_aSaveBonesP != null && m_aSaveBonesR != null && m_aSaveBonesS != null)
                 {
-                    CrazyTalkUnityUtility.SetCTBoneToGameObject(ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
+                    CUnityGUIFunction.ResetBones(ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
                     m_aSaveBonesP = null;
                     m_aSaveBonesR = null;
                     m_aSaveBonesS = null;
@@ -510,7 +508,7 @@ public class MotionTab
             {
                 // When no mouse position can be read from the game view, the preview stops on this
                 // pass. Otherwise the head follows that point, seen from m_kOurCam.
-                Nullable<Vector3> kNVec3 = CrazyTalkUnityUtility.GetClickMousePos(ref m_kGameView);
+                Nullable<Vector3> kNVec3 = CUnityGUIFunction.GetGameViewMousePosInEditor(ref m_kGameView);
                 if (kNVec3.HasValue == false)
                 {
                     m_kSelectGameObj.GetComponent<Animation>().Stop();
@@ -520,11 +518,11 @@ public class MotionTab
                 {
                     // The look-at control is initialised again whenever its integrity check
                     // reports true.
-                    if (m_kEditorLookAt.CheckEditorLookIntegrity())
+                    if (m_kEditorLookAt.IsDataLost())
                     {
-                        m_kEditorLookAt.Init(m_kSelectGameObj, ZendaNix.PreviewMode.certainAnim);
+                        m_kEditorLookAt.Initial(m_kSelectGameObj, ZendaNix.PreviewMode.certainAnim);
                     }
-                    m_kEditorLookAt.Update(m_kOurCam.gameObject, kNVec3.Value, m_aListMotionScript[m_iToggleUpIndex].name);                    
+                    m_kEditorLookAt.UpdateAnimationWithLookAt(m_kOurCam.gameObject, kNVec3.Value, m_aListMotionScript[m_iToggleUpIndex].name);                    
                 }
             }
         }
@@ -536,7 +534,7 @@ public class MotionTab
             Autorun.m_bIsPreviewing = true;
             if (bGetGameView == true)
             {
-                CrazyTalkUnityUtility.UnPlayAnimation();
+                UnPlayAnimation();
             }
         }
         else
@@ -547,8 +545,9 @@ public class MotionTab
 
     public void BindParentWithSelectGameObj()
     {
-        // This does nothing unless an avatar is selected and a non-empty row is being previewed.
-        if (m_kSelectGameObj == null || (m_iToggleUpIndex < 0 || !(m_aListMotionScript[m_iToggleUpIndex] != null)))
+        // This does nothing unless an avatar is selected, a non-empty row is being previewed and
+        // the avatar left its remembered parent.
+        if (m_kSelectGameObj == null || (m_iToggleUpIndex < 0 || !(m_aListMotionScript[m_iToggleUpIndex] != null)) || m_kParentOfSelectGameTran == null || m_kSelectGameObj.transform.parent == m_kParentOfSelectGameTran)
         {
             return;
         }
@@ -566,6 +565,7 @@ public class MotionTab
     {
         sAssetMotionPath = AssetDatabase.GetAssetPath(m_aListMotionScript[ListIndex]);
         AnimationClip[] kAnimationClips = AnimationUtility.GetAnimationClips(m_kSelectGameObj);
+        int iClipCount = kAnimationClips.Length;
         // If a clip already has the asset's file name, nothing is loaded, so the same file is
         // never added twice.
         foreach (AnimationClip clip in kAnimationClips)
@@ -580,9 +580,9 @@ public class MotionTab
         }
         if (string.Compare(Path.GetExtension(sAssetMotionPath), ".uctMotion", true) == 0 || string.Compare(Path.GetExtension(sAssetMotionPath), ".uctIdle", true) == 0)
         {
-            if (MotionFileLoader.LoadMotionDataByIndex(ref m_kSelectGameObj, m_aListMotionScript[ListIndex], null) == true)
+            if (CUnityGUIFunction.LoadMotion(ref m_kSelectGameObj, m_aListMotionScript[ListIndex], null) == true)
             {
-                CrazyTalkUnityUtility.UpdateAnimationPreviewTime(this, m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1, ListIndex);
+                SwarpAnimaiton(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1, ListIndex);
             }
             else
             {
@@ -591,16 +591,16 @@ public class MotionTab
                 sWarmingMessageMotion += " is invalid!You cannot parse this motion with the free version of CrazyTalk Unity Plug-in.";
                 EditorUtility.DisplayDialog("CrazyTalk", sWarmingMessageMotion, "OK");
             }
-            // The loaders append a clip, so the last clip is removed whether or not loading
-            // succeeded. This keeps the clip count unchanged.
-            RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1);
+            // A clip the loader appended is removed from the end whether or not loading succeeded
+            // (after a swap it holds the replaced entry). This keeps the clip count unchanged.
+            if (m_kSelectGameObj.GetComponent<Animation>().GetClipCount() > iClipCount) { RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1); }
             Resources.UnloadUnusedAssets();
         }
         else if (string.Compare(Path.GetExtension(sAssetMotionPath), ".uctScript", true) == 0)
         {
-            if (ScriptFileLoader.LoadMotionScriptByIndex(ref m_kSelectGameObj, m_aListMotionScript[ListIndex], null) == true)
+            if (CUnityGUIFunction.LoadScript(ref m_kSelectGameObj, m_aListMotionScript[ListIndex], null) == true)
             {
-                CrazyTalkUnityUtility.UpdateAnimationPreviewTime(this, m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1, ListIndex);
+                SwarpAnimaiton(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1, ListIndex);
             }
             else
             {
@@ -609,7 +609,7 @@ public class MotionTab
                 sWarmingMessageMotion += " is invalid!You cannot parse this motion with the free version of CrazyTalk Unity Plug-in.";
                 bool bWarm = EditorUtility.DisplayDialog("CrazyTalk", sWarmingMessageMotion, "OK");
             }
-            RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1);
+            if (m_kSelectGameObj.GetComponent<Animation>().GetClipCount() > iClipCount) { RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1); }
             AsyncOperation kClear = Resources.UnloadUnusedAssets();
         }
     }
@@ -642,16 +642,17 @@ public class MotionTab
     }
 
     /// <summary>
-    /// This rebuilds the entry list from the avatar's clips, one entry per clip, nulls included.
-    /// Button states are appended, never cleared.
+    /// This rebuilds the entry list and the button states from the avatar's clips, one entry per
+    /// clip, nulls included.
     /// </summary>
     private void UpdateAnimationList(GameObject kSelectObj)
     {
         if (kSelectObj == null)
             return;
-        GameObject kRoot = CrazyTalkUnityUtility.GetSelectGameObj(kSelectObj);
+        GameObject kRoot = IdentifyCTObjectMono.FindCTActorGameObjectFromRoot(kSelectObj);
 
         m_aListMotionScript.Clear();
+        m_aListButtonState.Clear();
         if (kRoot != null)
         {
             m_iCountOfMotionList = 0;
@@ -715,7 +716,7 @@ public class MotionTab
         ZendaNix.CTUBAnimation[] CAs = kGameObj.GetComponents<ZendaNix.CTUBAnimation>();
         foreach (ZendaNix.CTUBAnimation CA in CAs)
         {
-            if (string.Compare(AnimationNameResolver.GetAnimation(CA), kName) == 0)
+            if (string.Compare(CA.MotionName, kName) == 0)
             {
                 UnityEngine.Object.DestroyImmediate(CA);
             }
@@ -748,7 +749,7 @@ public class MotionTab
         {
             foreach (ZendaNix.CTUBAnimation CA in CAs)
             {
-                if (string.Compare(AnimationNameResolver.GetAnimation(CA), kSrcAnimationClips[iIndex].name) == 0)
+                if (string.Compare(CA.MotionName, kSrcAnimationClips[iIndex].name) == 0)
                 {
                     UnityEngine.Object.DestroyImmediate(CA);
                 }
@@ -757,7 +758,7 @@ public class MotionTab
         
         // The default clip is cleared if it is the one being removed, so it never refers to a clip
         // that has left the list.
-        if (kGameObj.GetComponent<Animation>().clip != null)
+        if (kGameObj.GetComponent<Animation>().clip != null && kSrcAnimationClips[iIndex] != null)
         {
             if (kSrcAnimationClips[iIndex].name == kGameObj.GetComponent<Animation>().clip.name)
             {
@@ -771,7 +772,7 @@ public class MotionTab
 
     /// <summary>
     /// Called when the tab is hidden. Audio is stopped only in edit mode, and only if a preview was
-    /// running.
+    /// running. Then any preview is ended.
     /// </summary>
     public void NotShowThisTab()
     {
@@ -787,8 +788,8 @@ public class MotionTab
                 m_kSelectGameObj.GetComponent<AudioSource>().Stop();
             }
         }
-        CrazyTalkUnityUtility.ResetSingletonData();
-        bool bSetSingletonCom = CrazyTalkUnityUtility.SetBindBackCom(CrazyTalkUnityUtility.BindBackE.MOTION);
+        CUnityGUIFunction.ResetSingletonData();
+        SetBoneToSelectGameObj();
     }
 
     public void InitialMotionObj()
@@ -801,12 +802,12 @@ public class MotionTab
 
     public void TabOnHierachy()
     {
-        CrazyTalkUnityUtility.ResetSingletonData();
+        CUnityGUIFunction.ResetSingletonData();
     }
 
     public void TabOnSelectChange()
     {
-        CrazyTalkUnityUtility.ResetSingletonData();
+        CUnityGUIFunction.ResetSingletonData();
     }
 
     /// <summary>
@@ -820,7 +821,7 @@ public class MotionTab
         {
             bInPlay = true;
         }
-        CrazyTalkUnityUtility.ResetSingletonData();
+        CUnityGUIFunction.ResetSingletonData();
         if (m_kSelectGameObj != null)
         {
             if (m_kSelectGameObj.GetComponent<AudioSource>() != null)
@@ -860,7 +861,7 @@ public class MotionTab
         {
             return;
         }
-        CrazyTalkUnityUtility.SetCTBoneToGameObject(ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
+        CUnityGUIFunction.ResetBones(ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
         m_aSaveBonesP = null;
         m_aSaveBonesR = null;
         m_aSaveBonesS = null;
@@ -869,8 +870,20 @@ public class MotionTab
             m_aListButtonState[m_iToggleUpIndex] = false;
         }
         m_iToggleUpIndex = -1;
-        CrazyTalkUnityUtility.DestorySceneHelper();
-        CrazyTalkUnityUtility.UnPlayAnimation();
+        if (m_kPreviewCamera != null) { GameObject.DestroyImmediate(m_kPreviewCamera.gameObject); }
+        UnPlayAnimation();
+    }
+
+    /// <summary>
+    /// Stops the Animation and AudioSource of every CT actor, so only the sampled preview moves them.
+    /// </summary>
+    private static void UnPlayAnimation()
+    {
+        foreach (GameObject kActor in IdentifyCTObjectMono.FindCTActorGameObject())
+        {
+            if (kActor.GetComponent<Animation>()) { kActor.GetComponent<Animation>().Stop(); }
+            if (kActor.GetComponent<AudioSource>()) { kActor.GetComponent<AudioSource>().Stop(); }
+        }
     }
 
     public int ToggleUpIndex

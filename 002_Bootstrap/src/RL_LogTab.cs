@@ -83,7 +83,7 @@ class LogTab
 						  + "&sn=" + WWW.EscapeURL("<plugin-serial>");
 
 		String strTemp = strTempXML;
-		char[] ciphertext = m_kRC4.EncryptionOrDecryptionString(strTemp.ToCharArray(), keyChar);
+		char[] ciphertext = m_kRC4.Encrypt(strTemp.ToCharArray(), keyChar);
 		string _cipherText = new string(ciphertext);
 		string URLPath = "http://www.vendor.example/ProductService/UnityPluginEntry.asmx/RLAuthentication?strAuthInfoEncode=" + WWW.EscapeURL(_cipherText);
 
@@ -280,10 +280,10 @@ class LogTab
 		{
 			string strHead = "<rc4-key>";
 			char[] keyChar = strHead.ToCharArray();
-			string userID = new string(m_kRC4.EncryptionOrDecryptionString(m_sUserID.ToCharArray(), keyChar));
-			string userPW = new string(m_kRC4.EncryptionOrDecryptionString(m_sUserPW.ToCharArray(), keyChar));
-			bool bSave = RL_PlistUtility.Instance.SaveUserInfo(userID, userPW);
-			RL_PlistUtility.Instance.PlistCreate();
+			string userID = new string(m_kRC4.Encrypt(m_sUserID.ToCharArray(), keyChar));
+			string userPW = new string(m_kRC4.Encrypt(m_sUserPW.ToCharArray(), keyChar));
+			bool bSave = CUnityGUIFunction.WriteInfo(userID, userPW);
+			PlistCreate();
 		}
 	}
 
@@ -339,15 +339,15 @@ class LogTab
 		{
 			if (m_bAutoShowInfo)
 			{
-				string[] arryInfo = RL_PlistUtility.Instance.GetUserInfo();
+				string[] arryInfo = CUnityGUIFunction.GetAccountInfo();
 				string strHead = "<rc4-key>";
 				char[] keyChar = strHead.ToCharArray();
 				if (arryInfo != null)
 				{
 					if ((arryInfo[0] != null) && (arryInfo[1] != null))
 					{
-						m_sUserID = RL_PlistUtility.Instance.GetStringFromRC4(m_kRC4, arryInfo[0].ToCharArray(), keyChar);
-						m_sUserPW = RL_PlistUtility.Instance.GetStringFromRC4(m_kRC4, arryInfo[1].ToCharArray(), keyChar);
+						m_sUserID = GetStringFromRC4(m_kRC4, arryInfo[0].ToCharArray(), keyChar);
+						m_sUserPW = GetStringFromRC4(m_kRC4, arryInfo[1].ToCharArray(), keyChar);
 					}
 				}
 				m_bAutoShowInfo = false;
@@ -492,31 +492,31 @@ class LogTab
 			GUILayout.Space(5);
 
 			GUILayout.BeginHorizontal();
-			GUILayout.Label(TextureLoader.CreateImage("dat"), GUILayout.Width(10));
+			GUILayout.Label(CTPluginResource.GetResourceTexture("dat"), GUILayout.Width(10));
 			GUILayout.Label("This plug-in includes 3 demo actors, 3 demo idles, 6 demo scripts and 1 demo project.", kInfoStyle, GUILayout.MinWidth(340));
 			GUILayout.EndHorizontal();
 			GUILayout.Space(5);
 			if (!m_bStatePlugin)
 			{
 				GUILayout.BeginHorizontal();
-				GUILayout.Label(TextureLoader.CreateImage("dat"), GUILayout.Width(10));
+				GUILayout.Label(CTPluginResource.GetResourceTexture("dat"), GUILayout.Width(10));
 				GUILayout.Label("Upgrade to  the paid version to be able to design your own content and publish to iOS or Android  device.", kInfoStyle, GUILayout.MinWidth(340));
 				GUILayout.EndHorizontal();
 
 				GUILayout.Space(15);
 				GUILayout.BeginHorizontal();
 				GUILayout.Space((width - 350) / 2);
-				if (GUILayout.Button(TextureLoader.CreateImage("play"), GUILayout.Width(83), GUILayout.Height(75)))
+				if (GUILayout.Button(CTPluginResource.GetResourceTexture("play"), GUILayout.Width(83), GUILayout.Height(75)))
 				{
 					Application.OpenURL("http://www.vendor.example/linkcount/linkcount.aspx?lid=cu1en05");
 				}
 				GUILayout.Space(2);
-				if (GUILayout.Button(TextureLoader.CreateImage("help"), GUILayout.Width(83), GUILayout.Height(75)))
+				if (GUILayout.Button(CTPluginResource.GetResourceTexture("help"), GUILayout.Width(83), GUILayout.Height(75)))
 				{
 					Application.OpenURL("http://www.vendor.example/linkcount/linkcount.aspx?lid=cu1en07");
 				}
 				GUILayout.Space(2);
-				bool bBuy = GUILayout.Button(TextureLoader.CreateImage("buy"), GUILayout.Width(83), GUILayout.Height(75));
+				bool bBuy = GUILayout.Button(CTPluginResource.GetResourceTexture("buy"), GUILayout.Width(83), GUILayout.Height(75));
 
 				if (bBuy)
 				{
@@ -538,19 +538,19 @@ class LogTab
 			else
 			{
 				GUILayout.BeginHorizontal();
-				GUILayout.Label(TextureLoader.CreateImage("dat"), GUILayout.Width(10));
+				GUILayout.Label(CTPluginResource.GetResourceTexture("dat"), GUILayout.Width(10));
 				GUILayout.Label("This paid version allows you to design your own content and publish to iOS  or Android  device.", kInfoStyle, GUILayout.MinWidth(340));
 				GUILayout.EndHorizontal();
 
 				GUILayout.Space(15);
 				GUILayout.BeginHorizontal();
 				GUILayout.Space((width - 350) / 2);
-				if (GUILayout.Button(TextureLoader.CreateImage("play"), GUILayout.Width(110), GUILayout.Height(75)))
+				if (GUILayout.Button(CTPluginResource.GetResourceTexture("play"), GUILayout.Width(110), GUILayout.Height(75)))
 				{
 					Application.OpenURL("http://www.vendor.example/linkcount/linkcount.aspx?lid=cu1en05");
 				}
 				GUILayout.Space(5);
-				if (GUILayout.Button(TextureLoader.CreateImage("help"), GUILayout.Width(110), GUILayout.Height(75)))
+				if (GUILayout.Button(CTPluginResource.GetResourceTexture("help"), GUILayout.Width(110), GUILayout.Height(75)))
 				{
 					Application.OpenURL("http://www.vendor.example/linkcount/linkcount.aspx?lid=cu1en07");
 				}
@@ -598,7 +598,7 @@ class LogTab
 		try
 		{
 			m_kRequest = (HttpWebRequest)WebRequest.Create(URLPath);
-			DownloadRequest pRequest = RL_ObjectPoolUtility.DownloadRequestPoolUtility.Pop();
+			DownloadRequest pRequest = new DownloadRequest();
 			pRequest.request = m_kRequest;
 			pRequest.strPath = strPath;
 			m_eDownloadStatus = DownloadStatus.Downloading;
@@ -731,6 +731,31 @@ class LogTab
 		}
 
 		return temp;
+	}
+
+	/// <summary>
+	/// Stored credentials are kept only in EditorPrefs; no plist copy is written.
+	/// </summary>
+	void PlistCreate()
+	{
+	}
+
+	/// <summary>
+	/// Decrypts a stored upper-case hex value; a trailing '\0' left by Encrypt is dropped first.
+	/// Returns "" when the value cannot be decrypted.
+	/// </summary>
+	string GetStringFromRC4(SolbeRixRC4 kRC4, char[] aCipherHex, char[] aKey)
+	{
+		if (aCipherHex.Length > 0 && aCipherHex[aCipherHex.Length - 1] == '\0')
+			aCipherHex = StringWithoutend(new string(aCipherHex));
+		try
+		{
+			return kRC4.DecryptToString(aCipherHex, aKey);
+		}
+		catch (Exception)
+		{
+			return "";
+		}
 	}
 
 	bool ConvertStringNumToBool(string sStr)

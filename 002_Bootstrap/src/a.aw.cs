@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEditor;
-using RLEditor;
 using ZendaNix;
 
 class EditorLookAtControl
@@ -28,10 +27,10 @@ class EditorLookAtControl
 		if(!m_kLookAtControl)
 			return;
 
-		EditorPreviewInitialInfo tempInfo = EditorPreviewInitialInfoComponent.PreviewInitialInfo;
-		EditorPreviewInitialInfoComponent.CopyEditorPreviewInitialInfo(tempInfo, ePreviewMode);
+		EditorPreviewInitialInfo tempInfo = new EditorPreviewInitialInfo();
+		tempInfo.SetPreviewDataInfo(ePreviewMode);
 
-		CTMouseLookAtComponent.CopyEditorPreviewInitialInfo(m_kLookAtControl, tempInfo);
+		m_kLookAtControl.SetEditorPreviewMode(tempInfo);
 
 		// Cleared so the next update reassigns the control arrays for this actor.
 		m_aBCs = null;
@@ -43,7 +42,7 @@ class EditorLookAtControl
         // Preview runs only in edit mode. Play mode drives the actor itself.
         if (EditorApplication.isPlaying || !m_kCTActor || !m_kLookAtControl)
             return;
-        RLConnectControlComponent.AssignZendaNixComponentsToGameObject(ref m_aBCs, ref m_aCCs, m_kCTActor);
+        IdentifyCTObjectMono.BlinkMorphANDConnectExecuter(ref m_aBCs, ref m_aCCs, m_kCTActor);
 
         // The first update after Initial binds the camera and brings the look-at into its stable
         // start state. Every later update only refreshes the mouse position and screen size.
@@ -52,24 +51,22 @@ class EditorLookAtControl
             m_kLookAtControl.m_kSceneCam = kCameraObj.GetComponent<Camera>();
             m_fStartTime = 0;
             m_kLookAtControl.m_fDeltatime = 0.004f;
-            CTMouseLookAtComponent.TransScrnPosToSceneWorldPos(m_kLookAtControl, MousePos);
+            m_kLookAtControl.SetEditorMousePos = MousePos;
             m_kLookAtControl.m_kScreenWH.x = kCameraObj.GetComponent<Camera>().pixelWidth;
             m_kLookAtControl.m_kScreenWH.y = kCameraObj.GetComponent<Camera>().pixelHeight;
 
-            KeepConstantForLookAtDuring2HAfterStartComponent.ToStableStateWhenLookatAwake(m_kLookAtControl);
-            RLActorComponent.InitLoLoTensionFactorAMap(m_kCTActor);
-            CTMouseLookAtComponent.SetAniData(m_kLookAtControl);
-            EmoMouseLookLimitComponent.InitEmoMouseLookLimit(m_kCTActor);
+            m_kLookAtControl.EditorAwake();
+            m_kLookAtControl.EditorStart();
 
             m_bIsLookAtNeedAwake = false;
         }
 
         m_kLookAtControl.m_fDeltatime = 0.004f;
-        CTMouseLookAtComponent.TransScrnPosToSceneWorldPos(m_kLookAtControl, MousePos);
+        m_kLookAtControl.SetEditorMousePos = MousePos;
         m_kLookAtControl.m_kScreenWH.x = kCameraObj.GetComponent<Camera>().pixelWidth;
         m_kLookAtControl.m_kScreenWH.y = kCameraObj.GetComponent<Camera>().pixelHeight;
 
-		SceneLookAtComponent.UpdateSceneLookAtInfo(m_kLookAtControl);
+		m_kLookAtControl.EditorUpdate();
 
         if (m_ePreviewMode == PreviewMode.Animation)
         {
@@ -77,8 +74,8 @@ class EditorLookAtControl
             SetAnimaiton(kAnimationName, ref m_fStartTime);
         }
 
-        RLActorComponent.UpdateATwiceActorWithLookAt(m_kCTActor);
-        CTMouseLookAtComponent.UpdateATwiceMouseLookAt(m_kLookAtControl);
+        IdentifyCTObjectMono.BlinkMorphANDConnectExecuter(ref m_aBCs, ref m_aCCs, m_kCTActor);
+        m_kLookAtControl.EditorLateUpdate();
     }
 
     private void SetAudio(string sAudioName)

@@ -50,11 +50,7 @@ namespace NorviVel
             }
             else
             {
-                Debug.Log("This file is not mesh file.");
-
-                CloseReader();
-
-                return;
+                throw new FormatException("This file is not mesh file.");
             }
 
             CloseReader();

@@ -95,6 +95,10 @@ namespace NorviVel
             {
                 m_bMotionFile = LoadMotion();
             }
+            else
+            {
+                throw new FormatException("This file is not motion file.");
+            }
             CloseReader();
 
             m_sMotionName = Path.GetFileNameWithoutExtension(FilePath);

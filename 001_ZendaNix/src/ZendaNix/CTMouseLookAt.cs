@@ -5,6 +5,7 @@
 //====================================================
 using UnityEngine;
 using System.Collections;
+using CT = CTLookAtControl;
 
 namespace ZendaNix
 {

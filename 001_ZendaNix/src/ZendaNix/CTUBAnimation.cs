@@ -287,8 +287,8 @@ namespace ZendaNix
 				nodePos = m_aLastUpdateValue[1] as float[];
 			}
 			// The loop visits only two slots: 0 on the first pass and m_iNodeSize on the second,
-			// because the step equals the end value.
-			for(int iNode = 0; iNode <= m_iNodeSize; iNode += m_iNodeSize)
+			// because the step equals the end value (step 1 when there are no nodes, so slot 0 once).
+			for(int iNode = 0; iNode <= m_iNodeSize; iNode += Math.Max(m_iNodeSize, 1))
 			{
 				float[] curPos = parentPos;
 				if(iNode == m_iNodeSize)
@@ -926,6 +926,10 @@ namespace ZendaNix
 							case "Sz":
 								fScaleZ		= iFrame[index] * fScale;
 								index ++;
+								break;
+							case "Stretch":
+								// Stretch data is not used; its four ints are stepped over.
+								index += 4;
 								break;
 							}
 						}

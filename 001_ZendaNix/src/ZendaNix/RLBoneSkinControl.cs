@@ -172,6 +172,7 @@ namespace ZendaNix
                         blinker.SetRotateOffset(m_akRLBones[i].BlinkOffset);
 
                     blinker.BasisR = m_akRLBones[i].BasisR;
+                    blinker.Contraint = m_akRLBones[i].BlinkContraint;
                     blinker.enabled = false;
                 }
             }

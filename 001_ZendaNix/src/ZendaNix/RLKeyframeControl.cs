@@ -24,7 +24,7 @@ namespace ZendaNix
 		}
 		public bool RemoveAllKeys()
 		{
-			m_kKeys = new List<CRLKey> ();
+			m_kKeys = new List<CTKey> ();
 			return true;
 		}
 
@@ -88,7 +88,7 @@ namespace ZendaNix
 		public Camera m_kSceneCam;
 		
 		[HideInInspector]
-		private List<CRLKey> m_kKeys = new List<CRLKey> ();
+		private List<CTKey> m_kKeys = new List<CTKey> ();
 
 		[HideInInspector]
 		public float m_fEditorElapsedTime;
@@ -271,7 +271,7 @@ namespace ZendaNix
 			return true;
 		}
 
-		public bool AddKeys (CRLKey[] akKeys)
+		public bool AddKeys (CTKey[] akKeys)
 		{
 			for (int i = 0; i < akKeys.Length; i++) 
 			{
@@ -286,7 +286,7 @@ namespace ZendaNix
 		/// Keeps keys sorted by RLTime; a key with an equal time replaces the old one instead of
 		/// being added twice.
 		/// </summary>
-		public bool AddKey (CRLKey kKey)
+		public bool AddKey (CTKey kKey)
 		{
 			//  Find correct index to insert the key to
 			float fTime = kKey.RLTime;

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using NorviVel;
+using RLCompression;
+using UnityEngine;
+using Xunit;
+using ZendaNix;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Plugin.Tests
+{
+	/// <summary>
+	/// The runtime load path (CTToolKit and its readers) on files written by UctWriter.
+	/// All tests that touch the stand-in's global scene share this collection.
+	/// </summary>
+	[Collection("Scene")]
+	public class ToolKitTests
+	{
+		private static readonly DrawProgressBar s_kNoBar = (sInfo, fProgress) => { };
+
+		private static byte[] Mp3()
+		{
+			return File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
+		}
+
+		/// <summary>Node "Actor" plus "Head" turning 0°, 10°, 20° about x over 3 frames.</summary>
+		private static UctMotion HeadTurn()
+		{
+			UctNode kActor = new UctNode { Uid = 1, Name = "Actor" };
+			UctNode kHead = new UctNode { Uid = 2, Name = "Head", Parent = 0, Channels = new byte[] { 1, 2, 3 } };
+			for (int f = 0; f < 3; f++)
+			{
+				kActor.Records.Add(new[] { f });
+				kHead.Records.Add(new[] { f, f * 100000, 0, 0 });
+			}
+			UctMotion kMotion = new UctMotion { FrameCount = 3 };
+			kMotion.Nodes.Add(kActor);
+			kMotion.Nodes.Add(kHead);
+			return kMotion;
+		}
+
+		private static UctMesh Face()
+		{
+			UctMesh kFace = UctMesh.Quad("Face", "Head");
+			kFace.Blink = new List<Dictionary<int, int>> { new Dictionary<int, int> { { 3, 0 } } };
+			return kFace;
+		}
+
+		[Fact]
+		public void GetCTProject_InEditor_BuildsActorWithMeshBonesBackgroundMotionAndAudio()
+		{
+			UctMesh kBackground = UctMesh.Quad("Background", null);
+			kBackground.Skinned = false;
+			byte[] aFile = UctWriter.Project("Proj", kBackground, "Tester", UctBone.Chain("Head"), new[] { Face() }, HeadTurn(), Mp3());
+
+			GameObject kRoot = new GameObject("Root");
+			new GameObject("Background").transform.parent = kRoot.transform;
+			GameObject kActor = null;
+			try
+			{
+				CTToolKit kKit = new CTToolKit(kRoot);
+				Assert.True(kKit.LoadFile(aFile));
+				float? fProgress = 0f;
+				kActor = kKit.GetCTProject(s_kNoBar, ref fProgress);
+				Assert.True(kActor);
+
+				Transform kHead = kActor.transform.Find("CtActor/CtmRoot/Head");
+				SkinnedMeshRenderer kFace = kActor.transform.Find("CtActor/CtmRoot/Face").GetComponent<SkinnedMeshRenderer>();
+				Assert.Equal(4, kFace.sharedMesh.vertexCount);
+				Assert.Equal(6, kFace.sharedMesh.triangles.Length);
+				Assert.Equal("EVRIVEL/Unlit-Opacity-Depth", kFace.sharedMaterial.shader.name);
+				Assert.Same(kHead, kFace.bones[0]);
+
+				// the earlier Background is replaced, not kept beside the new one
+				Assert.Equal(1, kRoot.transform.childCount);
+				Assert.Equal(4, kRoot.transform.Find("Background").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+
+				AnimationClip kClip = kActor.GetComponent<Animation>().GetClip("Proj_motion");
+				kClip.SampleAnimation(kActor, 0f);
+				Quaternion kStart = kHead.localRotation;
+				kClip.SampleAnimation(kActor, 2f / 30f);
+				Assert.Equal(20f, Quaternion.Angle(kStart, kHead.localRotation), 1);
+
+				AudioClip kAudio = kActor.GetComponent<AudioSource>().clip;
+				Assert.True(kAudio.samples > 0);
+				Assert.Equal(16000, kAudio.frequency);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(kActor);
+				UnityEngine.Object.DestroyImmediate(kRoot);
+			}
+		}
+
+		[Fact]
+		public void GetCTActor_RefusesModelWhoseTrailerDoesNotValidate()
+		{
+			byte[] aFile = UctWriter.Model("Refused", UctBone.Chain("Head"), new[] { Face() });
+
+			CTToolKit kKit = new CTToolKit(null);
+			Assert.True(kKit.LoadFile(aFile));
+			Assert.Null(kKit.GetCTActor(s_kNoBar));
+
+			// the trailer was reached (edition read), and nothing of the actor is left
+			Assert.Equal(4, kKit.FileEdition);
+			Assert.Null(GameObject.Find("Refused"));
+			Assert.Null(GameObject.Find("CtActor"));
+			Assert.Null(GameObject.Find("Head"));
+		}
+
+		[Fact]
+		public void Readers_DecompressLzmaAlone_AndRefuseWrongSubFileHeaders()
+		{
+			byte[] aBody = new UctWriter().Str32("CT7Project").Floats(new float[] { 1, 2, 3 }).ToArray();
+			Assert.Equal(aBody, new RLCompressor().LZMADeCompress(UctWriter.Compress(aBody)));
+
+			byte[] aBone = UctWriter.BoneFile(UctBone.Chain("Head"));
+			byte[] aMesh = UctWriter.MeshFile(Face());
+			byte[] aMotion = UctWriter.MotionFile(HeadTurn());
+			Assert.True(new CTBoneReader().LoadFile(aBone));
+			aBone[0] = aMesh[0] = aMotion[0] = (byte)'X';
+			Assert.False(new CTBoneReader().LoadFile(aBone));
+			Assert.False(new CTMeshReader().LoadFile(aMesh));
+			Assert.False(new CTMotionReader().LoadFile(aMotion));
+
+			// a refused motion sub-file adds no clip
+			GameObject kTarget = new GameObject("Target");
+			try
+			{
+				CTToolKit kKit = new CTToolKit(null);
+				kKit.LoadFile(UctWriter.Compress(new UctWriter().Str32("CT7Motion").Int(3).Str32("Bad").Blob(aMotion).Trailer().ToArray()));
+				Assert.False(kKit.LoadCTMotion(kTarget, "Script", "Bad"));
+				Assert.Null(kTarget.GetComponent<CTUBAnimation>());
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(kTarget);
+			}
+		}
+
+		[Fact]
+		public void Loaders_RefusePlayMode()
+		{
+			byte[] aModel = UctWriter.Model("Played", UctBone.Chain("Head"), new[] { Face() });
+			GameObject kRoot = new GameObject("Root");
+			StandIn.SetPlaying(true);
+			try
+			{
+				CTToolKit kKit = new CTToolKit(kRoot);
+				kKit.LoadFile(aModel);
+				float? fProgress = 0f;
+				Assert.Null(kKit.GetCTProject(s_kNoBar, ref fProgress));
+				Assert.Null(kKit.GetCTActor(s_kNoBar));
+				Assert.False(kKit.LoadCTScript(kRoot, "Script"));
+				Assert.False(kKit.LoadCTMotion(kRoot, "Script", "Motion"));
+				Assert.Null(GameObject.Find("Played"));
+			}
+			finally
+			{
+				StandIn.SetPlaying(false);
+				UnityEngine.Object.DestroyImmediate(kRoot);
+			}
+		}
+	}
+}
