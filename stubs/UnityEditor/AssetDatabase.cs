@@ -50,7 +50,6 @@ namespace UnityEditor
 		}
 
 		static bool IsImage(string ext) { return ext == ".png" || ext == ".jpg" || ext == ".jpeg"; }
-		static bool IsAudio(string ext) { return ext == ".wav" || ext == ".mp3" || ext == ".ogg" || ext == ".aif" || ext == ".aiff"; }
 
 		public static string GetAssetPath(Object assetObject)
 		{
@@ -64,7 +63,7 @@ namespace UnityEditor
 			string p = Norm(assetPath), f = Full(p);
 			Object o = null;
 			if (File.Exists(f)) o = LoadFile(p, f);
-			else if (Directory.Exists(f)) o = Keep(p, s => new DefaultAsset(), DateTime.MinValue);
+			else if (Directory.Exists(f)) o = Folder(p);
 			else Forget(p);
 			return o != null && (type == null || type.IsInstanceOfType(o)) ? o : null;
 		}
@@ -88,20 +87,20 @@ namespace UnityEditor
 				o = tex;
 			}
 			else if (ext == ".wav") o = StandIn.LoadWav(File.ReadAllBytes(f), sName);
-			else o = ReadStandIn(f, sName) ?? (kOld is DefaultAsset ? kOld : new DefaultAsset());
+			else o = ReadStandIn(f) ?? (kOld is DefaultAsset ? kOld : new DefaultAsset());
 			if (o == null) return null;
-			o.name = sName;
+			if (!(o is GameObject)) o.name = sName;
 			Register(p, o, t);
 			return o;
 		}
 
-		static Object Keep(string p, Func<string, Object> make, DateTime t)
+		static Object Folder(string p)
 		{
 			Entry e;
 			if (s_kAssets.TryGetValue(p, out e) && e.m_kObj != null) return e.m_kObj;
-			Object o = make(p);
+			Object o = new DefaultAsset();
 			o.name = Path.GetFileName(p);
-			Register(p, o, t);
+			Register(p, o, DateTime.MinValue);
 			return o;
 		}
 
@@ -122,7 +121,7 @@ namespace UnityEditor
 		}
 
 		/// <summary>The object a stand-in asset file names (null if the file is not one).</summary>
-		static Object ReadStandIn(string f, string sName)
+		static Object ReadStandIn(string f)
 		{
 			byte[] aHead = new byte[k_sStandIn.Length];
 			using (FileStream s = File.OpenRead(f)) if (s.Read(aHead, 0, aHead.Length) != aHead.Length || Encoding.ASCII.GetString(aHead) != k_sStandIn) return null;

@@ -282,12 +282,22 @@ namespace UnityEditor
 
 	public sealed class HandleUtility
 	{
-		/// <summary>The ray through a GUI point of the last active scene view (along +z from the origin without one).</summary>
+		/// <summary>With an object set by EditorStandIn.SetPickedObject: a ray along +z onto the centre of its first renderer's
+		/// bounds (or its position). Else the ray through the GUI point of the last active scene view (+z from the origin without one).</summary>
 		public static Ray GUIPointToWorldRay(Vector2 position)
 		{
+			GameObject go = EditorStandIn.s_kPicked;
+			if (go != null)
+			{
+				Renderer r = go.GetComponentInChildren<Renderer>();
+				Vector3 p = r != null ? r.bounds.center : go.transform.position;
+				return new Ray(p - Vector3.forward * 100f, Vector3.forward);
+			}
 			SceneView v = SceneView.lastActiveSceneView;
 			return v != null ? v.GUIPointToRay(position) : new Ray(Vector3.zero, Vector3.forward);
 		}
+		/// <summary>The object set by EditorStandIn.SetPickedObject (null when none).</summary>
+		public static GameObject PickGameObject(Vector2 position, bool selectPrefabRoot) { return EditorStandIn.s_kPicked != null ? EditorStandIn.s_kPicked : null; }
 		public static void Repaint() { }
 	}
 

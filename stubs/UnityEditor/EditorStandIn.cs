@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEditor API (not Unity's code): the host-facing surface of the editor stand-in.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -99,6 +98,12 @@ namespace UnityEditor
 			DragAndDrop.paths = paths ?? new string[0];
 			DragAndDrop.visualMode = DragAndDropVisualMode.None;
 		}
+
+		internal static GameObject s_kPicked;
+
+		/// <summary>"The object under the mouse" in the scene view (null: none): HandleUtility.PickGameObject returns it and
+		/// GUIPointToWorldRay aims at it, so Physics.Raycast hits its collider.</summary>
+		public static void SetPickedObject(GameObject go) { s_kPicked = go; }
 
 		/// <summary>Moves EditorApplication.timeSinceStartup on (it is Time.realtimeSinceStartup plus these seconds).</summary>
 		public static void AdvanceTime(double seconds) { s_dTimeOffset += seconds; }

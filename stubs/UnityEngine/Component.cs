@@ -144,7 +144,7 @@ namespace UnityEngine
 		internal readonly Stack<IEnumerator> m_kStack = new Stack<IEnumerator>();
 		internal double m_dWaitUntil;
 		internal float m_fRepeat;
-		internal Coroutine m_kWaitFor;
+		internal Coroutine m_kWaitFor, m_kWaiter;
 		internal int m_nLastFrame = -1;
 		internal bool m_bDone;
 		internal Coroutine() { }

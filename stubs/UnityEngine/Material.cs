@@ -149,10 +149,10 @@ namespace UnityEngine
 			return m_aPixels[Coord(y, m_nHeight) * m_nWidth + Coord(x, m_nWidth)];
 		}
 
-		/// <summary>Sets one pixel; outside coordinates are ignored.</summary>
+		/// <summary>Sets one pixel; outside coordinates wrap or clamp by wrapMode.</summary>
 		public void SetPixel(int x, int y, Color color)
 		{
-			if (x >= 0 && y >= 0 && x < m_nWidth && y < m_nHeight) m_aPixels[y * m_nWidth + x] = color;
+			if (m_aPixels.Length != 0) m_aPixels[Coord(y, m_nHeight) * m_nWidth + Coord(x, m_nWidth)] = color;
 		}
 
 		/// <summary>All pixels, row by row from the bottom (copy).</summary>

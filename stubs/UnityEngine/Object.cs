@@ -204,7 +204,7 @@ namespace UnityEngine
 			return c;
 		}
 
-		/// <summary>All live objects of the type; scene objects only from active GameObjects.</summary>
+		/// <summary>All live objects of the type; scene objects only from active GameObjects; none marked DontSave.</summary>
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> kList = new List<Object>();
@@ -213,7 +213,7 @@ namespace UnityEngine
 				if (!type.IsInstanceOfType(o)) continue;
 				GameObject go = o as GameObject ?? (o is Component ? ((Component)o).m_kGameObject : null);
 				if (o is Component && (object)go == null) continue;
-				if (go != null && !go.activeInHierarchy) continue;
+				if ((go != null && !go.activeInHierarchy) || ((go ?? o).hideFlags & HideFlags.DontSave) == HideFlags.DontSave) continue;
 				kList.Add(o);
 			}
 			return kList.ToArray();
@@ -230,7 +230,7 @@ namespace UnityEngine
 		public static Object FindObjectOfType(Type type) { Object[] a = FindObjectsOfType(type); return a.Length > 0 ? a[0] : null; }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-		/// <summary>Every live object (scene objects in creation order first, then other objects).</summary>
+		/// <summary>Every live object (scene objects and assets) in creation order.</summary>
 		internal static List<Object> AllLive()
 		{
 			List<Object> kList = new List<Object>();

@@ -82,7 +82,7 @@ namespace UnityEngine
 	/// <summary>Console output with "Log: ", "Warning: ", "Error: " prefixes; every line also goes to StandIn.Log.</summary>
 	public sealed class Debug
 	{
-		static void Write(string s) { Console.WriteLine(s); StandIn.Log.Add(s); }
+		static void Write(string s) { Console.WriteLine(s); lock (StandIn.Log) StandIn.Log.Add(s); }
 		static string Text(object o) { return o == null ? "Null" : o.ToString(); }
 		public static void Log(object message) { Write("Log: " + Text(message)); }
 		public static void Log(object message, Object context) { Log(message); }

@@ -18,7 +18,7 @@ namespace UnityEngine
 		internal static double s_dTime, s_dRealtime;
 		internal static float s_fDeltaTime;
 		internal static int s_nFrameCount;
-		static readonly Dictionary<string, MethodInfo> s_kMethods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string), MethodInfo> s_kMethods = new Dictionary<(Type, string), MethodInfo>();
 
 		/// <summary>Hook for UnityEditor's AssetDatabase stand-in: (path as given to Resources.Load, without extension; type) → asset or null. Asked before the disk.</summary>
 		internal static Func<string, Type, Object> AssetLoader;
@@ -78,7 +78,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// One frame of dt seconds: clocks; Start (first frame of a script), Update; in play mode coroutines and Invoke;
-		/// LateUpdate; StandInTick on the components of active objects; in play mode OnGUI (one RunGUIFrame when a script has OnGUI);
+		/// StandInTick on the components of active objects; LateUpdate; in play mode OnGUI (one RunGUIFrame when a script has OnGUI);
 		/// then objects passed to Destroy are destroyed. In edit mode only [ExecuteInEditMode] scripts get messages.
 		/// </summary>
 		public static void Frame(float dt)
@@ -107,10 +107,10 @@ namespace UnityEngine
 						Call(mb, FindMethod(mb.GetType(), c.m_sMethod), null);
 					}
 				}
-			foreach (MonoBehaviour mb in kRun) if (Running(mb)) Message(mb, "LateUpdate");
 			foreach (GameObject g in Scene.ToArray())
 				if (!g.m_bDestroyed && g.activeInHierarchy)
 					foreach (Component c in g.m_kComponents.ToArray()) if (!c.m_bDestroyed) c.StandInTick(s_fDeltaTime);
+			foreach (MonoBehaviour mb in kRun) if (Running(mb)) Message(mb, "LateUpdate");
 			if (Application.s_bPlaying)
 			{
 				List<MonoBehaviour> kGUI = Behaviours(true).FindAll(mb => FindMethod(mb.GetType(), "OnGUI") != null);
@@ -200,7 +200,7 @@ namespace UnityEngine
 		/// <summary>Instance method by name on the type or its bases up to the Unity base classes (fewest parameters first), cached.</summary>
 		internal static MethodInfo FindMethod(Type type, string sName)
 		{
-			string sKey = type.AssemblyQualifiedName + ":" + sName;
+			(Type, string) sKey = (type, sName);
 			MethodInfo kFound;
 			if (s_kMethods.TryGetValue(sKey, out kFound)) return kFound;
 			for (Type t = type; kFound == null && t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
@@ -210,13 +210,19 @@ namespace UnityEngine
 			return kFound;
 		}
 
-		/// <summary>Runs a coroutine until its next yield: null/WWW/AsyncOperation = next frame, WaitForSeconds = scaled time, IEnumerator = nested, Coroutine = until it ends.</summary>
+		/// <summary>Runs a coroutine until its next yield: null/WWW/AsyncOperation = next frame, WaitForSeconds = scaled time, IEnumerator = nested, Coroutine = until it ends (the waiter resumes as soon as it does).</summary>
 		internal static void Step(Coroutine c)
 		{
 			c.m_nLastFrame = s_nFrameCount;
 			while (!c.m_bDone)
 			{
-				if (c.m_kStack.Count == 0) { Finish(c); return; }
+				if (c.m_kStack.Count == 0)
+				{
+					Finish(c);
+					Coroutine w = c.m_kWaiter;
+					if (w != null && !w.m_bDone && w.m_kWaitFor == c) { w.m_kWaitFor = null; Step(w); }
+					return;
+				}
 				IEnumerator e = c.m_kStack.Peek();
 				bool bMore;
 				try { bMore = e.MoveNext(); }
@@ -226,7 +232,7 @@ namespace UnityEngine
 				object y = e.Current;
 				if (y is WaitForSeconds) { c.m_dWaitUntil = s_dTime + ((WaitForSeconds)y).m_fSeconds; return; }
 				if (y is IEnumerator) { c.m_kStack.Push((IEnumerator)y); continue; }
-				if (y is Coroutine && !((Coroutine)y).m_bDone) { c.m_kWaitFor = (Coroutine)y; return; }
+				if (y is Coroutine && !((Coroutine)y).m_bDone) { c.m_kWaitFor = (Coroutine)y; c.m_kWaitFor.m_kWaiter = c; return; }
 				if (!(y is Coroutine)) return;
 			}
 		}
@@ -236,9 +242,6 @@ namespace UnityEngine
 			c.m_bDone = true;
 			c.m_kOwner.m_kCoroutines.Remove(c);
 		}
-
-		/// <summary>Every live UnityEngine.Object, scene objects and assets (for FindObjectsOfType and editor lookups).</summary>
-		internal static List<Object> AllObjects() { return Object.AllLive(); }
 
 		/// <summary>Reads an asset file: .png/.jpg/.jpeg → Texture2D, .wav → AudioClip; other files → null. Named after the file.</summary>
 		internal static Object LoadAssetFile(string sFile)
