@@ -79,6 +79,8 @@ namespace Plugin.Tests
 		public Vector3 BasisS = Vector3.one;
 		/// <summary>Skinned: the bone names this mesh uses (must be BoneFile names).</summary>
 		public string[] Bones;
+		/// <summary>Skinned: per bone the bind-pose translation (RTSUD P, file units); null = zero.</summary>
+		public Vector3[] BindT;
 		/// <summary>Skinned: per position up to 4 (index into Bones, weight); null = all on bone 0.</summary>
 		public (byte Bone, float Weight)[][] Weights;
 		/// <summary>Rigid: id of the bone the mesh hangs on.</summary>
@@ -220,11 +222,11 @@ namespace Plugin.Tests
 			if (m.Skinned)
 			{
 				w.UInt((uint)m.Bones.Length).Identity4x4();
-				foreach (string sBone in m.Bones)
+				for (int k = 0; k < m.Bones.Length; k++)
 				{
-					// bone pose, then an identity RTSUD: R, P, S, Q, f
-					w.Str8(sBone).Identity4x4();
-					w.Quat(Quaternion.identity).Vec3(Vector3.zero).Vec3(Vector3.one).Quat(Quaternion.identity).Float(1);
+					// bone pose, then an RTSUD of identity rotation and scale: R, P, S, Q, f
+					w.Str8(m.Bones[k]).Identity4x4();
+					w.Quat(Quaternion.identity).Vec3(m.BindT != null ? m.BindT[k] : Vector3.zero).Vec3(Vector3.one).Quat(Quaternion.identity).Float(1);
 				}
 				for (int i = 0; i < m.Positions.Length; i++)
 				{
