@@ -11,7 +11,7 @@ namespace Plugin.Tests
 	/// looks along +z, the actor's left eye at x = −0.032. CtActor carries a +90° turn about x that undoes the
 	/// actor's own −90° (set by the loader), so CtmRoot space is the actor's world space.
 	/// Skinned meshes: Face (50 × 43 grid, 2150 vertices; blink morph on both eyes), Make_up (connected to Face),
-	/// Eyelash_front/back_left/right, Throat, Eye_Mask_L/R, Mouth_Mask. Rigid meshes on bones of the same name:
+	/// Eyelash_front/back_left/right, Throat (unwelded), Eye_Mask_L/R, Mouth_Mask. Rigid meshes on bones of the same name:
 	/// Eyeball_L/R, Eyeball_white_L/R, Eyeball_light_L/R, Teeth_up, Teeth_down. The upper eyelid bones blink
 	/// toward the lower ones. The motion "talk" nods the head, opens the jaw and blinks over FrameCount frames.
 	/// </summary>
