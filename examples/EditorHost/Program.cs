@@ -18,6 +18,7 @@
 //   play | stop                    enters or leaves play mode
 //   send <hierarchy path> <Component>.<Method> <args>   calls the method as a game script would
 //   dump                           the scene and the files under Assets/
+//   layer <n> <name>               names user layer n, as the Tags and Layers settings do
 // Quoting: words are split at blanks; double quotes group words into one ("User ID" is one word, "" an empty
 // one). The last argument of an action takes the rest of the line, so `click Log In` needs no quotes.
 using System;
@@ -151,6 +152,7 @@ namespace EditorHost
 				case "stop": EditorApplication.isPlaying = false; break;
 				case "send": Send(a); break;
 				case "dump": Dump(); break;
+				case "layer": EditorStandIn.SetLayerName(int.Parse(a[1], k_kInv), Rest(a, 2)); break;
 				default: Console.WriteLine("unknown action: " + a[0]); break;
 			}
 		}
