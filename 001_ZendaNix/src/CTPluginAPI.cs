@@ -1114,11 +1114,11 @@ public class CTPluginAPI:MonoBehaviour
 	        }
 			
 
-			// A stored pause time is kept only when the clip being paused is the one that was last
-			// played. Otherwise the clip is started from the beginning.
+			// A stored pause time is kept only when the clip to play is the paused one. Otherwise the
+			// clip is started from the beginning.
 			if(m_kPauseMotion!=null)
 			{
-				if(m_kPauseMotion!=m_kPlayingMotion)
+				if(m_kPauseMotion!=sMotionName)
 				{
 					m_fPauseTime = 0;
 				}
@@ -1220,7 +1220,7 @@ public class CTPluginAPI:MonoBehaviour
 	/// </summary>
 	private void PrivateStop()
 	{		
-		string sMotionName="";
+		string sMotionName=null;
 		GameObject kActor= this.gameObject;
 		if(kActor == null)
 		{
@@ -1326,7 +1326,7 @@ public class CTPluginAPI:MonoBehaviour
         // clip is not reported as ending twice.
         if (m_kPlayDelegate != null && !m_bEof)
         {
-            m_kPlayDelegate(PlayState.Stop, m_kPlayingMotion, m_kAnimation[m_kPlayingMotion].time*2.0f);
+            m_kPlayDelegate(PlayState.Stop, sMotionName, m_kAnimation[sMotionName].time*2.0f);
         }
 
 		SetDefaultPos();

@@ -56,6 +56,7 @@ public class AddLayerWindow : EditorWindow {
 		strLayers[m_aLayerName.Count] = "Add Layer...";
 
 		GUILayout.Label(" 1.Create or Select a layer for the avatar:");		
+		int iPrevLayer = m_iLayer;
 		GUILayout.BeginArea(new Rect(17, 25, 250, 20));
 		m_iLayer = EditorGUILayout.Popup("", m_iLayer, strLayers, EditorStyles.popup, GUILayout.Width(250));
 		GUILayout.EndArea();
@@ -70,9 +71,9 @@ public class AddLayerWindow : EditorWindow {
 			m_iNowLayerNum = m_aLayerName[ strLayers[m_iLayer] ];		
 		}
 				
-		// Choosing the last entry opens the Tags and Layers settings while that entry stays
+		// Choosing the last entry opens the Tags and Layers settings once; that entry stays
 		// selected.
-		if (m_iLayer == (strLayers.Length - 1) )
+		if (m_iLayer == (strLayers.Length - 1) && m_iLayer != iPrevLayer)
         {
 			EditorApplication.ExecuteMenuItem("Edit/Project Settings/Tags and Layers");	
 		}

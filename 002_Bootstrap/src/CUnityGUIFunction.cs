@@ -1092,6 +1092,8 @@ internal class CUnityGUIFunction
                 CTToolKit kToolKit = new CTToolKit(null);
                 WWW kFile = new WWW("file://" + sScriptPath);
                 bool bLoaded = false;
+                // The actor's voice before the import, put back if the script is refused.
+                AudioClip kVoice = kTargetObj.GetComponent<AudioSource>().clip;
                 // Any exception during load or import restores the pose and returns false without
                 // saving.
                 try
@@ -1120,7 +1122,7 @@ internal class CUnityGUIFunction
                 {
                     AnimationClip kClip = kTargetObj.GetComponent<Animation>().GetClip(kCTScript.name);
                     Object.DestroyImmediate(kClip);
-                    kTargetObj.GetComponent<AudioSource>().clip = null;
+                    kTargetObj.GetComponent<AudioSource>().clip = kVoice;
                     CTUBAnimation[] aAnimations = kTargetObj.GetComponents<CTUBAnimation>();
                     foreach (CTUBAnimation kAnimation in aAnimations)
                     {

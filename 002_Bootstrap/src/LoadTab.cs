@@ -435,8 +435,8 @@ public partial class LoadTab
 		// chosen actor is kept even if the hierarchy selection moves.
 		if( !IdentifyCTObjectMono.FindCTActorGameObjectFromRoot( Selection.activeGameObject ) && !m_bLookPreview )
 		{
-			m_iLayer = -1;
-			m_iNowLayerNum = -1;
+			// Only leaving an actor clears the layer: a layer picked with no actor selected stays for the load
+			if( m_kSelectGameObj != null ){ m_iLayer = -1; m_iNowLayerNum = -1; }
 			// Select GameObject
 			m_kSelectGameObj = null;
 		}

@@ -139,13 +139,13 @@ public class MotionTab
             Event kCurrentEvent = Event.current;
             if (kCurrentEvent.type == EventType.KeyUp)
             {
-                if (kCurrentEvent.keyCode == KeyCode.Return || (int)kCurrentEvent.keyCode == 271)
+                if ((kCurrentEvent.keyCode == KeyCode.Return || (int)kCurrentEvent.keyCode == 271) && m_kSelectGameObj != null)
                 {
                     CTActorProperty kCTAP = m_kSelectGameObj.GetComponent<CTActorProperty>();
                     Undo.RecordObject(kCTAP, "MotionTab");
                     // The IntField only edits m_iTemCountOfMotionList. The real list length
                     // changes only when Return or key code 271 is released, and that change is
-                    // recorded for undo on CTActorProperty. This assumes an avatar is selected.
+                    // recorded for undo on CTActorProperty. Without an avatar nothing is committed.
                     m_iCountOfMotionList = m_iTemCountOfMotionList;
                 }
                 // Every key-up reaching this area is consumed, not only the commit keys.

@@ -14,17 +14,31 @@
 //   answer <button>                the next dialog returns that button (a file panel: that path)
 //   select <hierarchy path>        selects the object
 //   inspect <hierarchy path>       selects it and shows the inspectors of its components
-//   drop <asset path> on scene | on hierarchy <hierarchy path> | on window <title> <x> <y>
+//   drop <asset path> on scene [<hierarchy path>] | on hierarchy <hierarchy path> | on window <title> <x> <y>
+//                                  (on scene with a path: that object is under the mouse in the scene view)
 //   play | stop                    enters or leaves play mode
-//   send <hierarchy path> <Component>.<Method> <args>   calls the method as a game script would
+//   send <hierarchy path> <Component>.<Method> <args>   calls the method as a game script would; from then on
+//                                  the component's public delegate properties (playStateChanged …) print
+//                                  "Event: <property> <arguments>" when raised. Vector2/3 and arrays as "1,2,3"
+//   mouse <x> <y>                  puts the mouse at that game-view pixel (Input.mousePosition)
 //   dump                           the scene and the files under Assets/
 //   layer <n> <name>               names user layer n, as the Tags and Layers settings do
+//   key <KeyCode>                  the focused window (or the one named by `in`) gets that key pressed and
+//                                  released: KeyDown and KeyUp passes with Event.keyCode set
+//   undo                           Edit/Undo: the last frame's recorded changes go back, windows get "UndoRedoPerformed"
+//   press <title> <x> <y>          the mouse goes down at (x, y) in the window (which gets the focus) and stays there
+//   in <window title> <action>     click/type/pick/toggle meant for that window only (Unity sends an event to
+//                                  one window); the titles are those of the transcript ("Select Layer", ...)
+//   drag <label> <value>           drags the inspector's slider with that label: MouseDown, MouseDrag (the
+//                                  slider takes the value) and MouseUp passes to the inspectors
 // Quoting: words are split at blanks; double quotes group words into one ("User ID" is one word, "" an empty
 // one). The last argument of an action takes the rest of the line, so `click Log In` needs no quotes.
+// In play mode the scripts' OnGUI lines of a frame are printed as "[Game] …".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -40,6 +54,10 @@ namespace EditorHost
 		const float k_fStep = 1f / 30f;
 		static readonly CultureInfo k_kInv = CultureInfo.InvariantCulture;
 		static readonly List<string> s_aTranscript = new List<string>();
+		/// <summary>The Hierarchy rows of the last frame; when they differ, hierarchyWindowChanged is raised as in Unity.</summary>
+		static List<GameObject> s_aRows = new List<GameObject>();
+		/// <summary>EditorApplication.update as the [InitializeOnLoad] constructors left it.</summary>
+		static EditorApplication.CallbackFunction s_kUpdate;
 
 		public static int Main(string[] args)
 		{
@@ -64,6 +82,12 @@ namespace EditorHost
 				foreach (Type t in Assembly.Load("Bootstrap").GetTypes())
 					if (t.IsDefined(typeof(InitializeOnLoad), false))
 						RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+				// Each run is a new editor session: the update callbacks are those the constructors set, as after Unity's
+				// domain reload, also when one removed itself in an earlier run in this process.
+				if (s_kUpdate == null)
+					s_kUpdate = EditorApplication.update;
+				else
+					EditorApplication.update = s_kUpdate;
 				Flush();
 
 				foreach (string sRead in sActions != null ? File.ReadLines(sActions) : Lines(Console.In))
@@ -153,6 +177,12 @@ namespace EditorHost
 				case "send": Send(a); break;
 				case "dump": Dump(); break;
 				case "layer": EditorStandIn.SetLayerName(int.Parse(a[1], k_kInv), Rest(a, 2)); break;
+				case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); break;
+				case "undo": Undo.PerformUndo(); break;
+				case "press": Press(a); break;
+				case "in": StandIn.InputWindow = a[1]; try { Act(a.GetRange(2, a.Count - 2)); } finally { StandIn.InputWindow = null; } break;
+				case "drag": Drag(a[1], Rest(a, 2)); break;
+				case "mouse": StandIn.MousePosition = new Vector2(float.Parse(a[1], k_kInv), float.Parse(a[2], k_kInv)); break;
 				default: Console.WriteLine("unknown action: " + a[0]); break;
 			}
 		}
@@ -195,8 +225,16 @@ namespace EditorHost
 				EditorStandIn.ProjectChanged = false;
 				Safe(() => EditorApplication.projectWindowChanged?.Invoke());
 			}
+			List<GameObject> aRows = HierarchyObjects();
+			if (aRows.Count != s_aRows.Count || aRows.Exists(go => !ReferenceEquals(go, s_aRows[aRows.IndexOf(go)])))
+				Safe(() => EditorApplication.hierarchyWindowChanged?.Invoke());
+			s_aRows = aRows;
 			Safe(() => EditorApplication.update?.Invoke());
+			string[] aGame = StandIn.GUITranscript;
 			StandIn.Frame(k_fStep);
+			if (StandIn.GUITranscript != aGame)
+				foreach (string s in StandIn.GUITranscript)
+					s_aTranscript.Add("[Game] " + s);
 
 			foreach (EditorWindow w in EditorStandIn.Windows)
 			{
@@ -234,7 +272,9 @@ namespace EditorHost
 		/// <summary>Layout, input (when input is queued) and Repaint passes; the Repaint lines go to the transcript.</summary>
 		static void Gui(string sTitle, Action onGUI)
 		{
+			StandIn.GUIWindow = sTitle;
 			string[] aLines = StandIn.RunGUIFrame(() => Safe(onGUI));
+			StandIn.GUIWindow = null;
 			foreach (string s in aLines)
 				s_aTranscript.Add("[" + sTitle + "] " + s);
 		}
@@ -289,8 +329,9 @@ namespace EditorHost
 				AddTree(t.GetChild(i), a);
 		}
 
-		/// <summary>drop &lt;asset&gt; on scene | on hierarchy &lt;path&gt; | on window &lt;title&gt; &lt;x&gt; &lt;y&gt;:
-		/// a DragUpdated and a DragPerform pass (each after a Layout pass) with the asset dragged.</summary>
+		/// <summary>drop &lt;asset&gt; on scene [&lt;path&gt;] | on hierarchy &lt;path&gt; | on window &lt;title&gt; &lt;x&gt; &lt;y&gt;:
+		/// a DragUpdated and a DragPerform pass (each after a Layout pass) with the asset dragged;
+		/// prints "Drag: rejected" when the DragUpdated pass leaves the reject icon.</summary>
 		static void Drop(List<string> a)
 		{
 			Object kAsset = AssetDatabase.LoadAssetAtPath<Object>(a[1]);
@@ -301,6 +342,7 @@ namespace EditorHost
 			{
 				SceneView sv = SceneView.lastActiveSceneView;
 				StandIn.GUIMousePosition = new Vector2(1f, 1f);
+				EditorStandIn.SetPickedObject(a.Count > 4 ? Find(Rest(a, 4)) : null);
 				onGUI = () => SceneView.onSceneGUIDelegate?.Invoke(sv);
 			}
 			else if (a[3] == "hierarchy")
@@ -322,15 +364,77 @@ namespace EditorHost
 			EditorStandIn.SetDragObjects(new Object[] { kAsset }, new string[] { a[1] });
 			foreach (EventType e in new EventType[] { EventType.DragUpdated, EventType.DragPerform })
 			{
+				DragAndDrop.visualMode = DragAndDropVisualMode.None;
 				StandIn.BeginGUIPass(EventType.Layout);
 				Safe(onGUI);
 				StandIn.EndGUIPass();
 				StandIn.BeginGUIPass(e);
 				Safe(onGUI);
 				StandIn.EndGUIPass();
+				if (e == EventType.DragUpdated && DragAndDrop.visualMode == DragAndDropVisualMode.Rejected)
+					Console.WriteLine("Drag: rejected");
 			}
 			EditorStandIn.SetDragObjects(null, null);
+			EditorStandIn.SetPickedObject(null);
 			StandIn.GUIMousePosition = new Vector2(0f, 0f);
+		}
+
+		/// <summary>drag &lt;label&gt; &lt;value&gt;: MouseDown, MouseDrag and MouseUp passes (each after a Layout pass) to
+		/// the inspectors; the value is queued for the MouseDrag pass, as a slider takes it while dragged.</summary>
+		static void Drag(string sLabel, string sValue)
+		{
+			foreach (EventType e in new EventType[] { EventType.MouseDown, EventType.MouseDrag, EventType.MouseUp })
+			{
+				if (e == EventType.MouseDrag)
+					StandIn.Type(sLabel, sValue);
+				foreach (Editor k in EditorStandIn.Inspectors)
+				{
+					StandIn.BeginGUIPass(EventType.Layout);
+					Safe(k.OnInspectorGUI);
+					StandIn.EndGUIPass();
+					StandIn.BeginGUIPass(e);
+					Safe(k.OnInspectorGUI);
+					StandIn.EndGUIPass();
+				}
+			}
+		}
+
+		/// <summary>press &lt;title&gt; &lt;x&gt; &lt;y&gt;: the window gets the focus, then a Layout and a MouseDown pass with the
+		/// mouse there; later passes keep that mouse position.</summary>
+		static void Press(List<string> a)
+		{
+			string sTitle = Rest(a, 1, 2);
+			EditorWindow w = Array.Find(EditorStandIn.Windows, x => x.title == sTitle);
+			if (w == null)
+				throw new ArgumentException("no window " + sTitle);
+			w.Focus();
+			SceneView sv = w as SceneView;
+			Action onGUI = sv != null ? () => SceneView.onSceneGUIDelegate?.Invoke(sv) : () => EditorStandIn.Send(w, "OnGUI");
+			StandIn.GUIMousePosition = new Vector2(float.Parse(a[a.Count - 2], k_kInv), float.Parse(a[a.Count - 1], k_kInv));
+			foreach (EventType e in new EventType[] { EventType.Layout, EventType.MouseDown })
+			{
+				StandIn.BeginGUIPass(e);
+				Safe(onGUI);
+				StandIn.EndGUIPass();
+			}
+		}
+
+		/// <summary>key &lt;KeyCode&gt;: a KeyDown and a KeyUp pass (each after a Layout pass) to the focused window
+		/// (after `in &lt;title&gt;`: to that window).</summary>
+		static void Key(KeyCode eKey)
+		{
+			EditorWindow w = StandIn.InputWindow != null ? Array.Find(EditorStandIn.Windows, x => x.title == StandIn.InputWindow) : EditorWindow.focusedWindow;
+			if (w == null)
+				throw new ArgumentException("no window has focus");
+			foreach (EventType e in new EventType[] { EventType.KeyDown, EventType.KeyUp })
+			{
+				StandIn.BeginGUIPass(EventType.Layout);
+				Safe(() => EditorStandIn.Send(w, "OnGUI"));
+				StandIn.EndGUIPass();
+				StandIn.BeginGUIPass(e).keyCode = eKey;
+				Safe(() => EditorStandIn.Send(w, "OnGUI"));
+				StandIn.EndGUIPass();
+			}
 		}
 
 		/// <summary>send &lt;path&gt; &lt;Component&gt;.&lt;Method&gt; &lt;args&gt;: the first public overload with as many
@@ -343,6 +447,7 @@ namespace EditorHost
 			if (c == null)
 				throw new ArgumentException("no " + aName[0] + " on " + a[1]);
 			List<string> aArgs = a.GetRange(3, a.Count - 3);
+			Listen(c);
 			foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
 			{
 				ParameterInfo[] aParams = m.GetParameters();
@@ -370,7 +475,46 @@ namespace EditorHost
 			if (t == typeof(bool)) return bool.Parse(s);
 			if (t.IsEnum) return Enum.Parse(t, s, true);
 			if (t == typeof(GameObject)) return Find(s);
+			if (t == typeof(Vector2)) { float[] f = (float[])Arg(s, typeof(float[])); return new Vector2(f[0], f[1]); }
+			if (t == typeof(Vector3)) { float[] f = (float[])Arg(s, typeof(float[])); return new Vector3(f[0], f[1], f[2]); }
+			if (t.IsArray)
+			{
+				string[] aItems = s.Split(',');
+				Array r = Array.CreateInstance(t.GetElementType(), aItems.Length);
+				for (int i = 0; i < aItems.Length; i++)
+					r.SetValue(Arg(aItems[i], t.GetElementType()), i);
+				return r;
+			}
 			throw new ArgumentException("cannot pass a " + t.Name);
+		}
+
+		static readonly Dictionary<(Component, string), Delegate> s_kListeners = new Dictionary<(Component, string), Delegate>();
+
+		/// <summary>Adds a printer to each public delegate property of the component that lacks it (the component may
+		/// have reset the property since).</summary>
+		static void Listen(Component c)
+		{
+			foreach (PropertyInfo p in c.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (!typeof(Delegate).IsAssignableFrom(p.PropertyType) || !p.CanRead || !p.CanWrite)
+					continue;
+				Delegate d;
+				if (!s_kListeners.TryGetValue((c, p.Name), out d))
+				{
+					ParameterExpression[] aParams = Array.ConvertAll(p.PropertyType.GetMethod("Invoke").GetParameters(), x => Expression.Parameter(x.ParameterType, x.Name));
+					Expression kArgs = Expression.NewArrayInit(typeof(object), Array.ConvertAll(aParams, x => (Expression)Expression.Convert(x, typeof(object))));
+					MethodInfo kPrint = typeof(Program).GetMethod("PrintEvent", BindingFlags.Static | BindingFlags.NonPublic);
+					d = s_kListeners[(c, p.Name)] = Expression.Lambda(p.PropertyType, Expression.Call(kPrint, Expression.Constant(p.Name), kArgs), aParams).Compile();
+				}
+				Delegate kNow = (Delegate)p.GetValue(c);
+				if (kNow == null || Array.IndexOf(kNow.GetInvocationList(), d) < 0)
+					p.SetValue(c, Delegate.Combine(kNow, d));
+			}
+		}
+
+		static void PrintEvent(string sName, object[] aArgs)
+		{
+			Console.WriteLine("Event: " + sName + " " + string.Join(" ", Array.ConvertAll(aArgs, x => x is float ? F((float)x) : x is Object ? ((Object)x).name : x + "")));
 		}
 
 		/// <summary>The scene hierarchy (components, local transform, materials, clips) and the files under Assets/.</summary>

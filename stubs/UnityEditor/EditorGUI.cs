@@ -39,7 +39,8 @@ namespace UnityEditor
 		public static float FloatField(Rect position, float value) { return StandIn.GuiNumber("FloatField", null, value, float.NaN, float.NaN, false); }
 
 		/// <summary>Returns obj, or on a DragPerform event inside position the first of DragAndDrop.objectReferences
-		/// that is an objType (the drop is accepted and the event used). Transcript label: the last label drawn.</summary>
+		/// that is an objType (the drop is accepted and the event used). Transcript label: the last label drawn.
+		/// Typed input "None" clears the field, as Delete on the selected field does in Unity.</summary>
 		public static UnityEngine.Object ObjectField(Rect position, UnityEngine.Object obj, Type objType, bool allowSceneObjects)
 		{
 			Event e = Event.current;
@@ -52,7 +53,11 @@ namespace UnityEditor
 				GUI.changed = true;
 				e.Use();
 			}
-			StandIn.GuiLine("ObjectField", StandIn.GuiLabelFor(null), obj != null ? obj.name : "None");
+			bool bChanged = GUI.changed;
+			GUI.changed = false;
+			if (StandIn.GuiText("ObjectField", null, obj != null ? obj.name : "None", false) == "None" && GUI.changed)
+				obj = null;
+			GUI.changed |= bChanged;
 			return obj;
 		}
 

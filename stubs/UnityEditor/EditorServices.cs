@@ -250,18 +250,48 @@ namespace UnityEditor
 		internal static bool HasDead() { return Array.Exists(s_aObjects, o => o == null); }
 	}
 
-	/// <summary>No undo history here: recording does nothing, performing is only written to EditorStandIn.Output.</summary>
+	/// <summary>Undo history: RecordObject keeps a copy of the object's fields (as EditorStandIn.CopyFields copies them; a
+	/// script's own fields only, not its play state), the records of one editor frame are one step. PerformUndo puts the
+	/// last step back and sends every open window the "UndoRedoPerformed" command (a Layout, then an ExecuteCommand pass
+	/// of OnGUI). No redo history.</summary>
 	public sealed class Undo
 	{
-		public static void RecordObject(Object objectToUndo, string name) { }
-		public static void RecordObjects(Object[] objectsToUndo, string name) { }
+		sealed class Record { public int m_nFrame; public Object m_kObject; public object m_kCopy; }
+		static readonly List<Record> s_aRecords = new List<Record>();
+
+		public static void RecordObject(Object objectToUndo, string name)
+		{
+			if (objectToUndo == null) return;
+			object k = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectToUndo.GetType());
+			EditorStandIn.CopyFields(objectToUndo, k, objectToUndo is MonoBehaviour ? typeof(MonoBehaviour) : typeof(Object));
+			s_aRecords.Add(new Record { m_nFrame = Time.frameCount, m_kObject = objectToUndo, m_kCopy = k });
+		}
+		public static void RecordObjects(Object[] objectsToUndo, string name) { foreach (Object o in objectsToUndo) RecordObject(o, name); }
 		public static void RegisterCompleteObjectUndo(Object objectToUndo, string name) { }
 		public static void RegisterCreatedObjectUndo(Object objectToUndo, string name) { }
 		public static void DestroyObjectImmediate(Object objectToUndo) { Object.DestroyImmediate(objectToUndo); }
 		public static void SetTransformParent(Transform transform, Transform newParent, string name) { transform.parent = newParent; }
 		public static void IncrementCurrentGroup() { }
 		public static void CollapseUndoOperations(int groupIndex) { }
-		public static void PerformUndo() { EditorStandIn.Print("Undo"); }
+		public static void PerformUndo()
+		{
+			EditorStandIn.Print("Undo");
+			int nFrame = s_aRecords.Count > 0 ? s_aRecords[s_aRecords.Count - 1].m_nFrame : -1;
+			while (s_aRecords.Count > 0 && s_aRecords[s_aRecords.Count - 1].m_nFrame == nFrame)
+			{
+				Record r = s_aRecords[s_aRecords.Count - 1];
+				s_aRecords.RemoveAt(s_aRecords.Count - 1);
+				if (r.m_kObject) EditorStandIn.CopyFields(r.m_kCopy, r.m_kObject, r.m_kObject is MonoBehaviour ? typeof(MonoBehaviour) : typeof(Object));
+			}
+			foreach (EditorWindow w in EditorStandIn.Windows)
+				foreach (EventType t in new[] { EventType.Layout, EventType.ExecuteCommand })
+				{
+					Event e = StandIn.BeginGUIPass(t);
+					if (t == EventType.ExecuteCommand) e.commandName = "UndoRedoPerformed";
+					EditorStandIn.Send(w, "OnGUI");
+					StandIn.EndGUIPass();
+				}
+		}
 		public static void PerformRedo() { EditorStandIn.Print("Redo"); }
 	}
 

@@ -53,12 +53,17 @@ namespace UnityEditor
 		public void ShowPopup() { Show(); }
 		public void ShowAuxWindow() { Show(); }
 
-		/// <summary>Destroys the window (OnDisable, OnDestroy) and removes it from the open list.</summary>
+		/// <summary>Destroys the window (OnDisable, OnDestroy) and removes it from the open list; a focused window
+		/// hands the focus on to the last opened window still open.</summary>
 		public void Close()
 		{
-			if (s_kFocused == this) s_kFocused = null;
+			bool bFocused = s_kFocused == this;
+			if (bFocused) s_kFocused = null;
 			if (s_kOpen.Remove(this)) StandInClosed();
 			DestroyImmediate(this);
+			// As in Unity, keyboard focus goes on to another open window (here the last opened one).
+			EditorWindow[] aOpen = EditorStandIn.Windows;
+			if (bFocused && aOpen.Length > 0) aOpen[aOpen.Length - 1].Focus();
 		}
 
 		/// <summary>Gives the window focus: the previously focused window gets OnLostFocus, this one OnFocus.</summary>

@@ -56,6 +56,7 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_kGameObject = this;
 			m_kComponents.Add(c);
+			if (c is BoxCollider) ((BoxCollider)c).StandInFit();
 			if (c is MonoBehaviour && activeInHierarchy) StandIn.Activate((MonoBehaviour)c);
 			return c;
 		}

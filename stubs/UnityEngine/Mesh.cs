@@ -43,8 +43,11 @@ namespace UnityEngine
 			return false;
 		}
 
+		// As in Unity, a new vertex count resizes the other vertex attributes the mesh has (kept data, zeros after).
+		private void Resize<T>(ref T[] a) { if (a.Length > 0) Array.Resize(ref a, m_aVertices.Length); }
+
 		/// <summary>Vertex positions (copy).</summary>
-		public Vector3[] vertices { get { return Copy(m_aVertices); } set { m_aVertices = Copy(value); } }
+		public Vector3[] vertices { get { return Copy(m_aVertices); } set { m_aVertices = Copy(value); Resize(ref m_aNormals); Resize(ref m_aTangents); Resize(ref m_aUV); Resize(ref m_aUV2); Resize(ref m_aBoneWeights); } }
 		/// <summary>Vertex normals (copy; empty until set or recalculated).</summary>
 		public Vector3[] normals { get { return Copy(m_aNormals); } set { if (Fits(value, "normals")) m_aNormals = Copy(value); } }
 		/// <summary>Vertex tangents (copy).</summary>

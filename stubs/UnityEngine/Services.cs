@@ -257,6 +257,17 @@ namespace UnityEngine
 		public Vector3 center { get; set; } = Vector3.zero;
 		public Vector3 size { get; set; } = Vector3.one;
 		internal override bool StandInRaycast(Vector3 o, Vector3 d, out float t, out Vector3 n) { return RayBox(o, d, center, size, out t, out n); }
+
+		/// <summary>As in Unity, a box added to an object with a mesh (MeshFilter or SkinnedMeshRenderer) takes the mesh's bounds.</summary>
+		internal void StandInFit()
+		{
+			MeshFilter f = GetComponent<MeshFilter>();
+			SkinnedMeshRenderer r = GetComponent<SkinnedMeshRenderer>();
+			Mesh m = f != null ? f.sharedMesh : r != null ? r.sharedMesh : null;
+			if (m == null) return;
+			center = m.bounds.center;
+			size = m.bounds.size;
+		}
 	}
 
 	public class SphereCollider : Collider

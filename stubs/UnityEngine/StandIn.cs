@@ -78,7 +78,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// One frame of dt seconds: clocks; Start (first frame of a script), Update; in play mode coroutines and Invoke;
-		/// StandInTick on the components of active objects; LateUpdate; in play mode OnGUI (one RunGUIFrame when a script has OnGUI);
+		/// StandInTick on the components of active objects; LateUpdate; in play mode the enabled cameras render by depth
+		/// (OnPreRender/OnPostRender), then OnGUI (one RunGUIFrame when a script has OnGUI);
 		/// then objects passed to Destroy are destroyed. In edit mode only [ExecuteInEditMode] scripts get messages.
 		/// </summary>
 		public static void Frame(float dt)
@@ -113,6 +114,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in kRun) if (Running(mb)) Message(mb, "LateUpdate");
 			if (Application.s_bPlaying)
 			{
+				foreach (Camera k in Camera.allCameras) k.Render();
 				List<MonoBehaviour> kGUI = Behaviours(true).FindAll(mb => FindMethod(mb.GetType(), "OnGUI") != null);
 				if (kGUI.Count > 0) RunGUIFrame(() => { foreach (MonoBehaviour mb in kGUI) if (Running(mb)) RunOnGUI(mb); });
 			}

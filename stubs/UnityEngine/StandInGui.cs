@@ -30,6 +30,7 @@ namespace UnityEngine
 			public string m_sLabel;
 			public string m_sText;
 			public bool m_bOn;
+			public string m_sWindow;
 			public override string ToString()
 			{
 				string s = m_sKind + " \"" + m_sLabel + "\"";
@@ -49,13 +50,13 @@ namespace UnityEngine
 		static string s_sGuiLastLabel = "";
 
 		/// <summary>Queues a click on the button (or flips the toggle) whose text or image name is given.</summary>
-		public static void Click(string textOrImageName) { s_aGuiInput.Add(new GuiInput { m_sKind = "Click", m_sLabel = textOrImageName ?? "" }); }
+		public static void Click(string textOrImageName) { s_aGuiInput.Add(new GuiInput { m_sKind = "Click", m_sLabel = textOrImageName ?? "", m_sWindow = InputWindow }); }
 		/// <summary>Queues text for the text/number field or slider with that label.</summary>
-		public static void Type(string label, string text) { s_aGuiInput.Add(new GuiInput { m_sKind = "Type", m_sLabel = label ?? "", m_sText = text ?? "" }); }
+		public static void Type(string label, string text) { s_aGuiInput.Add(new GuiInput { m_sKind = "Type", m_sLabel = label ?? "", m_sText = text ?? "", m_sWindow = InputWindow }); }
 		/// <summary>Queues the choice of an item (by its text) in the popup with that label.</summary>
-		public static void Pick(string label, string item) { s_aGuiInput.Add(new GuiInput { m_sKind = "Pick", m_sLabel = label ?? "", m_sText = item ?? "" }); }
+		public static void Pick(string label, string item) { s_aGuiInput.Add(new GuiInput { m_sKind = "Pick", m_sLabel = label ?? "", m_sText = item ?? "", m_sWindow = InputWindow }); }
 		/// <summary>Queues a value for the toggle or foldout whose text (or image name, or preceding label) is given.</summary>
-		public static void Toggle(string label, bool on) { s_aGuiInput.Add(new GuiInput { m_sKind = "Toggle", m_sLabel = label ?? "", m_bOn = on }); }
+		public static void Toggle(string label, bool on) { s_aGuiInput.Add(new GuiInput { m_sKind = "Toggle", m_sLabel = label ?? "", m_bOn = on, m_sWindow = InputWindow }); }
 
 		/// <summary>Queued input no control has taken yet, e.g. <c>Click "Log In"</c>.</summary>
 		public static string[] PendingInput { get { return s_aGuiInput.ConvertAll(i => i.ToString()).ToArray(); } }
@@ -65,6 +66,11 @@ namespace UnityEngine
 		public static EventType InputPassType { get { return s_aGuiInput.Exists(i => i.m_sKind != "Type") ? EventType.MouseUp : EventType.KeyDown; } }
 		/// <summary>Mouse position (window GUI coordinates) given to the events BeginGUIPass(EventType) makes.</summary>
 		public static Vector2 GUIMousePosition { get; set; }
+		/// <summary>Title of the window the input queued from now on is meant for (null: any window), as Unity sends an
+		/// event to one window; a pass takes only input meant for any window or for GUIWindow.</summary>
+		public static string InputWindow { get; set; }
+		/// <summary>Title of the window whose GUI passes run now (set by the host).</summary>
+		public static string GUIWindow { get; set; }
 		/// <summary>Screen position of the window's GUI origin, used by GUIUtility.GUIToScreenPoint.</summary>
 		public static Vector2 GUIOrigin { get; set; }
 		/// <summary>Lines of the last Repaint pass.</summary>
@@ -253,7 +259,15 @@ namespace UnityEngine
 			}
 			GuiGroup g = s_aGuiGroups[s_aGuiGroups.Count - 1];
 			s_aGuiGroups.RemoveAt(s_aGuiGroups.Count - 1);
-			if (g.m_cKind != kind)
+			// as in Unity, EndArea pops the innermost layout group whatever its kind and ends the innermost area's clip
+			int nArea = kind == 'A' && g.m_cKind != 'A' ? s_aGuiGroups.FindLastIndex(x => x.m_cKind == 'A') : -1;
+			if (nArea >= 0)
+			{
+				GuiGroup kArea = s_aGuiGroups[nArea];
+				s_aGuiGroups[nArea] = g;
+				g = kArea;
+			}
+			else if (g.m_cKind != kind)
 				GuiError(call + " closes a group opened by another Begin ('" + g.m_cKind + "')");
 			GuiAreaOffset -= g.m_kOffset;
 			Event.current.mousePosition += g.m_kOffset;
@@ -269,7 +283,7 @@ namespace UnityEngine
 		{
 			if (!s_bGuiPass || s_eGuiPass == EventType.Layout || !GUI.enabled)
 				return null;
-			GuiInput k = s_aGuiInput.Find(match);
+			GuiInput k = s_aGuiInput.Find(i => (i.m_sWindow == null || i.m_sWindow == GUIWindow) && match(i));
 			if (k != null)
 				s_aGuiInput.Remove(k);
 			return k;
