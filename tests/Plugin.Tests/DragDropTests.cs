@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Plugin.Tests
 {
@@ -32,7 +29,7 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = Host(sProject, k_sSignedIn + "drop Assets/Talker.uctProject on scene\nframes 1\n"
+				string[] aOut = EditorProject.Host(sProject, k_sSignedIn + "drop Assets/Talker.uctProject on scene\nframes 1\n"
 					+ "in \"Select Layer\" pick " + k_sPopup + " Default\nframes 1\n"
 					+ "in \"Select Layer\" pick " + k_sPopup + " \"Add Layer...\"\nframes 2\n"
 					+ "in \"Select Layer\" pick " + k_sPopup + " Props\nframes 1\nin \"Select Layer\" click Apply\nframes 2\n");
@@ -47,7 +44,7 @@ namespace Plugin.Tests
 				Assert.DoesNotContain(aLast, s => s.StartsWith("[Select Layer]"));
 				Assert.Equal(2, Array.FindAll(aLast, s => s == "[Hierarchy] Texture | crazytalk_icon |  | enabled").Length);
 
-				GameObject kRoot = Assert.Single(Roots());
+				GameObject kRoot = Assert.Single(EditorProject.Roots());
 				Assert.Equal(9, kRoot.transform.Find("Talker").gameObject.layer);
 			});
 		}
@@ -58,12 +55,12 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = Host(sProject, "drop Assets/Talker.uctProject on scene\nframes 1\n");
+				string[] aOut = EditorProject.Host(sProject, "drop Assets/Talker.uctProject on scene\nframes 1\n");
 				Assert.Contains("Dialog: CrazyTalk |  You need to login CrazyTalk Unity Plug-in | OK -> OK", aOut);
 				Assert.DoesNotContain(aOut, s => s.StartsWith("[Select Layer]"));
-				Assert.Empty(Roots());
+				Assert.Empty(EditorProject.Roots());
 
-				aOut = Host(sProject, k_sDropped + "click Log Out\nframes 1\ndrop Assets/Nod.uctMotion on hierarchy CTRoot0/Talker\n");
+				aOut = EditorProject.Host(sProject, k_sDropped + "click Log Out\nframes 1\ndrop Assets/Nod.uctMotion on hierarchy CTRoot0/Talker\n");
 				Assert.Equal("Dialog: CrazyTalk |  You need to login CrazyTalk Unity Plug-in | OK -> OK", aOut[Array.IndexOf(aOut, "> drop Assets/Nod.uctMotion on hierarchy CTRoot0/Talker") + 1]);
 			});
 		}
@@ -79,7 +76,7 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = Host(sProject, k_sDropped + "drop Assets/Nod.uctMotion on scene CTRoot0/Talker\n"
+				string[] aOut = EditorProject.Host(sProject, k_sDropped + "drop Assets/Nod.uctMotion on scene CTRoot0/Talker\n"
 					+ "drop Assets/Say.uctScript on hierarchy CTRoot0/Talker\ndrop Assets/Rest.uctIdle on hierarchy CTRoot0\n"
 					+ "answer Replace\ndrop Assets/Talker.uctProject on scene CTRoot0/Talker\nframes 1\n");
 
@@ -89,7 +86,7 @@ namespace Plugin.Tests
 				Assert.Contains(aOut, s => s.StartsWith("Dialog: CrazyTalk |  Do you want to replace this Actor?") && s.EndsWith("-> Replace"));
 				Assert.DoesNotContain(aOut, s => s.StartsWith("Error"));
 
-				GameObject kRoot = Assert.Single(Roots());
+				GameObject kRoot = Assert.Single(EditorProject.Roots());
 				GameObject kActor = kRoot.transform.Find("Talker").gameObject;
 				Assert.Single(Array.FindAll(kRoot.GetComponentsInChildren<CTActorProperty>(), p => p != null));
 				Assert.Equal(new[] { "Talker_motion" }, Array.ConvertAll(AnimationUtility.GetAnimationClips(kActor), k => k != null ? k.name : "(empty)"));
@@ -102,7 +99,7 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = Host(sProject, "frames 1\n");
+				string[] aOut = EditorProject.Host(sProject, "frames 1\n");
 				Assert.Equal(new[] { "Motion_icon", "Idle_icon", "Script_icon", "Model_icon", "Project_icon" },
 					Array.ConvertAll(Array.FindAll(aOut, s => s.StartsWith("[Project]")), s => s.Split(" | ")[1]));
 			});
@@ -118,8 +115,8 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				Host(sProject, k_sDropped);
-				GameObject kActor = Assert.Single(Roots()).transform.Find("Talker").gameObject;
+				EditorProject.Host(sProject, k_sDropped);
+				GameObject kActor = Assert.Single(EditorProject.Roots()).transform.Find("Talker").gameObject;
 				CTActorProperty kProp = kActor.GetComponent<CTActorProperty>();
 				string sFolder = "Assets/Resources/CTResources/Talker";
 				Assert.Equal(sFolder, Autorun.m_kCTActorList[kActor]);
@@ -145,7 +142,7 @@ namespace Plugin.Tests
 				}
 
 				kProp.m_kMainFolderPath = "";
-				Host(sProject, "play\nframes 1\nstop\n");
+				EditorProject.Host(sProject, "play\nframes 1\nstop\n");
 				Assert.Equal(sFolder, kProp.m_kMainFolderPath);
 				Assert.True(kProp.m_bIsAutoRunUpdated);
 				foreach (string s in new[] { "StateRegister", "StateExtension", "StatePlugin", "StateMachine" })
@@ -161,53 +158,12 @@ namespace Plugin.Tests
 			return aOut[(i + 1)..Array.FindIndex(aOut, i + 1, s => s.StartsWith(sTo, StringComparison.Ordinal))];
 		}
 
-		static List<GameObject> Roots()
-		{
-			List<GameObject> a = new List<GameObject>(StandIn.Roots);
-			return a.FindAll(go => go.name.StartsWith("CTRoot", StringComparison.Ordinal));
-		}
-
-		/// <summary>Runs the editor host on the project with the actions (then Log Out after a sign-in, whose state
-		/// outlives a run in this process); returns what it printed.</summary>
-		static string[] Host(string sProject, string sActions)
-		{
-			string sFile = Path.Combine(Path.GetDirectoryName(sProject), "actions.txt");
-			bool bLogOut = sActions.Contains("click Log In") && !sActions.Contains("click Log Out");
-			File.WriteAllText(sFile, sActions + (bLogOut ? "click User LogIn\nframes 1\nclick Log Out\nframes 1\n" : ""));
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			Console.SetOut(kOut);
-			try { Assert.Equal(0, EditorHost.Program.Main(new[] { sProject, sFile })); }
-			finally { Console.SetOut(kConsole); }
-			return kOut.ToString().Replace("\r", "").Split('\n');
-		}
-
 		/// <summary>A new project folder with Talker.uctProject / .uctModel, Nod.uctMotion, Rest.uctIdle and Say.uctScript
-		/// under Assets/; afterwards unused input, the actors and the folder are removed.</summary>
+		/// under Assets/ (EditorProject.InProject).</summary>
 		static void InProject(Action<string> kTest)
 		{
-			string sDir = Path.Combine(Path.GetTempPath(), "DragDropTests-" + Guid.NewGuid().ToString("N"));
-			string sProject = Path.Combine(sDir, "Project");
-			string sAssets = Path.Combine(sProject, "Assets");
-			Directory.CreateDirectory(sAssets);
-			byte[] aMp3 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
-			File.WriteAllBytes(Path.Combine(sAssets, "Talker.uctProject"), FaceRig.Project("Talker", aMp3));
-			File.WriteAllBytes(Path.Combine(sAssets, "Talker.uctModel"), FaceRig.Model());
-			File.WriteAllBytes(Path.Combine(sAssets, "Nod.uctMotion"), FaceRig.Motion("Nod"));
-			File.WriteAllBytes(Path.Combine(sAssets, "Rest.uctIdle"), FaceRig.Motion("Rest"));
-			File.WriteAllBytes(Path.Combine(sAssets, "Say.uctScript"), FaceRig.Script("Say", aMp3));
-			string sOldDir = Directory.GetCurrentDirectory(), sOldData = StandIn.DataPath;
-			try { kTest(sProject); }
-			finally
-			{
-				StandIn.ClearInput();
-				Selection.activeGameObject = null;
-				foreach (GameObject go in Roots())
-					Object.DestroyImmediate(go);
-				Directory.SetCurrentDirectory(sOldDir);
-				StandIn.DataPath = sOldData;
-				Directory.Delete(sDir, true);
-			}
+			EditorProject.InProject("DragDropTests", kTest, ("Talker.uctModel", FaceRig.Model()), ("Nod.uctMotion", FaceRig.Motion("Nod")),
+				("Rest.uctIdle", FaceRig.Motion("Rest")), ("Say.uctScript", FaceRig.Script("Say", EditorProject.Mp3())));
 		}
 	}
 }

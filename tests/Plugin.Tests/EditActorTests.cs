@@ -37,37 +37,23 @@ namespace Plugin.Tests
 			}
 		}
 
-		/// <summary>Runs the host on a new project holding Talker.uctProject: the load, then the items (action lines and
-		/// checks), then Log Out. The scene is emptied afterwards.</summary>
+		/// <summary>Runs the host on a new project holding Talker.uctProject (EditorProject.InProject) in an emptied scene:
+		/// the load, then the items (action lines and checks), then Log Out.</summary>
 		static void Host(params object[] aItems)
 		{
-			string sDir = Directory.CreateTempSubdirectory("EditActorTests-").FullName;
-			string sProject = Path.Combine(sDir, "Project");
-			Directory.CreateDirectory(Path.Combine(sProject, "Assets"));
-			byte[] aMp3 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
-			File.WriteAllBytes(Path.Combine(sProject, "Assets", "Talker.uctProject"), FaceRig.Project("Talker", aMp3));
 			foreach (GameObject go in StandIn.Roots)
 				Object.DestroyImmediate(go);
-			try
+			EditorProject.InProject("EditActorTests", sProject =>
 			{
 				// the sign-in state outlives a run in this process: an earlier test may have left it signed in
 				Action kSignedOut = () => { if (s_kOut.ToString().Contains("[CrazyTalk] Button | Log Out |")) StandIn.Click("Log Out"); };
 				Run(sProject, new object[] { "layer 8 Actors\nmenu Tools/\nframes 1", kSignedOut, "frames 1\n" + k_sLoaded }.Concat(aItems).Append("click User LogIn\nframes 1\nclick Log Out\nframes 1").ToArray());
-			}
-			finally
-			{
-				StandIn.ClearInput();
-				Selection.activeGameObject = null;
-				foreach (GameObject go in StandIn.Roots)
-					Object.DestroyImmediate(go);
-				Directory.Delete(sDir, true);
-			}
+			});
 		}
 
 		static void Run(string sProject, object[] aItems)
 		{
 			// the tool window opens on the User LogIn tab, whatever tab an earlier run in this process left open
-			EditorStandIn.SetPrefsFile(Path.Combine(sProject, "EditorPrefs.txt"));
 			EditorPrefs.SetBool("IsLogOpen", true);
 			EditorPrefs.SetBool("IsLoadOpen", false);
 			EditorPrefs.SetBool("IsLoadMotionOpen", false);

@@ -15,21 +15,15 @@ namespace Plugin.Tests
 		{
 			string sDir = Path.Combine(Path.GetTempPath(), "EditorHostTests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(sDir);
-			string sActions = Path.Combine(sDir, "actions.txt");
-			File.WriteAllText(sActions, "menu Tools/\nframes 2\n");
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			Console.SetOut(kOut);
+			string[] aLines;
 			try
 			{
-				Assert.Equal(0, EditorHost.Program.Main(new[] { Path.Combine(sDir, "Project"), sActions }));
+				aLines = EditorProject.Run(Path.Combine(sDir, "Project"), "menu Tools/\nframes 2\n");
 			}
 			finally
 			{
-				Console.SetOut(kConsole);
 				Directory.Delete(sDir, true);
 			}
-			string[] aLines = kOut.ToString().Replace("\r", "").Split('\n');
 			Assert.Contains(aLines, s => s.Contains("] Button | User LogIn") && s.EndsWith("| enabled"));
 			Assert.Contains(aLines, s => s.Contains("] TextField | ") && s.EndsWith("| enabled"));
 			Assert.Contains(aLines, s => s.Contains("] PasswordField | Password") && s.EndsWith("| enabled"));

@@ -34,9 +34,8 @@ namespace Plugin.Tests
 			kTalk.FrameTime = 0.1f; // the reader doubles it: 5 keys 0.2 s apart, a 0.8 s clip
 			UctMesh kBackground = UctMesh.Quad("Background", null);
 			kBackground.Skinned = false;
-			byte[] aMp3 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
 			File.WriteAllBytes(Path.Combine(m_sProject, "Assets", "Talker.uctProject"),
-				UctWriter.Project("Talker", kBackground, FaceRig.ActorName, FaceRig.Bones(), FaceRig.Meshes(), kTalk, aMp3));
+				UctWriter.Project("Talker", kBackground, FaceRig.ActorName, FaceRig.Bones(), FaceRig.Meshes(), kTalk, EditorProject.Mp3()));
 		}
 
 		public void Dispose()
@@ -54,9 +53,7 @@ namespace Plugin.Tests
 		/// enters play mode and records the events.</summary>
 		private void Load()
 		{
-			Directory.SetCurrentDirectory(m_sProject);
-			StandIn.DataPath = Path.Combine(m_sProject, "Assets");
-			EditorStandIn.SetPrefsFile(Path.Combine(m_sProject, "EditorPrefs.txt"));
+			EditorProject.Open(m_sProject);
 			Camera kCamera = null;
 			new LoadTab().Loading(ref m_kActor, ref kCamera, AssetDatabase.LoadAssetAtPath<Object>("Assets/Talker.uctProject"), 8);
 			m_kRoot = m_kActor.transform.parent.gameObject;
@@ -97,28 +94,15 @@ namespace Plugin.Tests
 			string sHost = Path.Combine(m_sProject, "Host");
 			Directory.CreateDirectory(Path.Combine(sHost, "Assets"));
 			File.Move(Path.Combine(m_sProject, "Assets", "Talker.uctProject"), Path.Combine(sHost, "Assets", "Talker.uctProject"));
-			string sActions = Path.Combine(m_sProject, "actions.txt");
-			File.WriteAllText(sActions, "layer 8 Actors\nmenu Tools/\nframes 1\ntype \"Selladex User ID:\" me@example.com\n"
+			string[] aOut = EditorProject.Run(sHost, "layer 8 Actors\nmenu Tools/\nframes 1\ntype \"Selladex User ID:\" me@example.com\n"
 				+ "type Password: secret\nclick Log In\nframes 3\ndrop Assets/Talker.uctProject on scene\nframes 1\n"
 				+ "pick \"1.Create or Select a layer for the avatar:\" Actors\nframes 1\nclick Apply\nframes 2\nplay\nframes 1\n"
 				+ "click Log Out\nframes 1\n"); // the sign-in state lives on in the process
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			Console.SetOut(kOut);
-			try
-			{
-				Assert.Equal(0, EditorHost.Program.Main(new[] { sHost, sActions }));
-			}
-			finally
-			{
-				Console.SetOut(kConsole);
-			}
 			m_kActor = StandIn.Find("CTRoot0/Talker");
 			m_kRoot = StandIn.Find("CTRoot0");
 			Assert.True(m_kActor);
 			Assert.Null(m_kActor.transform.Find("CtActor"));
-			Assert.Contains("[Game] Box | Please upgrade to the paid version of CrazyTalk Unity Plug-in |  | enabled",
-				kOut.ToString().Replace("\r", "").Split('\n'));
+			Assert.Contains("[Game] Box | Please upgrade to the paid version of CrazyTalk Unity Plug-in |  | enabled", aOut);
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEditor;
 using UnityEngine;
@@ -28,10 +27,10 @@ namespace Plugin.Tests
 		public void ProjectPickedInTheFileList_LoadsTheActor_AndTheTabShowsIt()
 		{
 			string[] aOut = null;
-			InProject(sProject =>
+			EditorProject.InProject("LoadActorTests", sProject =>
 			{
 				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Talker.uctModel"), FaceRig.Model());
-				aOut = Host(sProject, k_sOnTheTab + "click \"\"\nframes 1\nclick Talker\nframes 1\nclick Apply\nframes 2\n");
+				aOut = EditorProject.Host(sProject, k_sOnTheTab + "click \"\"\nframes 1\nclick Talker\nframes 1\nclick Apply\nframes 2\n");
 
 				Assert.Contains(aOut, s => s.StartsWith("[Select CrazyTalk file] Foldout | Project List"));
 				Assert.Contains(aOut, s => s.StartsWith("[Select CrazyTalk file] Foldout | Model List"));
@@ -41,7 +40,7 @@ namespace Plugin.Tests
 				Assert.Contains("[CrazyTalk] Label | 3. Visibility (Open Game view): |  | enabled", aOut);
 				Assert.Contains("[CrazyTalk] Label | 4. Edit Actor Position: |  | enabled", aOut);
 
-				GameObject kRoot = Assert.Single(Roots());
+				GameObject kRoot = Assert.Single(EditorProject.Roots());
 				GameObject kActor = kRoot.transform.Find("Talker").gameObject;
 				Assert.Equal(8, kActor.layer);
 				Assert.Equal(8, kRoot.transform.Find("Background").gameObject.layer);
@@ -79,9 +78,9 @@ namespace Plugin.Tests
 		[Fact]
 		public void ProjectAddedToASelectedActor_CancelReplaceOrDoNotReplace()
 		{
-			InProject(sProject =>
+			EditorProject.InProject("LoadActorTests", sProject =>
 			{
-				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Speaker.uctProject"), FaceRig.Project("Speaker", Mp3()));
+				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Speaker.uctProject"), FaceRig.Project("Speaker", EditorProject.Mp3()));
 				LoadTab kTab = new LoadTab();
 				GameObject kActor = null;
 				Load(kTab, ref kActor, "Talker", null);
@@ -93,11 +92,11 @@ namespace Plugin.Tests
 
 				Load(kTab, ref kActor, "Speaker", "Cancel");
 				Assert.Same(kOld, kActor);
-				Assert.Single(Roots());
+				Assert.Single(EditorProject.Roots());
 
 				Load(kTab, ref kActor, "Speaker", "Replace");
 				Assert.False(kOld);
-				Assert.Same(kRoot.gameObject, Assert.Single(Roots()));
+				Assert.Same(kRoot.gameObject, Assert.Single(EditorProject.Roots()));
 				Assert.Equal("Speaker", kActor.name);
 				Assert.Same(kRoot, kActor.transform.parent);
 				Assert.Equal(new Vector3(1f, -45f, 2f), kActor.transform.position);
@@ -110,7 +109,7 @@ namespace Plugin.Tests
 				Assert.Single(kRoot.GetComponentsInChildren<CTBackgroundProperty>());
 
 				Load(kTab, ref kActor, "Talker", "Do Not Replace");
-				Assert.Equal(2, Roots().Count);
+				Assert.Equal(2, EditorProject.Roots().Count);
 				Assert.NotSame(kRoot, kActor.transform.parent);
 			});
 		}
@@ -122,16 +121,16 @@ namespace Plugin.Tests
 		[Fact]
 		public void ModelOrOtherFileDroppedOnTheField_LeavesNoActor()
 		{
-			InProject(sProject =>
+			EditorProject.InProject("LoadActorTests", sProject =>
 			{
 				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Talker.uctModel"), FaceRig.Model());
 				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Nod.uctMotion"), FaceRig.Motion("Nod"));
-				string[] aOut = Host(sProject, k_sOnTheTab + "drop Assets/Nod.uctMotion on window CrazyTalk 100 90\n"
+				string[] aOut = EditorProject.Host(sProject, k_sOnTheTab + "drop Assets/Nod.uctMotion on window CrazyTalk 100 90\n"
 					+ "drop Assets/Talker.uctModel on window CrazyTalk 100 90\nframes 1\n");
 
 				Assert.Equal("Drag: rejected", aOut[Array.IndexOf(aOut, "> drop Assets/Nod.uctMotion on window CrazyTalk 100 90") + 1]);
 				Assert.Contains(aOut, s => s.StartsWith("Dialog: CrazyTalk | Loading Fail"));
-				Assert.Empty(Roots());
+				Assert.Empty(EditorProject.Roots());
 			});
 		}
 
@@ -150,53 +149,6 @@ namespace Plugin.Tests
 			Camera kCam = null;
 			kTab.Loading(ref kActor, ref kCam, AssetDatabase.LoadAssetAtPath<Object>("Assets/" + sName + ".uctProject"), 8);
 			kTab.DestoryUselessGameObject();
-		}
-
-		static List<GameObject> Roots()
-		{
-			List<GameObject> a = new List<GameObject>(StandIn.Roots);
-			return a.FindAll(go => go.name.StartsWith("CTRoot", StringComparison.Ordinal));
-		}
-
-		static byte[] Mp3() { return File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3")); }
-
-		/// <summary>Runs the editor host on the project with the actions, then logs out (the login lives on in the
-		/// editor session); returns what it printed.</summary>
-		static string[] Host(string sProject, string sActions)
-		{
-			string sFile = Path.Combine(Path.GetDirectoryName(sProject), "actions.txt");
-			File.WriteAllText(sFile, sActions + "click User LogIn\nframes 1\nclick Log Out\nframes 1\n");
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			Console.SetOut(kOut);
-			try { Assert.Equal(0, EditorHost.Program.Main(new[] { sProject, sFile })); }
-			finally { Console.SetOut(kConsole); }
-			return kOut.ToString().Replace("\r", "").Split('\n');
-		}
-
-		/// <summary>A new project folder with Assets/Talker.uctProject, made current as in Unity; afterwards the
-		/// actors and the folder are removed.</summary>
-		static void InProject(Action<string> kTest)
-		{
-			string sDir = Path.Combine(Path.GetTempPath(), "LoadActorTests-" + Guid.NewGuid().ToString("N"));
-			string sProject = Path.Combine(sDir, "Project");
-			string sOldDir = Directory.GetCurrentDirectory(), sOldData = StandIn.DataPath;
-			Directory.CreateDirectory(Path.Combine(sProject, "Assets"));
-			File.WriteAllBytes(Path.Combine(sProject, "Assets", "Talker.uctProject"), FaceRig.Project("Talker", Mp3()));
-			Directory.SetCurrentDirectory(sProject);
-			StandIn.DataPath = Path.Combine(sProject, "Assets");
-			EditorStandIn.SetPrefsFile(Path.Combine(sProject, "EditorPrefs.txt"));
-			try { kTest(sProject); }
-			finally
-			{
-				Selection.activeGameObject = null;
-				EditorStandIn.TakeOutput();
-				foreach (GameObject go in Roots())
-					Object.DestroyImmediate(go);
-				Directory.SetCurrentDirectory(sOldDir);
-				StandIn.DataPath = sOldData;
-				Directory.Delete(sDir, true);
-			}
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Plugin.Tests
 {
@@ -29,7 +28,7 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = Host(sProject, k_sOnTheTab + "drop Assets/Nod.uctMotion on window CrazyTalk 100 45\nframes 1\n"
+				string[] aOut = EditorProject.Host(sProject, k_sOnTheTab + "drop Assets/Nod.uctMotion on window CrazyTalk 100 45\nframes 1\n"
 					+ "in CrazyTalk click \"\"\nframes 1\nin \"Select CrazyTalk file\" toggle Nod on\nin \"Select CrazyTalk file\" toggle Rest on\n"
 					+ "in \"Select CrazyTalk file\" toggle Say on\nin \"Select CrazyTalk file\" click Apply\nframes 1\n");
 
@@ -58,7 +57,7 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = Host(sProject, k_sOnTheTab + "type \"Imported Files\" 3\nin CrazyTalk key Return\nframes 1\n"
+				string[] aOut = EditorProject.Host(sProject, k_sOnTheTab + "type \"Imported Files\" 3\nin CrazyTalk key Return\nframes 1\n"
 					+ "type \"Imported Files\" 150\nin CrazyTalk key Return\nframes 1\n"
 					+ "type \"Imported Files\" 1\nin CrazyTalk key Return\nframes 1\n"
 					+ "select CTRoot0/Background\nframes 1\nin CrazyTalk key Return\nframes 1\nselect CTRoot0/Talker\nframes 1\n"
@@ -93,7 +92,7 @@ namespace Plugin.Tests
 		{
 			InProject(sProject =>
 			{
-				Host(sProject, k_sOnTheTab);
+				EditorProject.Host(sProject, k_sOnTheTab);
 				GameObject kActor = Actor();
 				Transform kHead = kActor.transform.Find(FaceRig.HeadPath);
 				Transform kJaw = kActor.transform.Find(FaceRig.FacialPath + "/Bone_Jaw_offset/Bone_Jaw01");
@@ -162,48 +161,12 @@ namespace Plugin.Tests
 			return StandIn.Find("CTRoot0/Talker");
 		}
 
-		/// <summary>Runs the editor host on the project with the actions, then logs out; returns what it printed.</summary>
-		static string[] Host(string sProject, string sActions)
-		{
-			string sFile = Path.Combine(Path.GetDirectoryName(sProject), "actions.txt");
-			File.WriteAllText(sFile, sActions + "click User LogIn\nframes 1\nclick Log Out\nframes 1\n");
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			Console.SetOut(kOut);
-			try { Assert.Equal(0, EditorHost.Program.Main(new[] { sProject, sFile })); }
-			finally { Console.SetOut(kConsole); }
-			return kOut.ToString().Replace("\r", "").Split('\n');
-		}
-
-		/// <summary>A new project folder with Assets/Talker.uctProject (voice: Data/tone.mp3), Nod.uctMotion,
-		/// Rest.uctIdle and Say.uctScript, made current as in Unity; afterwards the actors and the folder are removed.</summary>
+		/// <summary>A new project folder with Assets/Talker.uctProject, Nod.uctMotion, Rest.uctIdle and Say.uctScript
+		/// (EditorProject.InProject).</summary>
 		static void InProject(Action<string> kTest)
 		{
-			string sDir = Path.Combine(Path.GetTempPath(), "MotionTabTests-" + Guid.NewGuid().ToString("N"));
-			string sProject = Path.Combine(sDir, "Project");
-			string sAssets = Path.Combine(sProject, "Assets");
-			string sOldDir = Directory.GetCurrentDirectory(), sOldData = StandIn.DataPath;
-			byte[] aMp3 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
-			Directory.CreateDirectory(sAssets);
-			File.WriteAllBytes(Path.Combine(sAssets, "Talker.uctProject"), FaceRig.Project("Talker", aMp3));
-			File.WriteAllBytes(Path.Combine(sAssets, "Nod.uctMotion"), FaceRig.Motion("Nod"));
-			File.WriteAllBytes(Path.Combine(sAssets, "Rest.uctIdle"), FaceRig.Motion("Rest"));
-			File.WriteAllBytes(Path.Combine(sAssets, "Say.uctScript"), FaceRig.Script("Say", aMp3));
-			Directory.SetCurrentDirectory(sProject);
-			StandIn.DataPath = sAssets;
-			EditorStandIn.SetPrefsFile(Path.Combine(sProject, "EditorPrefs.txt"));
-			try { kTest(sProject); }
-			finally
-			{
-				Selection.activeGameObject = null;
-				EditorStandIn.TakeOutput();
-				foreach (GameObject go in new List<GameObject>(StandIn.Roots))
-					if (go.name.StartsWith("CTRoot", StringComparison.Ordinal))
-						Object.DestroyImmediate(go);
-				Directory.SetCurrentDirectory(sOldDir);
-				StandIn.DataPath = sOldData;
-				Directory.Delete(sDir, true);
-			}
+			EditorProject.InProject("MotionTabTests", kTest, ("Nod.uctMotion", FaceRig.Motion("Nod")), ("Rest.uctIdle", FaceRig.Motion("Rest")),
+				("Say.uctScript", FaceRig.Script("Say", EditorProject.Mp3())));
 		}
 	}
 }

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEditor;
 using UnityEngine;
@@ -20,36 +18,14 @@ namespace Plugin.Tests
 		[Fact]
 		public void Host_LightedShaderSwitchesTheMaterials_AndADragScalesTheDepth()
 		{
-			string sDir = Directory.CreateTempSubdirectory("ShaderInspectorTests-").FullName;
-			string sProject = Path.Combine(sDir, "Project");
-			HashSet<GameObject> aOld = new HashSet<GameObject>(StandIn.Roots);
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			try
-			{
-				byte[] aMp3 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
-				Directory.CreateDirectory(Path.Combine(sProject, "Assets"));
-				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Talker.uctProject"), FaceRig.Project("Talker", aMp3));
-				string sActions = Path.Combine(sDir, "actions.txt");
-				File.WriteAllText(sActions, "layer 8 Actors\nmenu Tools/\nframes 1\ntype \"Selladex User ID:\" me@example.com\n"
+			string[] a = null;
+			EditorProject.InProject("ShaderInspectorTests", sProject =>
+				a = EditorProject.Run(sProject, "layer 8 Actors\nmenu Tools/\nframes 1\ntype \"Selladex User ID:\" me@example.com\n"
 					+ "type Password: secret\nclick Log In\nframes 3\nclick Load Actor\nframes 1\n"
 					+ "drop Assets/Talker.uctProject on scene\nframes 1\nclick User LogIn\nframes 1\n"
 					+ "pick \"1.Create or Select a layer for the avatar:\" Actors\nframes 1\nclick Apply\nframes 2\n"
 					+ "inspect CTRoot0/Talker\nframes 1\ntoggle \"\" on\nframes 1\ndump\n"
-					+ "drag \"Scale Depth:\" 2.5\nframes 1\ntoggle \"\" off\nframes 1\ndump\nclick Log Out\nframes 1\n");
-				Console.SetOut(kOut);
-				Assert.Equal(0, EditorHost.Program.Main(new[] { sProject, sActions }));
-			}
-			finally
-			{
-				Console.SetOut(kConsole);
-				Selection.activeGameObject = null;
-				foreach (GameObject go in StandIn.Roots.ToArray())
-					if (!aOld.Contains(go))
-						Object.DestroyImmediate(go);
-				Directory.Delete(sDir, true);
-			}
-			string[] a = kOut.ToString().Replace("\r", "").Split('\n');
+					+ "drag \"Scale Depth:\" 2.5\nframes 1\ntoggle \"\" off\nframes 1\ndump\nclick Log Out\nframes 1\n"));
 			string[] aLit = a.SkipWhile(s => s != "> toggle \"\" on").ToArray();
 			string[] aDrag = aLit.SkipWhile(s => s != "> drag \"Scale Depth:\" 2.5").ToArray();
 			string[] aOff = aDrag.SkipWhile(s => s != "> toggle \"\" off").ToArray();
@@ -71,56 +47,42 @@ namespace Plugin.Tests
 		[Fact]
 		public void ScaleDepth_AppliesWhenTheDragEnds_AndTypedValuesAtOnce()
 		{
-			string sProject = Directory.CreateTempSubdirectory("ShaderInspectorTests-").FullName;
-			string sOldDir = Directory.GetCurrentDirectory(), sOldData = StandIn.DataPath;
-			Directory.CreateDirectory(Path.Combine(sProject, "Assets"));
-			Directory.SetCurrentDirectory(sProject);
-			StandIn.DataPath = Path.Combine(sProject, "Assets");
-			EditorStandIn.SetPrefsFile(Path.Combine(sProject, "EditorPrefs.txt"));
-			GameObject kRoot = null, kActor = null;
-			Editor kEditor = null;
-			try
+			EditorProject.InProject("ShaderInspectorTests", sProject =>
 			{
-				byte[] aMp3 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
-				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Talker.uctProject"), FaceRig.Project("Talker", aMp3));
-				float? fProgress = 0f;
-				kActor = CUnityGUIFunction.LoadProj(ref kRoot, ref fProgress, AssetDatabase.LoadAssetAtPath<Object>("Assets/Talker.uctProject"));
-				kActor.GetComponent<CTActorProperty>().m_bIlluminatedShader = true;
-				kEditor = Editor.CreateEditor(kActor.GetComponent<AvatarShaderControl>(), typeof(AvatarShaderControlerEditor));
-				Transform kCtmRoot = kActor.transform.Find("CtActor/CtmRoot");
-				Mesh kFace = kCtmRoot.Find("Face").GetComponent<SkinnedMeshRenderer>().sharedMesh;
-				Vector3[] aLoaded = kFace.normals;
-				StandIn.RunGUIFrame(kEditor.OnInspectorGUI);
+				GameObject kRoot = null, kActor = null;
+				Editor kEditor = null;
+				try
+				{
+					float? fProgress = 0f;
+					kActor = CUnityGUIFunction.LoadProj(ref kRoot, ref fProgress, AssetDatabase.LoadAssetAtPath<Object>("Assets/Talker.uctProject"));
+					kActor.GetComponent<CTActorProperty>().m_bIlluminatedShader = true;
+					kEditor = Editor.CreateEditor(kActor.GetComponent<AvatarShaderControl>(), typeof(AvatarShaderControlerEditor));
+					Transform kCtmRoot = kActor.transform.Find("CtActor/CtmRoot");
+					Mesh kFace = kCtmRoot.Find("Face").GetComponent<SkinnedMeshRenderer>().sharedMesh;
+					Vector3[] aLoaded = kFace.normals;
+					StandIn.RunGUIFrame(kEditor.OnInspectorGUI);
 
-				Pass(kEditor, EventType.MouseDown);
-				StandIn.Type("Scale Depth", "2.5");
-				Pass(kEditor, EventType.MouseDrag);
-				StandIn.Type("Scale Depth", "2.5");
-				Pass(kEditor, EventType.MouseDrag);
-				Assert.Equal(1f, kCtmRoot.localScale.y);
-				Assert.Equal(aLoaded, kFace.normals);
-				Pass(kEditor, EventType.MouseUp);
-				Assert.Equal(2.5f, kCtmRoot.localScale.y);
-				Vector3[] aDragged = kFace.normals;
-				Assert.NotEqual(aLoaded, aDragged);
-				CUnityGUIFunction.ScaleMeshAndRecalculateNormal(kActor, new Vector3(1f, 1f, 2.5f / 4f));
-				Assert.Equal(aDragged, kFace.normals);
+					Pass(kEditor, EventType.MouseDown);
+					StandIn.Type("Scale Depth", "2.5");
+					Pass(kEditor, EventType.MouseDrag);
+					StandIn.Type("Scale Depth", "2.5");
+					Pass(kEditor, EventType.MouseDrag);
+					Assert.Equal(1f, kCtmRoot.localScale.y);
+					Assert.Equal(aLoaded, kFace.normals);
+					Pass(kEditor, EventType.MouseUp);
+					Assert.Equal(2.5f, kCtmRoot.localScale.y);
+					Vector3[] aDragged = kFace.normals;
+					Assert.NotEqual(aLoaded, aDragged);
+					CUnityGUIFunction.ScaleMeshAndRecalculateNormal(kActor, new Vector3(1f, 1f, 2.5f / 4f));
+					Assert.Equal(aDragged, kFace.normals);
 
-				StandIn.Type("Scale Depth", "0.02");
-				StandIn.RunGUIFrame(kEditor.OnInspectorGUI);
-				Assert.Equal(0.05f, kCtmRoot.localScale.y);
-				Assert.Equal(0.05f, kActor.GetComponent<AvatarShaderControl>().ZDepth);
-			}
-			finally
-			{
-				StandIn.ClearInput();
-				Object.DestroyImmediate(kEditor);
-				Object.DestroyImmediate(kActor);
-				Object.DestroyImmediate(kRoot);
-				Directory.SetCurrentDirectory(sOldDir);
-				StandIn.DataPath = sOldData;
-				Directory.Delete(sProject, true);
-			}
+					StandIn.Type("Scale Depth", "0.02");
+					StandIn.RunGUIFrame(kEditor.OnInspectorGUI);
+					Assert.Equal(0.05f, kCtmRoot.localScale.y);
+					Assert.Equal(0.05f, kActor.GetComponent<AvatarShaderControl>().ZDepth);
+				}
+				finally { Object.DestroyImmediate(kEditor); }
+			});
 		}
 
 		/// <summary>The version check at Awake and the preview flag: an actor of another version than "1.2" shows the

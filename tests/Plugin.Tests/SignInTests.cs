@@ -12,25 +12,6 @@ namespace Plugin.Tests
 	[Collection("Scene")]
 	public class SignInTests
 	{
-		/// <summary>Runs the host on the project folder with these actions; returns the printed lines.</summary>
-		static string[] Run(string sProject, string sActions)
-		{
-			string sFile = Path.Combine(Path.GetDirectoryName(sProject), "actions.txt");
-			File.WriteAllText(sFile, sActions);
-			StringWriter kOut = new StringWriter();
-			TextWriter kConsole = Console.Out;
-			Console.SetOut(kOut);
-			try
-			{
-				Assert.Equal(0, EditorHost.Program.Main(new[] { sProject, sFile }));
-			}
-			finally
-			{
-				Console.SetOut(kConsole);
-			}
-			return kOut.ToString().Replace("\r", "").Split('\n');
-		}
-
 		/// <summary>An e-mail address and a password: "Connecting", then the unreachable host's dialog and the free signed-in
 		/// view (Load Actor enabled); prefs IsLogSuccess true, State* false, credentials stored as hex. The window opened
 		/// again in the same editor session: Log Out shows the sign-in fields filled from the stored credentials and disables Load Actor.</summary>
@@ -41,7 +22,7 @@ namespace Plugin.Tests
 			string sProject = Path.Combine(sDir, "Project");
 			try
 			{
-				string[] aIn = Run(sProject, "menu Tools/\nframes 2\ntype \"Selladex User ID:\" tester@mail.example\n"
+				string[] aIn = EditorProject.Run(sProject, "menu Tools/\nframes 2\ntype \"Selladex User ID:\" tester@mail.example\n"
 					+ "type Password secret\nclick Log In\nframes 1\nframes 10\n");
 				Assert.Contains(aIn, s => s.Contains("] Button | Connecting"));
 				Assert.Contains("Dialog: CrazyTalk | Unable to connect to the Selladex server. You will login as a free version user. | OK -> OK", aIn);
@@ -56,7 +37,7 @@ namespace Plugin.Tests
 				Assert.Matches(new Regex("^[0-9A-F]{38}\0$"), EditorPrefs.GetString("CITD"));
 				Assert.Matches(new Regex("^[0-9A-F]{12}\0$"), EditorPrefs.GetString("CPTW"));
 
-				string[] aOut = Run(sProject, "menu Tools/\nframes 1\nclick Log Out\nframes 1\n");
+				string[] aOut = EditorProject.Run(sProject, "menu Tools/\nframes 1\nclick Log Out\nframes 1\n");
 				string[] aLast = aOut.SkipWhile(s => s != "> click Log Out").ToArray();
 				Assert.Contains("[CrazyTalk] TextField | Selladex User ID: | tester@mail.example | enabled", aLast);
 				Assert.Contains("[CrazyTalk] PasswordField | Password: | ****** | enabled", aLast);
@@ -77,7 +58,7 @@ namespace Plugin.Tests
 			string sDir = Directory.CreateTempSubdirectory("SignInTests-").FullName;
 			try
 			{
-				string[] a = Run(Path.Combine(sDir, "Project"), "menu Tools/\nframes 1\nclick Log In\nframes 1\n"
+				string[] a = EditorProject.Run(Path.Combine(sDir, "Project"), "menu Tools/\nframes 1\nclick Log In\nframes 1\n"
 					+ "type \"Selladex User ID:\" tester\nclick Log In\nframes 1\ntype Password secret\nclick Log In\nframes 2\n");
 				string[] aDialogs = a.Where(s => s.StartsWith("Dialog: ", StringComparison.Ordinal)).ToArray();
 				Assert.Equal(new[] { "Dialog: CrazyTalk | User ID can't be empty | OK -> OK", "Dialog: CrazyTalk | Password can't be empty | OK -> OK",

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using NorviVel;
 using RLCompression;
 using UnityEngine;
@@ -19,11 +17,6 @@ namespace Plugin.Tests
 	public class ToolKitTests
 	{
 		private static readonly DrawProgressBar s_kNoBar = (sInfo, fProgress) => { };
-
-		private static byte[] Mp3()
-		{
-			return File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "tone.mp3"));
-		}
 
 		/// <summary>Node "Actor" plus "Head" turning 0°, 10°, 20° about x over 3 frames.</summary>
 		private static UctMotion HeadTurn()
@@ -53,7 +46,7 @@ namespace Plugin.Tests
 		{
 			UctMesh kBackground = UctMesh.Quad("Background", null);
 			kBackground.Skinned = false;
-			byte[] aFile = UctWriter.Project("Proj", kBackground, "Tester", UctBone.Chain("Head"), new[] { Face() }, HeadTurn(), Mp3());
+			byte[] aFile = UctWriter.Project("Proj", kBackground, "Tester", UctBone.Chain("Head"), new[] { Face() }, HeadTurn(), EditorProject.Mp3());
 
 			GameObject kRoot = new GameObject("Root");
 			new GameObject("Background").transform.parent = kRoot.transform;
