@@ -25,7 +25,6 @@ public class Autorun {
 		
 		DXChanged = null;
 		
-		CheckRLShaderExists();	
 		m_bPreDx11Used = PlayerSettings.useDirect3D11;
 		// Soon after editor start the stored states and login flag are reset, so a fresh session
 		// needs a new login; a script reload later in the session keeps them.
@@ -39,8 +38,6 @@ public class Autorun {
 			EditorPrefs.SetBool("IsLogSuccess", false);
 			
 		}
-				
-		CheckLib();
 
 		// Every handler is added with +=, and the constructor runs again on each reload.
 		EditorApplication.projectWindowItemOnGUI += ProjectItemCB;
@@ -455,20 +452,6 @@ public class Autorun {
 	static int			m_nUnitySmallVer;
 	static string		m_kUnityVerPatch;
 	
-	/// <summary>
-	/// Editor-load check of the plug-in shaders; nothing is checked.
-	/// </summary>
-	static void CheckRLShaderExists()
-	{
-	}
-
-	/// <summary>
-	/// Editor-load library check; nothing is checked.
-	/// </summary>
-	static void CheckLib()
-	{
-	}
-
 	/// <summary>
 	/// Screen position (x, y) of the focused editor window.
 	/// </summary>

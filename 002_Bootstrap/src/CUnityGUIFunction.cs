@@ -889,8 +889,8 @@ internal class CUnityGUIFunction
                 DrawPressBar("Loading Motion... Hold On", 0.85f);
                 Undo.RecordObject(kTargetObj.GetComponent<Animation>(), "CUnityFunction");
                 // Reads kCTMotion.name, so a motion passed only by sPathway needs a non-null
-                // kCTMotion by this point. An idle goes on the looping "Idle" channel.
-                bool bLoaded = kToolKit.LoadCTMotion(kTargetObj, string.Compare(Path.GetExtension(sMotionPath), ".uctIdle", true) == 0 ? "Idle" : "Script", kCTMotion.name);
+                // kCTMotion by this point.
+                bool bLoaded = kToolKit.LoadCTMotion(kTargetObj, "Script", kCTMotion.name);
                 DrawPressBar("Done...", 1f);
                 // A file the toolkit refused, or without the extension pref any edition but 4, has
                 // its clip and matching CTUBAnimation removed, and the call returns false.
@@ -1494,23 +1494,19 @@ internal class CUnityGUIFunction
         SetParsingFromEditor(kGobj);
         CombineEyeTexture(kGobj);
         ExtendMasks(kGobj, "CtActor/CtmRoot/Throat", -0.02f);
-        // An actor without make-up skips the offset.
-        if (kGobj.transform.FindChild("CtActor/CtmRoot/Make_up") != null)
+        Mesh kMakeupMesh = Object.Instantiate<Mesh>(kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>().sharedMesh);
+        SkinnedMeshRenderer kMakeup = kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>();
+        Vector3[] aVertices = new Vector3[kMakeupMesh.vertices.Length];
+        for (int i = 0; i < aVertices.Length; i++)
         {
-            Mesh kMakeupMesh = Object.Instantiate<Mesh>(kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>().sharedMesh);
-            SkinnedMeshRenderer kMakeup = kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>();
-            Vector3[] aVertices = new Vector3[kMakeupMesh.vertices.Length];
-            for (int i = 0; i < aVertices.Length; i++)
-            {
-                aVertices[i] = kMakeupMesh.vertices[i];
-                // Moves the makeup mesh 1e-05 along +z so it is not coplanar with the face.
-                aVertices[i].z = aVertices[i].z + 1e-05f;
-            }
-            kMakeupMesh.vertices = aVertices;
-            // The old makeup mesh is destroyed only after the copy has been made from it.
-            Object.DestroyImmediate(kMakeup.sharedMesh);
-            kMakeup.sharedMesh = kMakeupMesh;
+            aVertices[i] = kMakeupMesh.vertices[i];
+            // Moves the makeup mesh 1e-05 along +z so it is not coplanar with the face.
+            aVertices[i].z = aVertices[i].z + 1e-05f;
         }
+        kMakeupMesh.vertices = aVertices;
+        // The old makeup mesh is destroyed only after the copy has been made from it.
+        Object.DestroyImmediate(kMakeup.sharedMesh);
+        kMakeup.sharedMesh = kMakeupMesh;
         // Saved after the mask and make-up meshes were replaced, so the new meshes become the
         // assets and no asset is destroyed.
         DrawPressBar("Save Materials...", 0.4f);
@@ -2878,7 +2874,7 @@ internal class CUnityGUIFunction
         Vector3[] aVectors = new Vector3[aDstVectors.Length + aSrcVectors.Length];
         System.Array.Copy(aDstVectors, aVectors, aDstVectors.Length);
         System.Array.Copy(aSrcVectors, 0, aVectors, aDstVectors.Length, aSrcVectors.Length);
-        OffsetTrianglrIndex(ref aSrcTriangles, aDstTriangles.Length);
+        OffsetTrianglrIndex(ref aSrcTriangles, aDstVectors.Length);
         int[] aTriangles = new int[aDstTriangles.Length + aSrcTriangles.Length];
         System.Array.Copy(aDstTriangles, aTriangles, aDstTriangles.Length);
         System.Array.Copy(aSrcTriangles, 0, aTriangles, aDstTriangles.Length, aSrcTriangles.Length);

@@ -283,7 +283,6 @@ class LogTab
 			string userID = new string(m_kRC4.Encrypt(m_sUserID.ToCharArray(), keyChar));
 			string userPW = new string(m_kRC4.Encrypt(m_sUserPW.ToCharArray(), keyChar));
 			bool bSave = CUnityGUIFunction.WriteInfo(userID, userPW);
-			PlistCreate();
 		}
 	}
 
@@ -731,13 +730,6 @@ class LogTab
 		}
 
 		return temp;
-	}
-
-	/// <summary>
-	/// Stored credentials are kept only in EditorPrefs; no plist copy is written.
-	/// </summary>
-	void PlistCreate()
-	{
 	}
 
 	/// <summary>

@@ -11,7 +11,7 @@ namespace Plugin.Tests
 	/// looks along +z, the actor's left eye at x = −0.032. CtActor carries a +90° turn about x that undoes the
 	/// actor's own −90° (set by the loader), so CtmRoot space is the actor's world space.
 	/// Skinned meshes: Face (50 × 43 grid, 2150 vertices; blink morph on both eyes), Make_up (connected to Face),
-	/// Eyelash_front/back_left/right, Throat (unwelded), Eye_Mask_L/R, Mouth_Mask. Rigid meshes on bones of the same name:
+	/// Eyelash_front/back_left/right, Throat, Eye_Mask_L/R, Mouth_Mask. Rigid meshes on bones of the same name:
 	/// Eyeball_L/R, Eyeball_white_L/R, Eyeball_light_L/R, Teeth_up, Teeth_down. The upper eyelid bones blink
 	/// toward the lower ones. The motion "talk" nods the head, opens the jaw and blinks over FrameCount frames.
 	/// </summary>
@@ -156,8 +156,8 @@ namespace Plugin.Tests
 				k.Add(Rigid("Eyeball_" + sSide, Dome(Vector3.zero, 0.0121f, 0.0121f, 0.0121f, 2, 25f), Mat(Tex("Diffuse", Iris()), Tex("Opacity", Skin()))));
 				k.Add(Rigid("Eyeball_light_" + sSide, Dome(Vector3.zero, 0.0122f, 0.0122f, 0.0122f, 1, 8f), kEye));
 			}
-			// unwelded: ExtendMasks offsets the skirt's indices by the throat's index count (CUnityGUIFunction.CombineData)
-			k.Add(Skinned("Throat", new[] { "Head" }, Dome(new Vector3(0f, 0.445f, 0.04f), 0.015f, 0.01f, 0f, 1, 90f), Mat(Tex("Diffuse", Dark())), true));
+			// shared positions, as the authoring tool writes them (ExtendMasks adds a skirt after the vertices)
+			k.Add(Skinned("Throat", new[] { "Head" }, Dome(new Vector3(0f, 0.445f, 0.04f), 0.015f, 0.01f, 0f, 1, 90f), Mat(Tex("Diffuse", Dark()))));
 			k.Add(Skinned("Mouth_Mask", new[] { "Head" }, Dome(Surface(0f, 0.445f, 0.0005f), 0.022f, 0.007f, 0f, 1, 90f), new UctMaterial { Textures = new List<UctTexture>() }));
 			// teeth: a curved band whose front (max z) is at the bone
 			Func<int, int, Vector3> Band(float fY0) => (c, r) =>
@@ -282,41 +282,26 @@ namespace Plugin.Tests
 		}
 
 		/// <summary>Skinned mesh under CtmRoot; positions in CtmRoot space, bind poses from the bones' positions; all on bone 0.</summary>
-		private static UctMesh Skinned(string sName, string[] asBones, (Vector3[] P, int[] T, Vector2[] UV) g, UctMaterial kMat, bool bUnwelded = false)
+		private static UctMesh Skinned(string sName, string[] asBones, (Vector3[] P, int[] T, Vector2[] UV) g, UctMaterial kMat)
 		{
-			UctMesh m = Rigid(sName, g, kMat, bUnwelded);
+			UctMesh m = Rigid(sName, g, kMat);
 			m.Skinned = true;
 			m.Bones = asBones;
 			m.BindT = Array.ConvertAll(asBones, b => F(-World(b)));
 			return m;
 		}
 
-		/// <summary>
-		/// Rigid mesh hanging on the bone of the same name; positions local to that bone. Unwelded: one vertex per
-		/// triangle corner (XYZMap = corner → position; the last corner takes the highest position, as the reader needs).
-		/// </summary>
-		private static UctMesh Rigid(string sName, (Vector3[] P, int[] T, Vector2[] UV) g, UctMaterial kMat, bool bUnwelded = false)
+		/// <summary>Rigid mesh hanging on the bone of the same name; positions local to that bone.</summary>
+		private static UctMesh Rigid(string sName, (Vector3[] P, int[] T, Vector2[] UV) g, UctMaterial kMat)
 		{
-			int[] aT = (int[])g.T.Clone(), aMap = null;
-			Vector2[] aUV = g.UV;
-			if (bUnwelded)
-			{
-				int n = aT.Length, nMax = g.P.Length - 1;
-				for (int k = 0; k < 2 && aT[n - 1] != nMax; k++)
-					(aT[n - 3], aT[n - 2], aT[n - 1]) = (aT[n - 2], aT[n - 1], aT[n - 3]);
-				aMap = aT;
-				aUV = Array.ConvertAll(aMap, i => g.UV[i]);
-				aT = new int[n];
-				for (int i = 0; i < n; i++)
-					aT[i] = i;
-			}
+			int[] aT = (int[])g.T.Clone();
 			// the reader swaps the first two indices of every triangle: write them swapped
 			for (int i = 0; i < aT.Length; i += 3)
 				(aT[i], aT[i + 1]) = (aT[i + 1], aT[i]);
 			int nBone = Table().FindIndex(b => b.Name == sName);
 			return new UctMesh
 			{
-				Name = sName, Skinned = false, RefBone = (uint)(nBone + 3), Positions = Array.ConvertAll(g.P, F), XYZMap = aMap, Indices = aT, UV = aUV,
+				Name = sName, Skinned = false, RefBone = (uint)(nBone + 3), Positions = Array.ConvertAll(g.P, F), Indices = aT, UV = g.UV,
 				Materials = new List<UctMaterial> { kMat },
 			};
 		}

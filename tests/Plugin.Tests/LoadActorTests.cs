@@ -53,6 +53,10 @@ namespace Plugin.Tests
 				Assert.Null(kActor.transform.Find(FaceRig.FacialPath + "/Bone_Eye-L/Eyeball_L/Eyeball_L"));
 				Assert.InRange(kActor.transform.Find(FaceRig.FacialPath + "/Bone_Eye-L/Eyeball_white_L/Eyeball_white_L").localPosition.z, 0.01f, 0.03f);
 				Assert.InRange(kActor.transform.Find(FaceRig.FacialPath + "/Bone_Supramaxilla/Teeth_up/Teeth_up").localPosition.z, 0.01f, 0.03f);
+				// the Throat (12 triangles over 13 shared positions) got its skirt, indexed after its own vertices
+				Mesh kThroat = kActor.transform.Find("CtActor/CtmRoot/Throat").GetComponent<SkinnedMeshRenderer>().sharedMesh;
+				Assert.True(kThroat.triangles.Length > 36);
+				Assert.All(kThroat.triangles, i => Assert.InRange(i, 0, kThroat.vertexCount - 1));
 				string sMain = "Assets/Resources/CTResources/Talker";
 				Assert.Equal(sMain, kProp.m_kMainFolderPath);
 				foreach (string f in new[] { "Material/FaceMat.mat", "Material/FaceMesh.asset", "Material/Texture/FaceTex_MainTex.png",

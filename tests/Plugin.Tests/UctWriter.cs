@@ -70,8 +70,6 @@ namespace Plugin.Tests
 		public uint Layer;
 		/// <summary>Positions in file units (centimetres, x mirrored by the reader).</summary>
 		public Vector3[] Positions;
-		/// <summary>Unity vertex → position index; null = identity.</summary>
-		public int[] XYZMap;
 		/// <summary>Triangle indices into the Unity vertices (multiple of 3).</summary>
 		public int[] Indices;
 		public Quaternion BasisR = Quaternion.identity;
@@ -209,14 +207,14 @@ namespace Plugin.Tests
 
 		public static byte[] MeshFile(UctMesh m)
 		{
-			int nVerts = m.XYZMap != null ? m.XYZMap.Length : m.Positions.Length;
+			int nVerts = m.Positions.Length;
 			UctWriter w = new UctWriter().Header("MeshFile", 0).Str32(m.Name).Bool(m.Skinned).UInt(m.Layer);
 			w.UInt((uint)m.Positions.Length).UInt(0).UInt((uint)m.Indices.Length).UInt((uint)nVerts).UInt(0);
 			w.Quat(m.BasisR).Vec3(m.BasisT).Vec3(m.BasisS);
 			foreach (Vector3 p in m.Positions)
 				w.Vec3(p);
 			for (int i = 0; i < nVerts; i++)
-				w.Int(m.XYZMap != null ? m.XYZMap[i] : i);
+				w.Int(i);
 			foreach (int n in m.Indices)
 				w.Int(n);
 			if (m.Skinned)
