@@ -33,6 +33,8 @@
 //                                  slider takes the value) and MouseUp passes to the inspectors
 // Quoting: words are split at blanks; double quotes group words into one ("User ID" is one word, "" an empty
 // one). The last argument of an action takes the rest of the line, so `click Log In` needs no quotes.
+// click/type/pick/toggle go to the controls drawn in the next frame: one drawn disabled, or none matching by that
+// frame's end, prints "Ignored: <input> (disabled)" or "(no such control)" and the input is gone, as in Unity.
 // In play mode the scripts' OnGUI lines of a frame are printed as "[Game] …".
 using System;
 using System.Collections.Generic;
@@ -212,7 +214,8 @@ namespace EditorHost
 		}
 
 		/// <summary>One editor frame: pending async work lands, then editor events, engine frame, windows, scene view,
-		/// Project and Hierarchy rows, inspectors. The last frame of an action keeps the Repaint transcripts.</summary>
+		/// Project and Hierarchy rows, inspectors; input no control took is dropped. The last frame of an action keeps
+		/// the Repaint transcripts.</summary>
 		static void Frame(bool bLast)
 		{
 			for (int i = 0; i < 200 && SignInPending(); i++)
@@ -262,6 +265,7 @@ namespace EditorHost
 			});
 			foreach (Editor e in EditorStandIn.Inspectors)
 				Gui("Inspector " + e.target.name, e.OnInspectorGUI);
+			StandIn.DropInput();
 
 			Flush();
 			if (bLast)

@@ -14,7 +14,9 @@ namespace UnityEngine
 	///   3. BeginGUIPass(EventType.Repaint); OnGUI(); string[] lines = EndGUIPass();
 	/// RunGUIFrame(onGUI) does exactly that. A queued input is taken by the first enabled control that
 	/// matches it in the first pass whose event is not Layout; a control takes at most one input per pass.
-	/// What nothing took stays queued (PendingInput) for the next pass.
+	/// A matching control drawn disabled drops the input, as Unity's does ("Ignored: … (disabled)" is printed).
+	/// What nothing took stays queued (PendingInput) for the later passes of the frame; the host drops it at
+	/// the frame's end (DropInput: "Ignored: … (no such control)"), so no input fires in a later frame.
 	/// Transcript line per control in a Repaint pass: "kind | text-or-label | value | enabled|disabled".
 	/// Controls without a label of their own (GUILayout.HorizontalSlider, EditorGUI.FloatField, label ""…)
 	/// use the text of the last label drawn before them in the pass, for matching and in the transcript.
@@ -62,6 +64,13 @@ namespace UnityEngine
 		public static string[] PendingInput { get { return s_aGuiInput.ConvertAll(i => i.ToString()).ToArray(); } }
 		/// <summary>Drops all queued input.</summary>
 		public static void ClearInput() { s_aGuiInput.Clear(); }
+		/// <summary>Drops the queued input no control took, printing "Ignored: &lt;input&gt; (no such control)" for each.</summary>
+		public static void DropInput()
+		{
+			foreach (GuiInput k in s_aGuiInput)
+				Console.WriteLine("Ignored: " + k + " (no such control)");
+			s_aGuiInput.Clear();
+		}
 		/// <summary>Event type for the input pass: MouseUp, or KeyDown when only Type input is queued.</summary>
 		public static EventType InputPassType { get { return s_aGuiInput.Exists(i => i.m_sKind != "Type") ? EventType.MouseUp : EventType.KeyDown; } }
 		/// <summary>Mouse position (window GUI coordinates) given to the events BeginGUIPass(EventType) makes.</summary>
@@ -279,14 +288,19 @@ namespace UnityEngine
 				s_aGuiLines.Add("Error | " + message + " |  | ");
 		}
 
+		/// <summary>Takes the first queued input for this window that matches; a disabled control drops it and takes nothing.</summary>
 		static GuiInput GuiTake(Predicate<GuiInput> match)
 		{
-			if (!s_bGuiPass || s_eGuiPass == EventType.Layout || !GUI.enabled)
+			if (!s_bGuiPass || s_eGuiPass == EventType.Layout)
 				return null;
 			GuiInput k = s_aGuiInput.Find(i => (i.m_sWindow == null || i.m_sWindow == GUIWindow) && match(i));
-			if (k != null)
-				s_aGuiInput.Remove(k);
-			return k;
+			if (k == null)
+				return null;
+			s_aGuiInput.Remove(k);
+			if (GUI.enabled)
+				return k;
+			Console.WriteLine("Ignored: " + k + " (disabled)");
+			return null;
 		}
 
 		static string GuiNorm(string s) { return (s ?? "").Trim().TrimEnd(':').Trim(); }

@@ -19,9 +19,9 @@ namespace Plugin.Tests
 			+ "in \"Select Layer\" pick " + k_sPopup + " Props\nframes 1\nin \"Select Layer\" click Apply\nframes 2\n";
 
 		/// <summary>
-		/// A project dropped into empty Scene space opens Select Layer: Apply is disabled, a built-in layer is not
-		/// offered (the pick stays queued), "Add Layer..." opens the Tags and Layers settings once; with Props chosen
-		/// Apply loads the actor on layer 9 and closes the window. The Hierarchy rows of the root and the actor get the
+		/// A project dropped into empty Scene space opens Select Layer: Apply is disabled (a click on it is ignored and
+		/// does not fire later), a built-in layer is not offered (the pick is ignored at the frame's end), "Add Layer..."
+		/// opens the Tags and Layers settings once; with Props chosen Apply loads the actor on layer 9 and closes the window. The Hierarchy rows of the root and the actor get the
 		/// plug-in's icon.
 		/// </summary>
 		[Fact]
@@ -30,14 +30,15 @@ namespace Plugin.Tests
 			InProject(sProject =>
 			{
 				string[] aOut = EditorProject.Host(sProject, k_sSignedIn + "drop Assets/Talker.uctProject on scene\nframes 1\n"
-					+ "in \"Select Layer\" pick " + k_sPopup + " Default\nframes 1\n"
+					+ "in \"Select Layer\" click Apply\nframes 1\nin \"Select Layer\" pick " + k_sPopup + " Default\nframes 1\n"
 					+ "in \"Select Layer\" pick " + k_sPopup + " \"Add Layer...\"\nframes 2\n"
 					+ "in \"Select Layer\" pick " + k_sPopup + " Props\nframes 1\nin \"Select Layer\" click Apply\nframes 2\n");
 
 				string[] aOpened = Section(aOut, "> drop", "> in ");
 				Assert.Contains("[Select Layer] Popup | 1.Create or Select a layer for the avatar: | -1 | enabled", aOpened);
 				Assert.Contains("[Select Layer] Button | Apply |  | disabled", aOpened);
-				Assert.Equal(new[] { "Pick \"1.Create or Select a layer for the avatar:\" = \"Default\"" }, StandIn.PendingInput);
+				Assert.Contains("Ignored: Click \"Apply\" (disabled)", aOut);
+				Assert.Contains("Ignored: Pick \"1.Create or Select a layer for the avatar:\" = \"Default\" (no such control)", aOut);
 				Assert.Single(aOut, s => s.StartsWith("Menu: Edit/Project Settings/Tags and Layers"));
 				Assert.Contains("[Select Layer] Button | Apply |  | enabled", Section(aOut, "> in \"Select Layer\" pick " + k_sPopup + " Props", "> in "));
 				string[] aLast = Section(aOut, "> in \"Select Layer\" click Apply", "> click User LogIn");
@@ -151,10 +152,10 @@ namespace Plugin.Tests
 			});
 		}
 
-		/// <summary>The lines after the first line starting with sFrom, up to the next line starting with sTo.</summary>
+		/// <summary>The lines after the last line starting with sFrom, up to the next line starting with sTo.</summary>
 		static string[] Section(string[] aOut, string sFrom, string sTo)
 		{
-			int i = Array.FindIndex(aOut, s => s.StartsWith(sFrom, StringComparison.Ordinal));
+			int i = Array.FindLastIndex(aOut, s => s.StartsWith(sFrom, StringComparison.Ordinal));
 			return aOut[(i + 1)..Array.FindIndex(aOut, i + 1, s => s.StartsWith(sTo, StringComparison.Ordinal))];
 		}
 
