@@ -21,6 +21,7 @@
 //                                  the component's public delegate properties (playStateChanged …) print
 //                                  "Event: <property> <arguments>" when raised. Vector2/3 and arrays as "1,2,3"
 //   mouse <x> <y>                  puts the mouse at that game-view pixel (Input.mousePosition)
+//   keys <KeyCode> …               the game's Input has those keys pressed in the next frame; released after it
 //   dump                           the scene and the files under Assets/
 //   layer <n> <name>               names user layer n, as the Tags and Layers settings do
 //   key <KeyCode>                  the focused window (or the one named by `in`) gets that key pressed and
@@ -60,6 +61,8 @@ namespace EditorHost
 		static List<GameObject> s_aRows = new List<GameObject>();
 		/// <summary>EditorApplication.update as the [InitializeOnLoad] constructors left it.</summary>
 		static EditorApplication.CallbackFunction s_kUpdate;
+		/// <summary>Keys the `keys` action pressed; released after the next engine frame.</summary>
+		static readonly List<KeyCode> s_aKeys = new List<KeyCode>();
 
 		public static int Main(string[] args)
 		{
@@ -184,6 +187,7 @@ namespace EditorHost
 				case "press": Press(a); break;
 				case "in": StandIn.InputWindow = a[1]; try { Act(a.GetRange(2, a.Count - 2)); } finally { StandIn.InputWindow = null; } break;
 				case "drag": Drag(a[1], Rest(a, 2)); break;
+				case "keys": foreach (string k in a.GetRange(1, a.Count - 1)) s_aKeys.Add((KeyCode)Enum.Parse(typeof(KeyCode), k, true)); s_aKeys.ForEach(e => StandIn.SetKey(e, true)); break;
 				case "mouse": StandIn.MousePosition = new Vector2(float.Parse(a[1], k_kInv), float.Parse(a[2], k_kInv)); break;
 				default: Console.WriteLine("unknown action: " + a[0]); break;
 			}
@@ -235,6 +239,8 @@ namespace EditorHost
 			Safe(() => EditorApplication.update?.Invoke());
 			string[] aGame = StandIn.GUITranscript;
 			StandIn.Frame(k_fStep);
+			s_aKeys.ForEach(k => StandIn.SetKey(k, false));
+			s_aKeys.Clear();
 			if (StandIn.GUITranscript != aGame)
 				foreach (string s in StandIn.GUITranscript)
 					s_aTranscript.Add("[Game] " + s);

@@ -10,8 +10,8 @@ using Object = UnityEngine.Object;
 
 namespace Plugin.Tests
 {
-	/// <summary>Editing a loaded actor on the Load Actor tab (sections 3 and 4, actor depth, layer popup), through the
-	/// editor host (examples/EditorHost) run in-process on the full face rig (FaceRig).</summary>
+	/// <summary>Editing a loaded actor on the Load Actor tab (sections 3 and 4, actor depth, layer popup) and its look-at
+	/// hot keys in play mode, through the editor host (examples/EditorHost) run in-process on the full face rig (FaceRig).</summary>
 	[Collection("Scene")]
 	public class EditActorTests
 	{
@@ -131,6 +131,24 @@ namespace Plugin.Tests
 					Assert.Equal("[CrazyTalk] FloatField | Look at Strength: | 2 | enabled", Line("FloatField | Look at Strength:"));
 					Assert.Equal(1, Actor().GetComponent<CTMouseLookAt>().m_nMode);
 				});
+		}
+
+		/// <summary>In play mode (the referee left out by the try's own setup), Ctrl+F2 sets the look-at to mode 2 and the head
+		/// follows the mouse; Ctrl+F3 turns it off (mode 0) and the head stays where it is.</summary>
+		[Fact]
+		public void LookAtHotKeys_InPlayMode_SwitchTheModeAndTheHeadFollowsTheMouse()
+		{
+			Func<float> Yaw = () => Mathf.DeltaAngle(0f, Actor().transform.Find(FaceRig.HeadPath).localEulerAngles.y);
+			float fYaw = 0f;
+			Host("pick \"Look at Mode:\" \"Game View Mode\"\nframes 1\nsend CTRoot0/Talker CTReferee.set_enabled false\nplay\nframes 1\n"
+				+ "keys LeftControl F2\nframes 1", () => Assert.Equal(2, Actor().GetComponent<CTMouseLookAt>().m_nMode),
+				"mouse 1200 700\nframes 30", () => Assert.True((fYaw = Yaw()) < -1f),
+				"keys LeftControl F3\nframes 1\nmouse 80 20\nframes 30", () =>
+				{
+					Assert.Equal(0, Actor().GetComponent<CTMouseLookAt>().m_nMode);
+					Assert.Equal(fYaw, Yaw(), 3);
+				},
+				"mouse 0 0\nstop");
 		}
 
 		/// <summary>Preview mouse look at: while on, the other sections are disabled and, once the mouse moves, the head and
