@@ -21,8 +21,8 @@ namespace Plugin.Tests
 		/// <summary>
 		/// A project dropped into empty Scene space opens Select Layer: Apply is disabled (a click on it is ignored and
 		/// does not fire later), a built-in layer is not offered (the pick is ignored at the frame's end), "Add Layer..."
-		/// opens the Tags and Layers settings once; with Props chosen Apply loads the actor on layer 9 and closes the window. The Hierarchy rows of the root and the actor get the
-		/// plug-in's icon.
+		/// opens the Tags and Layers settings once; with Props chosen Apply loads the actor on layer 9 and closes the
+		/// window. The Hierarchy rows of the root and the actor get the plug-in's icon.
 		/// </summary>
 		[Fact]
 		public void ProjectDroppedIntoEmptySceneSpace_SelectLayerApplyLoadsTheActorOnTheLayer()
