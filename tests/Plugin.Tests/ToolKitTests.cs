@@ -156,5 +156,16 @@ namespace Plugin.Tests
 				UnityEngine.Object.DestroyImmediate(kRoot);
 			}
 		}
+
+		/// <summary>Text with a two-byte character, encrypted and decrypted as the sign-in stores and restores its
+		/// credentials (Encrypt's trailing '\0' dropped first): the whole text comes back.</summary>
+		[Fact]
+		public void RC4_NonAsciiText_RoundTrips()
+		{
+			SolbeRixionTools.SolbeRixRC4 kRC4 = new SolbeRixionTools.SolbeRixRC4();
+			char[] aKey = "key".ToCharArray();
+			string sHex = new string(kRC4.Encrypt("s\u00e9cret".ToCharArray(), aKey)).TrimEnd('\0');
+			Assert.Equal("s\u00e9cret", kRC4.DecryptToString(sHex.ToCharArray(), aKey));
+		}
 	}
 }

@@ -96,6 +96,7 @@ namespace NorviVel
 			try
 			{
 				m_kReader = new WWW(sPath);
+				while (!m_kReader.isDone) { }
 				if (!string.IsNullOrEmpty(m_kReader.error))
 				{
 					sInfo = m_kReader.error;
@@ -161,7 +162,7 @@ namespace NorviVel
 				m_bisLoading = false;
 				if (string.IsNullOrEmpty(m_kReader.error))
 				{
-					m_kFileName = Path.GetFileNameWithoutExtension(m_kFilePath);
+					m_kFileName = Path.GetFileNameWithoutExtension(m_sFilePath);
 					StartProcess();
 				}
 			}
@@ -186,21 +187,33 @@ namespace NorviVel
 				
 				long lLength = kWebResp.ContentLength;
 				long lSize = 0;
+				byte[] aBuffer = new Byte[lLength];
 				while (lSize < lLength)
 				{
-					byte[] aBuffer = new Byte[1024];
-					lSize += m_kStream.Read(aBuffer, 0, aBuffer.Length);
+					int nRead = m_kStream.Read(aBuffer, (int)lSize, (int)(lLength - lSize));
+					if (nRead == 0)
+					{
+						throw new EndOfStreamException();
+					}
+					lSize += nRead;
 				}
 				m_kStream.Close();
+				m_aData = aBuffer;
+				m_nPointer = 0;
+				m_kFileName = Path.GetFileNameWithoutExtension(m_kFilePath);
+				StartProcess();
 			}
 			catch (Exception e)
 			{
+				m_sErrorMessage = e.Message;
 				Debug.LogError(e.Message);
 				if (m_kStream != null)
 				{
 					m_kStream.Close();
 				}
 			}
+			m_bisDone = true;
+			m_bisLoading = false;
 		}
 		
 		/// <summary>
@@ -421,9 +434,8 @@ namespace NorviVel
 
 		protected string ReadString()
 		{
-			// The cursor always advances 32 bytes, whatever BitConverter.ToString consumed.
-			string sString = BitConverter.ToString(m_aData, m_nPointer);
-			m_nPointer += 32;
+			// The field is 32 bytes read as ReadChar reads them; the '\0' padding after the text is dropped.
+			string sString = new string(ReadChars(32)).TrimEnd('\0');
 			return sString;
 		}
 		/// <summary>

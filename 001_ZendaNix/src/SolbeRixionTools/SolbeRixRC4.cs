@@ -25,12 +25,12 @@ namespace SolbeRixionTools{
 		{
 			if (szSource == null || szPassWord == null) { return null; }
 
-			var data = new byte[szSource.Length];
+			var data = new byte[Encoding.Default.GetByteCount(szSource)];
 			var data_len = 0;
 
 			var source = Encoding.Default.GetBytes(szSource);
 			var pass = Encoding.Default.GetBytes(szPassWord);
-			var ret = RC4(source, szSource.Length, pass, szPassWord.Length, ref data, ref data_len);
+			var ret = RC4(source, source.Length, pass, szPassWord.Length, ref data, ref data_len);
 			if (ret == 0)
 			{
 				// 出錯
@@ -67,6 +67,7 @@ namespace SolbeRixionTools{
 		public char[] DecryptToCharArray(char[] szSource, char[] szPassWord)
 		{
 			byte[] data = Decrypt(szSource, szPassWord);
+			if (data == null) { return null; }
 			char[] outData = Encoding.Default.GetChars(data);
 			return outData;
 		}
