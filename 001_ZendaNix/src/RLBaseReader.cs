@@ -17,7 +17,7 @@ internal class RLBaseReader
     protected uint m_uiReadBackSVersion;
 
     protected string m_sHeaderName = "BaseFile";
-    protected int m_iHeaderLength = 9;
+    protected int m_iHeaderLength = 8;
     protected uint m_uiBVersion = 1;
     protected bool m_bChekStatus;
     protected bool m_bChangeUnit = true;
@@ -36,7 +36,7 @@ internal class RLBaseReader
     {
         try
         {
-            m_kFileStream = File.Open(sFilePath, FileMode.Open);
+            m_kFileStream = File.Open(sFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             m_kReader = new BinaryReader(m_kFileStream);
         }
         catch (UnityException e)
@@ -235,7 +235,7 @@ internal class RLBaseReader
         //Down
         Matrix4x4 kDnRotationMatrix = ToRotationMatrix(kDnQuaternion);
         kMatrix *= Matrix4x4.Transpose(kDnRotationMatrix);
-        kMatrix.MultiplyVector(kDnScale * fDn);
+        kMatrix *= Matrix4x4.TRS(Vector3.zero, Quaternion.identity, kDnScale * fDn);
         kMatrix *= kDnRotationMatrix;
 
         //Up

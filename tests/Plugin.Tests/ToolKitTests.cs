@@ -1,4 +1,7 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using NorviVel;
 using RLCompression;
 using UnityEngine;
@@ -46,7 +49,11 @@ namespace Plugin.Tests
 		{
 			UctMesh kBackground = UctMesh.Quad("Background", null);
 			kBackground.Skinned = false;
-			byte[] aFile = UctWriter.Project("Proj", kBackground, "Tester", UctBone.Chain("Head"), new[] { Face() }, HeadTurn(), EditorProject.Mp3());
+			// a second mesh whose first material has no texture
+			UctMesh kBody = UctMesh.Quad("Body", "Head");
+			kBody.Materials.Insert(0, new UctMaterial { Textures = new List<UctTexture>() });
+			kBody.MaterialEnds = new uint[] { 1 };
+			byte[] aFile = UctWriter.Project("Proj", kBackground, "Tester", UctBone.Chain("Head"), new[] { Face(), kBody }, HeadTurn(), EditorProject.Mp3());
 
 			GameObject kRoot = new GameObject("Root");
 			new GameObject("Background").transform.parent = kRoot.transform;
@@ -65,6 +72,8 @@ namespace Plugin.Tests
 				Assert.Equal(6, kFace.sharedMesh.triangles.Length);
 				Assert.Equal("EVRIVEL/Unlit-Opacity-Depth", kFace.sharedMaterial.shader.name);
 				Assert.Same(kHead, kFace.bones[0]);
+				Material[] akBody = kActor.transform.Find("CtActor/CtmRoot/Body").GetComponent<SkinnedMeshRenderer>().sharedMaterials;
+				Assert.Equal(new[] { "EVRIVEL/Unlit-Opacity", "EVRIVEL/Unlit-Opacity-Depth" }, Array.ConvertAll(akBody, m => m.shader.name));
 
 				// the earlier Background is replaced, not kept beside the new one
 				Assert.Equal(1, kRoot.transform.childCount);
@@ -113,6 +122,19 @@ namespace Plugin.Tests
 			byte[] aMesh = UctWriter.MeshFile(Face());
 			byte[] aMotion = UctWriter.MotionFile(HeadTurn());
 			Assert.True(new CTBoneReader().LoadFile(aBone));
+			// the fixture's up-axis byte 0x02 marks Y-up
+			CTMotionReader kMotionReader = new CTMotionReader();
+			Assert.True(kMotionReader.LoadFile(aMotion));
+			Assert.True(kMotionReader.m_bYup);
+			// a mesh with its textures inside, loaded from a path as a coroutine, reports done
+			string sMeshPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mesh");
+			File.WriteAllBytes(sMeshPath, aMesh);
+			CTMeshReader kMeshReader = new CTMeshReader();
+			IEnumerator kLoad = kMeshReader.LoadFile(sMeshPath);
+			while (kLoad.MoveNext()) { }
+			File.Delete(sMeshPath);
+			Assert.True(kMeshReader.isDone);
+			Assert.Equal("Face", kMeshReader.GetRLMesh().Name);
 			aBone[0] = aMesh[0] = aMotion[0] = (byte)'X';
 			Assert.False(new CTBoneReader().LoadFile(aBone));
 			Assert.False(new CTMeshReader().LoadFile(aMesh));

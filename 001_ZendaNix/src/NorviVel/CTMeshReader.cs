@@ -35,6 +35,11 @@ namespace NorviVel
 
         public override void Dispose()
         {
+            for (int i = 0; m_wTexture != null && i < m_wTexture.Length; i++)
+            {
+                if (m_wTexture[i] != null) m_wTexture[i].Dispose();
+            }
+
             base.Dispose();
 
             InitializeTheData();
@@ -582,7 +587,7 @@ namespace NorviVel
 
         private void SetTextures()
         {
-            if (m_wTexture.Length > 0)
+            if (m_wTexture != null && m_wTexture.Length > 0)
             {
                 int si = 0;
 

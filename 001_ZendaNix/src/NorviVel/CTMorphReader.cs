@@ -50,6 +50,8 @@ namespace NorviVel
             }
 
             CloseReader();
+
+            isDone = true;
         }
 
         protected override void StartProcess()

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 
 using RLData;
 
@@ -69,7 +70,7 @@ namespace NorviVel
             LoadFile(sPath);
             m_bMotionFile = LoadMotion();
             CloseReader();
-            int iLeng = FilePath.LastIndexOf("\\") + 1;
+            int iLeng = FilePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
             m_sMotionName = FilePath.Substring(iLeng, FilePath.Length - iLeng - 4);
             isDone = true;
         }
@@ -117,11 +118,11 @@ namespace NorviVel
             int[] iCheckUpAxis = ByteTobit(ReadByte());
             int[] iUpAxisZ = new int[8] { 0, 0, 0, 0, 0, 0, 1, 1 };
             int[] iUpAxisY = new int[8] { 0, 0, 0, 0, 0, 0, 1, 0 };
-            if (iCheckUpAxis == iUpAxisY)
+            if (iCheckUpAxis.SequenceEqual(iUpAxisY))
             {
                 m_bYup = true;
             }
-            else if (iCheckUpAxis == iUpAxisZ)
+            else if (iCheckUpAxis.SequenceEqual(iUpAxisZ))
             {
                 m_bYup = false;
             }

@@ -561,8 +561,8 @@ namespace RLData
             {
                 float[] tmpEffects = MaterialsEffects[i] as float[];
                 Texture2D[] tmpTexture = Textures2D[i] as Texture2D[];
-                // A material with no textures ends the whole loop through break, so later
-                // materials stay null and the render-queue pass below would fail on them.
+                // A material with no textures gets its shader here and the loop goes on with the
+                // next material.
                 if ((TextureQuantity[i] == 0))
                 {
                     //tex null
@@ -582,22 +582,22 @@ namespace RLData
                             if (Name == "Eye_Mask_L")
                             {
                                 tmpMaterial[i].SetFloat("_MaskID", 1);
-                                break;
+                                continue;
                             }
                             else if (Name == "Eye_Mask_R")
                             {
                                 tmpMaterial[i].SetFloat("_MaskID", 2);
-                                break;
+                                continue;
                             }
                             else
                             {
                                 tmpMaterial[i].SetFloat("_MaskID", 3);
-                                break;
+                                continue;
                             }
                         }
                     }
                     tmpMaterial[i] = new Material(Shader.Find(nullTexShader));
-                    break;
+                    continue;
                 }
 
                 String[] ShaderType = ShaderTypes[i] as String[];
