@@ -53,7 +53,7 @@ namespace Plugin.Tests
 		public int Height;
 	}
 
-	/// <summary>One material. No texture slots = texture-less material (put it last).</summary>
+	/// <summary>One material. No texture slots = texture-less material.</summary>
 	internal sealed class UctMaterial
 	{
 		public List<UctTexture> Textures = new List<UctTexture> { new UctTexture() };
