@@ -424,7 +424,7 @@ public class CTFilterList : EditorWindow
 		leftClips = AnimationUtility.GetAnimationClips(kSelectGameObj);
 		// The clip just loaded is expected to be the last one, at index count-1.
 		int nmotionCount = kSelectGameObj.GetComponent<Animation>().GetClipCount()-1;
-		if (leftClips[nmotionCount] != null)
+		if (nmotionCount >= 0 && leftClips[nmotionCount] != null)
 		{
 			if( leftClips[nmotionCount].name == kMotionObj.name)
 			{
@@ -453,8 +453,8 @@ public class CTFilterList : EditorWindow
 		}
 		leftClips = AnimationUtility.GetAnimationClips(kSelectGameObj);
 		// The trailing slot is dropped either when it is empty or when it holds the clip displaced
-		// by the swap.
-		if (leftClips[kSelectGameObj.GetComponent<Animation>().GetClipCount()-1] == null || findMotion)
+		// by the swap. With no clip left there is no slot to drop.
+		if (nmotionCount >= 0 && (leftClips[kSelectGameObj.GetComponent<Animation>().GetClipCount()-1] == null || findMotion))
 		{
 			RemoveAnimation(kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
 		}

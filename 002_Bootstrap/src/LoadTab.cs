@@ -895,10 +895,9 @@ public partial class LoadTab
 		
 		GUILayout.EndArea();
 		// if draging the DragAndDrop is 
-		if( bIsDroped )
+		// With no layer chosen (m_iLayer -1, the section drawn disabled) a drop loads nothing.
+		if( bIsDroped && m_iLayer != -1 )
 		{
-			// This assumes a valid layer index. An m_iLayer of -1, or an index past the last real
-			// layer, would fail the lookup.
 			m_iNowLayerNum = m_aLayerName[ m_aLayerList[ m_iLayer ] ];
 			Loading( ref m_kSelectGameObj , ref m_kOurCam , m_kActorObj , m_iNowLayerNum );
 			DestoryUselessGameObject();

@@ -122,13 +122,11 @@ class LogTab
 		// Avoid a WebException happen which cause exit Editor.
 		try
 		{
-			HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(kResult);
-			Stream resopnseStream = response.GetResponseStream();
-			StreamReader sr = new StreamReader(resopnseStream);
-			strTemp = sr.ReadToEnd();
-			resopnseStream.Close();
-			sr.Close();
-			response.Close();
+			using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(kResult))
+			using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+			{
+				strTemp = sr.ReadToEnd();
+			}
 		}
 		catch (WebException error)
 		{
@@ -142,6 +140,10 @@ class LogTab
 					return;
 				}
 			}
+		}
+		catch (IOException)
+		{
+			// The connection lost while the answer is read ends as a request that failed
 		}
 
 		int iNumberOfSet = 0;
@@ -624,22 +626,20 @@ class LogTab
 			DownloadRequest pAsyncResult = (DownloadRequest)kAsyncResult.AsyncState;
 			HttpWebRequest request = pAsyncResult.request;
 
-			HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(kAsyncResult);
-			Stream s = response.GetResponseStream();
-			FileStream of = new FileStream(pAsyncResult.strPath, FileMode.Create, FileAccess.Write);
-
-			byte[] buffer = new byte[0x2000];
-			int iBytesSize = 0;
-			int iTotalBytes = 0;
-			while ((iBytesSize = s.Read(buffer, 0, buffer.Length)) > 0)
+			using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(kAsyncResult))
+			using (Stream s = response.GetResponseStream())
+			using (FileStream of = new FileStream(pAsyncResult.strPath, FileMode.Create, FileAccess.Write))
 			{
-				of.Write(buffer, 0, iBytesSize);
-				iTotalBytes += iBytesSize;
-				m_fDownloadProgress = (float)iTotalBytes / response.ContentLength;
+				byte[] buffer = new byte[0x2000];
+				int iBytesSize = 0;
+				int iTotalBytes = 0;
+				while ((iBytesSize = s.Read(buffer, 0, buffer.Length)) > 0)
+				{
+					of.Write(buffer, 0, iBytesSize);
+					iTotalBytes += iBytesSize;
+					m_fDownloadProgress = (float)iTotalBytes / response.ContentLength;
+				}
 			}
-			of.Close();
-			s.Close();
-			response.Close();
 
 			m_eDownloadStatus = DownloadStatus.EndDownload;
 
@@ -649,6 +649,10 @@ class LogTab
 		catch (WebException error)
 		{
 			Debug.Log("Source :" + error.Source + " Message :" + error.Message);
+			m_eDownloadStatus = DownloadStatus.EndDownload;
+		}
+		catch (IOException)
+		{
 			m_eDownloadStatus = DownloadStatus.EndDownload;
 		}
 	}

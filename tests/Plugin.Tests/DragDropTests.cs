@@ -152,6 +152,24 @@ namespace Plugin.Tests
 			});
 		}
 
+		/// <summary>A project dropped on the Load Actor tab's field before a layer is chosen (warning box shown, field
+		/// 65 pixels lower) loads nothing and throws nothing; with Props chosen the same drop loads the actor on layer 9.</summary>
+		[Fact]
+		public void ProjectDroppedOnTheLoadActorFieldWithoutALayer_LoadsNothingUntilALayerIsChosen()
+		{
+			InProject(sProject =>
+			{
+				string[] aOut = EditorProject.Host(sProject, k_sSignedIn + "click Load Actor\nframes 1\n"
+					+ "drop Assets/Talker.uctProject on window CrazyTalk 100 155\nframes 1\n");
+				Assert.DoesNotContain(aOut, s => s.StartsWith("Error"));
+				Assert.Empty(EditorProject.Roots());
+
+				EditorProject.Host(sProject, k_sSignedIn + "click Load Actor\nframes 1\npick " + k_sPopup + " Props\nframes 1\n"
+					+ "drop Assets/Talker.uctProject on window CrazyTalk 100 90\nframes 1\n");
+				Assert.Equal(9, Assert.Single(EditorProject.Roots()).transform.Find("Talker").gameObject.layer);
+			});
+		}
+
 		/// <summary>The lines after the last line starting with sFrom, up to the next line starting with sTo.</summary>
 		static string[] Section(string[] aOut, string sFrom, string sTo)
 		{

@@ -168,5 +168,40 @@ namespace Plugin.Tests
 			EditorProject.InProject("MotionTabTests", kTest, ("Nod.uctMotion", FaceRig.Motion("Nod")), ("Rest.uctIdle", FaceRig.Motion("Rest")),
 				("Say.uctScript", FaceRig.Script("Say", EditorProject.Mp3())));
 		}
+
+		/// <summary>With Talker_motion as the Animation's default clip (as set in its Inspector), "Imported Files" 3 then 1
+		/// (each committed on Return) removes the two empty slots and keeps the clip and the default.</summary>
+		[Fact]
+		public void EmptySlotsRemoved_KeepTheDefaultClip()
+		{
+			InProject(sProject =>
+			{
+				EditorProject.Host(sProject, k_sOnTheTab);
+				GameObject kActor = Actor();
+				Animation kAnimation = kActor.GetComponent<Animation>();
+				kAnimation.clip = AnimationUtility.GetAnimationClips(kActor)[0];
+				Selection.activeGameObject = kActor;
+				MotionTab kTab = new MotionTab();
+				try
+				{
+					foreach (string s in new[] { "3", "1" })
+					{
+						Frame(kTab);
+						StandIn.Type("Imported Files", s);
+						Frame(kTab);
+						StandIn.BeginGUIPass(EventType.KeyUp).keyCode = KeyCode.Return;
+						kTab.LoadMotionTab(new Rect(0f, 0f, 450f, 650f));
+						StandIn.EndGUIPass();
+						Frame(kTab);
+					}
+					Assert.Equal(new[] { "Talker_motion" }, Array.ConvertAll(AnimationUtility.GetAnimationClips(kActor), k => k.name));
+					Assert.Equal("Talker_motion", kAnimation.clip.name);
+				}
+				finally
+				{
+					kTab.TabOnDestroy();
+				}
+			});
+		}
 	}
 }
