@@ -650,9 +650,8 @@ internal class CUnityGUIFunction
         kCamObj.GetComponent<Camera>().cullingMask |= 1 << iLayer;
         Camera kCamera = kCamObj.GetComponent<Camera>();
         AdjustCameraPosAndPLane(ref kCamera, ref BrotherCTActor);
-        // This assumes the actor has a parent; CreatRLCamera reads BrotherCTActor.transform.parent
-        // without a null check here.
-        GameObject kBackground = FindCTBackGroundGameObject(BrotherCTActor.transform.parent.gameObject);
+        // An actor without a parent has no background beside it.
+        GameObject kBackground = BrotherCTActor.transform.parent != null ? FindCTBackGroundGameObject(BrotherCTActor.transform.parent.gameObject) : null;
         if (kBackground != null)
         {
             CTBackgroundProperty kBgProperty = kBackground.GetComponent<CTBackgroundProperty>();
@@ -886,21 +885,22 @@ internal class CUnityGUIFunction
                 CTToolKit kToolKit = new CTToolKit(null);
                 WWW kFile = new WWW("file://" + sMotionPath);
                 kToolKit.LoadFile(kFile.bytes);
+                kFile.Dispose();
                 DrawPressBar("Loading Motion... Hold On", 0.85f);
                 Undo.RecordObject(kTargetObj.GetComponent<Animation>(), "CUnityFunction");
-                // Reads kCTMotion.name, so a motion passed only by sPathway needs a non-null
-                // kCTMotion by this point.
-                bool bLoaded = kToolKit.LoadCTMotion(kTargetObj, "Script", kCTMotion.name);
+                // The clip is named after the file, as the asset is.
+                string sMotionName = Path.GetFileNameWithoutExtension(sMotionPath);
+                bool bLoaded = kToolKit.LoadCTMotion(kTargetObj, "Script", sMotionName);
                 DrawPressBar("Done...", 1f);
                 // A file the toolkit refused, or without the extension pref any edition but 4, has
                 // its clip and matching CTUBAnimation removed, and the call returns false.
                 if (!bLoaded || (!ValidateCTActor() && kToolKit.FileEdition != 4))
                 {
-                    Object.DestroyImmediate(kTargetObj.GetComponent<Animation>().GetClip(kCTMotion.name));
+                    Object.DestroyImmediate(kTargetObj.GetComponent<Animation>().GetClip(sMotionName));
                     CTUBAnimation[] aAnimations = kTargetObj.GetComponents<CTUBAnimation>();
                     foreach (CTUBAnimation kAnimation in aAnimations)
                     {
-                        if (string.Compare(kAnimation.MotionName, kCTMotion.name) == 0)
+                        if (string.Compare(kAnimation.MotionName, sMotionName) == 0)
                         {
                             Object.DestroyImmediate(kAnimation);
                             break;
@@ -1094,14 +1094,17 @@ internal class CUnityGUIFunction
                 bool bLoaded = false;
                 // The actor's voice before the import, put back if the script is refused.
                 AudioClip kVoice = kTargetObj.GetComponent<AudioSource>().clip;
+                // The clip is named after the file, as the asset is.
+                string sScriptName = Path.GetFileNameWithoutExtension(sScriptPath);
                 // Any exception during load or import restores the pose and returns false without
                 // saving.
                 try
                 {
                     kToolKit.LoadFile(kFile.bytes);
+                    kFile.Dispose();
                     DrawPressBar("Loading Script... Hold On", 0.85f);
                     Undo.RecordObject(kTargetObj.GetComponent<Animation>(), "CUnityFunction");
-                    bLoaded = kToolKit.LoadCTScript(kTargetObj, kCTScript.name);
+                    bLoaded = kToolKit.LoadCTScript(kTargetObj, sScriptName);
                 }
                 catch
                 {
@@ -1120,13 +1123,13 @@ internal class CUnityGUIFunction
                 // removed again.
                 if (!bLoaded || (!ValidateCTActor() && kToolKit.FileEdition != 4))
                 {
-                    AnimationClip kClip = kTargetObj.GetComponent<Animation>().GetClip(kCTScript.name);
+                    AnimationClip kClip = kTargetObj.GetComponent<Animation>().GetClip(sScriptName);
                     Object.DestroyImmediate(kClip);
                     kTargetObj.GetComponent<AudioSource>().clip = kVoice;
                     CTUBAnimation[] aAnimations = kTargetObj.GetComponents<CTUBAnimation>();
                     foreach (CTUBAnimation kAnimation in aAnimations)
                     {
-                        if (string.Compare(kAnimation.MotionName, kCTScript.name) == 0)
+                        if (string.Compare(kAnimation.MotionName, sScriptName) == 0)
                         {
                             Object.DestroyImmediate(kAnimation);
                             break;
@@ -1143,7 +1146,7 @@ internal class CUnityGUIFunction
                     return false;
                 }
                 CTActorProperty kProperty = kTargetObj.GetComponent<CTActorProperty>();
-                ResetAudio(kTargetObj, kProperty.m_kMainFolderPath, kCTScript.name);
+                ResetAudio(kTargetObj, kProperty.m_kMainFolderPath, sScriptName);
                 DrawPressBar("Done...", 1f);
                 SaveAnimation(kTargetObj, kProperty.m_kMainFolderPath);
             }
@@ -1292,11 +1295,13 @@ internal class CUnityGUIFunction
             WWW kFile = new WWW("file://" + sPath);
             if (kToolkit.LoadFile(kFile.bytes))
             {
+                kFile.Dispose();
                 kGobj = kToolkit.GetCTProject(kDrawProgress, ref fProgress, 1f, 1f);
                 kGobj.transform.parent = kRootObj.transform;
             }
             else
             {
+                kFile.Dispose();
                 LoadingCTModelFailProcess(ref kRootObj, ref kGobj);
                 return null;
             }
@@ -1356,11 +1361,13 @@ internal class CUnityGUIFunction
             WWW kFile = new WWW("file://" + sPath);
             if (kToolkit.LoadFile(kFile.bytes))
             {
+                kFile.Dispose();
                 kGobj = kToolkit.GetCTActor(kDrawProgress, 1f);
                 kGobj.transform.parent = kRootObj.transform;
             }
             else
             {
+                kFile.Dispose();
                 LoadingCTModelFailProcess(ref kRootObj, ref kGobj);
                 return null;
             }
@@ -1494,19 +1501,23 @@ internal class CUnityGUIFunction
         SetParsingFromEditor(kGobj);
         CombineEyeTexture(kGobj);
         ExtendMasks(kGobj, "CtActor/CtmRoot/Throat", -0.02f);
-        Mesh kMakeupMesh = Object.Instantiate<Mesh>(kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>().sharedMesh);
-        SkinnedMeshRenderer kMakeup = kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>();
-        Vector3[] aVertices = new Vector3[kMakeupMesh.vertices.Length];
-        for (int i = 0; i < aVertices.Length; i++)
+        // An actor without make-up skips the offset, as MakeupModify does.
+        if (kGobj.transform.FindChild("CtActor/CtmRoot/Make_up") != null)
         {
-            aVertices[i] = kMakeupMesh.vertices[i];
-            // Moves the makeup mesh 1e-05 along +z so it is not coplanar with the face.
-            aVertices[i].z = aVertices[i].z + 1e-05f;
+            Mesh kMakeupMesh = Object.Instantiate<Mesh>(kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>().sharedMesh);
+            SkinnedMeshRenderer kMakeup = kGobj.transform.FindChild("CtActor/CtmRoot/Make_up").GetComponent<SkinnedMeshRenderer>();
+            Vector3[] aVertices = new Vector3[kMakeupMesh.vertices.Length];
+            for (int i = 0; i < aVertices.Length; i++)
+            {
+                aVertices[i] = kMakeupMesh.vertices[i];
+                // Moves the makeup mesh 1e-05 along +z so it is not coplanar with the face.
+                aVertices[i].z = aVertices[i].z + 1e-05f;
+            }
+            kMakeupMesh.vertices = aVertices;
+            // The old makeup mesh is destroyed only after the copy has been made from it.
+            Object.DestroyImmediate(kMakeup.sharedMesh);
+            kMakeup.sharedMesh = kMakeupMesh;
         }
-        kMakeupMesh.vertices = aVertices;
-        // The old makeup mesh is destroyed only after the copy has been made from it.
-        Object.DestroyImmediate(kMakeup.sharedMesh);
-        kMakeup.sharedMesh = kMakeupMesh;
         // Saved after the mask and make-up meshes were replaced, so the new meshes become the
         // assets and no asset is destroyed.
         DrawPressBar("Save Materials...", 0.4f);
@@ -2385,17 +2396,17 @@ internal class CUnityGUIFunction
 
     /// <summary>
     /// Saves every mesh, material and texture of the actor as assets under "&lt;main&gt;/Material".
-    /// "Assets/NewFolder" is a scratch folder for ReplaceMesh and is deleted at the end.
+    /// A scratch folder for ReplaceMesh, "Assets/NewFolder" or a new name beside it, is deleted at the end.
     /// </summary>
     public static void ResetAllMaterials(GameObject kTargetObj)
     {
-        // The scratch folder is created before the early-return checks.
-        AssetDatabase.CreateFolder("Assets", "NewFolder");
         CTActorProperty kProperty = kTargetObj.GetComponent<CTActorProperty>();
         if (Application.isPlaying || !kTargetObj || !kProperty)
         {
             return;
         }
+        // The scratch folder is the one CreateFolder made: a new name when the user has a NewFolder.
+        string sScratchFolder = AssetDatabase.GUIDToAssetPath(AssetDatabase.CreateFolder("Assets", "NewFolder"));
         float fProgress = 0.2f;
         string sMainFolder = GetMainFolderPath(kTargetObj);
         string sMaterialFolder = sMainFolder + "/Material";
@@ -2422,7 +2433,7 @@ internal class CUnityGUIFunction
             {
                 // An existing mesh file is overwritten through ReplaceMesh so its asset identity
                 // is kept.
-                ReplaceMesh(kFilter.sharedMesh, sMeshPath);
+                ReplaceMesh(kFilter.sharedMesh, sMeshPath, sScratchFolder);
             }
             kFilter.sharedMesh = AssetDatabase.LoadAssetAtPath(sMeshPath, typeof(Mesh)) as Mesh;
         }
@@ -2436,13 +2447,13 @@ internal class CUnityGUIFunction
             }
             else
             {
-                ReplaceMesh(kSkin.sharedMesh, sMeshPath);
+                ReplaceMesh(kSkin.sharedMesh, sMeshPath, sScratchFolder);
             }
             kSkin.sharedMesh = AssetDatabase.LoadAssetAtPath(sMeshPath, typeof(Mesh)) as Mesh;
         }
         DoNormalRender(kTargetObj, kNormalRenderers);
         DoSpecialRender(kTargetObj, kSpecialRenderers);
-        AssetDatabase.DeleteAsset("Assets/NewFolder");
+        AssetDatabase.DeleteAsset(sScratchFolder);
         AssetDatabase.Refresh();
         AssetDatabase.SaveAssets();
         Resources.UnloadUnusedAssets();
@@ -2451,9 +2462,9 @@ internal class CUnityGUIFunction
     /// <summary>
     /// Saves the mesh to the scratch folder, then copies the file over the destination.
     /// </summary>
-    private static void ReplaceMesh(Mesh kMesh, string kDstPath)
+    private static void ReplaceMesh(Mesh kMesh, string kDstPath, string sScratchFolder)
     {
-        string sTempPath = "Assets/NewFolder/" + kMesh.name + "Mesh.asset";
+        string sTempPath = sScratchFolder + "/" + kMesh.name + "Mesh.asset";
         AssetDatabase.CreateAsset(kMesh, sTempPath);
         string sProjectPath = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf("Assets"));
         File.Copy(sProjectPath + sTempPath, sProjectPath + kDstPath, true);

@@ -84,7 +84,11 @@ namespace Plugin.Tests
 		{
 			EditorProject.InProject("LoadActorTests", sProject =>
 			{
-				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Speaker.uctProject"), FaceRig.Project("Speaker", EditorProject.Mp3()));
+				// Speaker wears no make-up
+				UctMesh kBackground = UctMesh.Quad("Background", null);
+				kBackground.Skinned = false;
+				File.WriteAllBytes(Path.Combine(sProject, "Assets", "Speaker.uctProject"), UctWriter.Project("Speaker", kBackground, FaceRig.ActorName, FaceRig.Bones(),
+					FaceRig.Meshes().FindAll(m => m.Name != "Make_up"), FaceRig.Talk(), EditorProject.Mp3()));
 				LoadTab kTab = new LoadTab();
 				GameObject kActor = null;
 				Load(kTab, ref kActor, "Talker", null);
@@ -102,6 +106,7 @@ namespace Plugin.Tests
 				Assert.False(kOld);
 				Assert.Same(kRoot.gameObject, Assert.Single(EditorProject.Roots()));
 				Assert.Equal("Speaker", kActor.name);
+				Assert.Null(kActor.transform.Find("CtActor/CtmRoot/Make_up"));
 				Assert.Same(kRoot, kActor.transform.parent);
 				Assert.Equal(new Vector3(1f, -45f, 2f), kActor.transform.position);
 				Assert.InRange(kActor.transform.localScale.x, 1.99f, 2.01f);

@@ -44,6 +44,12 @@ namespace Plugin.Tests
 				Assert.Equal(new[] { "Talker_motionAudio.wav" }, Array.ConvertAll(Directory.GetFiles(Path.Combine(sProject, "Assets/Resources/CTResources/Talker/Audio")), Path.GetFileName));
 				Assert.Equal(new[] { "Talker_motion.anim" }, Array.ConvertAll(Directory.GetFiles(Path.Combine(sProject, "Assets/Resources/CTResources/Talker/Animation")), Path.GetFileName));
 				Assert.DoesNotContain(aOut, s => s.StartsWith("Error") || s.Contains("] Error | "));
+				// given by path alone, the loaders read the files and refuse them the same way
+				Assert.False(CUnityGUIFunction.LoadMotion(ref kActor, null, Path.Combine(sProject, "Assets", "Nod.uctMotion")));
+				Assert.False(CUnityGUIFunction.LoadScript(ref kActor, null, Path.Combine(sProject, "Assets", "Say.uctScript")));
+				Assert.DoesNotContain("Log: Animation Error", StandIn.Log);
+				Assert.Equal("Talker_motion", Assert.Single(kActor.GetComponents<ZendaNix.CTUBAnimation>()).MotionName);
+				Assert.Equal("Talker_motionAudio", kActor.GetComponent<AudioSource>().clip.name);
 			});
 		}
 
