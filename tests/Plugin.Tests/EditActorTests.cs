@@ -243,5 +243,86 @@ namespace Plugin.Tests
 					Assert.Equal(9, Actor().layer);
 				}, "layer 9 \"\"");
 		}
+
+		/// <summary>In play mode ShowActor(opacity, 0, 0) sets the materials to that opacity at once, down and up; an
+		/// instant fade of the Background (no RLMeshPropertyControl) reaches its target too.</summary>
+		[Fact]
+		public void ShowActor_InstantFadesToAnOpacity_ReachIt()
+		{
+			Func<float> Face = () => Actor().transform.Find("CtActor/CtmRoot/Face").GetComponent<Renderer>().sharedMaterial.color.a;
+			Host("send CTRoot0/Talker CTReferee.set_enabled false\nplay\nframes 1\nsend CTRoot0/Talker CTPluginAPI.ShowActor 0.5 0 0\nframes 2",
+				() => Assert.Equal(0.5f, Face(), 3),
+				"send CTRoot0/Talker CTPluginAPI.ShowActor 0.8 0 0\nframes 2", () =>
+				{
+					Assert.Equal(0.8f, Face(), 3);
+					GameObject kBg = Actor().transform.parent.Find("Background").gameObject;
+					Assert.True(kBg.GetComponent<RLMeshEffectControl>().ShowHideMesh(RLMeshEffectControl.MODE_FADE_OUT, 0f, false, 0.5f));
+					Assert.Equal(0.5f, kBg.GetComponent<Renderer>().sharedMaterial.color.a, 3);
+				}, "stop");
+		}
+
+		/// <summary>The editor's gaze step (CUnityGUIFunction.EditorGaze) turns the head with the scene view's camera set
+		/// and leaves both the actor's RL Camera and the scene camera as they were.</summary>
+		[Fact]
+		public void EditorGaze_LeavesTheCamerasAsTheyWere()
+		{
+			Host(() =>
+			{
+				GameObject kActor = Actor();
+				bool bAwake = true;
+				Camera kScene = SceneView.lastActiveSceneView.camera;
+				(float, float, bool) kRL = (RLCamera().nearClipPlane, RLCamera().fieldOfView, RLCamera().orthographic);
+				(float, float, bool) kSc = (kScene.nearClipPlane, kScene.fieldOfView, kScene.orthographic);
+				for (int i = 0; i < 10; i++)
+					Assert.True(CUnityGUIFunction.EditorGaze(ref kActor, ref bAwake, 30f, 1, 1f));
+				Assert.NotEqual(Quaternion.identity, Actor().transform.Find(FaceRig.HeadPath).localRotation);
+				Assert.Equal(kRL, (RLCamera().nearClipPlane, RLCamera().fieldOfView, RLCamera().orthographic));
+				Assert.Equal(kSc, (kScene.nearClipPlane, kScene.fieldOfView, kScene.orthographic));
+			});
+		}
+
+		/// <summary>RLCameraControl.UpdateViewPort puts the camera straight in front of the target's bounds centre, at a
+		/// distance that does not change when the target moves in depth.</summary>
+		[Fact]
+		public void CameraUpdateViewPort_PutsTheCameraInFrontOfTheTarget()
+		{
+			float fDistance = 0f;
+			Func<Vector3> Center = () => Actor().transform.parent.Find("Background").GetComponent<Renderer>().bounds.center;
+			Host("send \"CTRoot0/RL Camera\" RLCameraControl.UpdateViewPort CTRoot0/Background 0", () =>
+				{
+					Assert.Equal(0f, (RLCamera().transform.forward - Vector3.back).magnitude, 3);
+					Assert.Equal(0f, ((Vector2)(RLCamera().transform.position - Center())).magnitude, 3);
+					fDistance = Vector3.Distance(RLCamera().transform.position, Center());
+				},
+				"send CTRoot0/Background Transform.set_localPosition 0,0,2\nsend \"CTRoot0/RL Camera\" RLCameraControl.UpdateViewPort CTRoot0/Background 0",
+				() => Assert.Equal(fDistance, Vector3.Distance(RLCamera().transform.position, Center()), 3));
+		}
+
+		/// <summary>A rigid mesh hung on CtmRoot (the skeleton's second bone) loads onto CtmRoot; a second motion, without
+		/// the blinking eyelids, loaded on the same CTUBAnimation adds its clip.</summary>
+		[Fact]
+		public void RigidMeshOnCtmRoot_Loads_AndASecondMotionLoadsOnTheSameAnimation()
+		{
+			UctMesh kHat = UctMesh.Quad("Hat", null);
+			kHat.Skinned = false;
+			kHat.RefBone = 2;
+			UctMesh kBackground = UctMesh.Quad("Background", null);
+			kBackground.Skinned = false;
+			byte[] aProject = UctWriter.Project("Talker", kBackground, FaceRig.ActorName, FaceRig.Bones(), FaceRig.Meshes().Append(kHat).ToList(), FaceRig.Talk(), EditorProject.Mp3());
+			UctMotion kNod = FaceRig.Talk();
+			kNod.Nodes.RemoveRange(6, kNod.Nodes.Count - 6); // Actor … Head
+			EditorProject.InProject("EditActorTests", sProject =>
+			{
+				GameObject kActor = null;
+				Camera kCamera = null;
+				new LoadTab().Loading(ref kActor, ref kCamera, AssetDatabase.LoadAssetAtPath<Object>("Assets/Talker.uctProject"), 8);
+				Assert.Same(kActor.transform.Find("CtActor/CtmRoot"), kActor.transform.Find("CtActor/CtmRoot/Hat").parent);
+				NorviVel.CTMotionReader kReader = new NorviVel.CTMotionReader();
+				kReader.ImportCharacter(kActor);
+				Assert.True(kReader.LoadFile(UctWriter.MotionFile(kNod)));
+				Assert.True(kActor.GetComponent<CTUBAnimation>().AddAnimationClip("Nod", kReader.GetMotionData()));
+				Assert.NotNull(kActor.GetComponent<Animation>().GetClip("Nod"));
+			}, ("Talker.uctProject", aProject));
+		}
 	}
 }

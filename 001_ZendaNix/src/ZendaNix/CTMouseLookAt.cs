@@ -519,7 +519,7 @@ public class CTMouseLookAt : MonoBehaviour
         //這是緩衝區，先設定
         #region
 
-        if (m_fPreLookDelayTime != m_fLookDelayTime)
+        if (m_fPreLookDelayTime != m_fLookDelayTime && !m_bGazeMode)
         {
             m_fPreLookDelayTime = m_fLookDelayTime;
             m_qfMouseFaceQueue = new Queue();
@@ -1514,13 +1514,13 @@ public class CTMouseLookAt : MonoBehaviour
             m_kCamera.transform.localPosition = kCamPos;
             gameObject.transform.localRotation = kCTMotionRot;
             gameObject.transform.localPosition = kCTMotionPos;
+            m_kCamera.nearClipPlane = fOriNearClip;
+            m_kCamera.orthographic = bOriOrthm;//正交
+            m_kCamera.fieldOfView = fOriFov;
             if (!Application.isPlaying)
             {
                 m_kCamera = m_kSceneCam;//SceneCamera
             }
-            m_kCamera.nearClipPlane = fOriNearClip;
-            m_kCamera.orthographic = bOriOrthm;//正交
-            m_kCamera.fieldOfView = fOriFov;
             return;
         }
 
@@ -1727,16 +1727,15 @@ public class CTMouseLookAt : MonoBehaviour
         m_kCamera.transform.localPosition = kCamPos;
         gameObject.transform.localRotation = kCTMotionRot;
         gameObject.transform.localPosition = kCTMotionPos;
-        // In the editor, the working camera is replaced by the scene camera before the settings
-        // are written back. The saved settings are therefore applied to the scene camera, not to
-        // the camera that was modified.
+        m_kCamera.nearClipPlane = fOriNearClip;
+        m_kCamera.orthographic = bOriOrthm;//正交
+        m_kCamera.fieldOfView = fOriFov;
+        // In the editor, the working camera is replaced by the scene camera once the settings are
+        // written back, so later frames use the scene camera.
         if (!Application.isPlaying)
         {
             m_kCamera = m_kSceneCam;//SceneCamera
         }
-        m_kCamera.nearClipPlane = fOriNearClip;
-        m_kCamera.orthographic = bOriOrthm;//正交
-        m_kCamera.fieldOfView = fOriFov;
         #endregion
     }
 

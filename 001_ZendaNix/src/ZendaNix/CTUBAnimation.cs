@@ -266,7 +266,7 @@ namespace ZendaNix
 		{
 			DateTime loadBoneBeginTime = System.DateTime.Now;
 
-			if(!kSpriteRoot.GetChild(0))
+			if(kSpriteRoot.childCount == 0)
 			{
 				return;
 			}
@@ -577,6 +577,7 @@ namespace ZendaNix
 			m_akDeform		= new RLKeyframeControl[m_iNodeSize];
 			m_akBonePose	= new RLKeyframeControl[m_iNodeSize];
 			m_akBlinkCtrls  = new RLBlinkControl[m_iNodeSize];
+			m_aBlinkIndex.Clear();
 
 			for( int i = 0; i < m_iNodeSize; i++ )
 			{
@@ -1458,8 +1459,8 @@ namespace ZendaNix
 
 			if( m_aActorLocalRTS[3].length == 0  )
 			{
-				int iQuaternionXKeyIndex = m_aActorLocalRTS[3].AddKey( 0.0f, 0.0f);
-				iQuaternionXKeyIndex = m_aActorLocalRTS[3].AddKey( fTime , 0.0f );
+				int iQuaternionXKeyIndex = m_aActorLocalRTS[3].AddKey( 0.0f, 1.0f);
+				iQuaternionXKeyIndex = m_aActorLocalRTS[3].AddKey( fTime , 1.0f );
 			}
 
 			for( int i = 4 ; i < 7 ; i++ )

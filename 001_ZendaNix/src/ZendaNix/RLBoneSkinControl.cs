@@ -108,6 +108,8 @@ namespace ZendaNix
                     kActiveBoneRL.LocalS = m_akRLBones[i].LocalScale;
                     // Pose controls start disabled and keep the rest pose in LocalR/LocalT/LocalS.
                     kActiveBoneRL.enabled = false;
+                    m_mUniqueMap.Add(m_akRLBones[i].BoneUniqeID, i);
+                    m_mNameMap.Add(m_akRLBones[i].BoneName, i);
                 }
             }
             // Add game object to each bone
@@ -156,7 +158,7 @@ namespace ZendaNix
                     if (m_akRLBones[i].BlinkDstName != null)
                     {
                         // The indexer throws KeyNotFoundException when the target name is not a
-                        // created bone, so the else branch only covers a null Transform.
+                        // bone of the skeleton, so the else branch only covers a null Transform.
                         int nIndex = m_mNameMap[m_akRLBones[i].BlinkDstName];
                         Transform dst = m_akTotalBones[nIndex];
                         if (dst)

@@ -131,12 +131,10 @@ namespace ZendaNix
             m_ksphere.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
             m_ksphere.transform.position = m_kViewTarget.GetComponent<Renderer>().bounds.center;
 
-            // The Y and Z components come from the bounds center's Z and Y. LookAt below still
-            // aims at the true center.
             transform.position = new Vector3(
                m_kViewTarget.GetComponent<Renderer>().bounds.center.x,
-               m_kViewTarget.GetComponent<Renderer>().bounds.center.z,
-               fdistance - m_kViewTarget.GetComponent<Renderer>().bounds.center.y);
+               m_kViewTarget.GetComponent<Renderer>().bounds.center.y,
+               fdistance + m_kViewTarget.GetComponent<Renderer>().bounds.center.z);
             transform.LookAt(m_kViewTarget.GetComponent<Renderer>().bounds.center);
 
             return true;

@@ -393,12 +393,12 @@ namespace ZendaNix
                 }
             }
             Vector3[] avTempVertices = m_kSrcMeshRenderer.sharedMesh.vertices;
+            m_kOrigVertex.Clear();
+            m_kVertexIndexMap.Clear();
             for (i = 0; i < m_aSrcXYZMap.Length; i++)
             {
                 if (m_kXYZIndexMap.ContainsKey(m_aSrcXYZMap[i]))
                 {
-                    // Add throws when called twice on the same instance, because these
-                    // dictionaries are never cleared.
                     m_kOrigVertex.Add(i, avTempVertices[i]);
 
                     int nXYZ = m_kXYZIndexMap[m_aSrcXYZMap[i]];

@@ -110,7 +110,7 @@ namespace ZendaNix
 
 		public void InitializeTheData()
 		{
-			m_kLocalR = new Quaternion();
+			m_kLocalR = Quaternion.identity;
 			m_kLocalT = Vector3.zero;
 			m_kLocalS = Vector3.one;
 

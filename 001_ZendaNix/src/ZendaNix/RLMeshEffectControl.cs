@@ -180,7 +180,7 @@ namespace ZendaNix
 						if (m_bDecreaseAlpha)
 							fAlpha = m_fCurrentAlpha * Mathf.Pow(fPercent,m_fAlphaRoof);	//m_fAlphaRoof,2.2f
 					}
-					else if(m_fTargetOpacity==1.0f ||  m_fTargetOpacity==0.0f)
+					else
 					{
 						fAlpha = m_fTargetOpacity;	//防止沒交
 					}
@@ -196,7 +196,7 @@ namespace ZendaNix
 						if (m_bDecreaseAlpha)
 							fAlpha = m_fCurrentAlpha * Mathf.Pow(1 - fPercent,m_fAlphaRoof);
 					}
-					else if(m_fTargetOpacity==1.0f ||  m_fTargetOpacity==0.0f)
+					else
 					{
 						fAlpha = m_fTargetOpacity;	//防止沒交
 					}
@@ -359,7 +359,7 @@ namespace ZendaNix
 				m_fTargetOpacity = m_fCurrentAlpha;			//out
 			//--確保取得正確預設值
 			
-			m_fDefaultAlpha = m_fDefaultAlpha == -1 ? transform.GetComponentInChildren<RLMeshPropertyControl>().DefaultOpacity :
+			m_fDefaultAlpha = m_fDefaultAlpha == -1 ? fDefaultValue :
 															m_fDefaultAlpha;
 			
 			//--error check
