@@ -315,7 +315,7 @@ class CTToolKit : RLBaseWebReader
                     // - Parse Bone Data
                     CTBoneReader kBoneReader = new CTBoneReader();
                     if (!kBoneReader.LoadFile(ReadBytes(ReadInt32())))
-                        return null;
+                        throw new Exception("Parsing CTBone Error.");
 
                     nObjectCount--; // BoneData는 배제
 
@@ -335,7 +335,7 @@ class CTToolKit : RLBaseWebReader
                     {
                         CTMeshReader kMeshReader = new CTMeshReader();
                         if (!kMeshReader.LoadFile(ReadBytes(ReadInt32())))
-                            return null;
+                            throw new Exception("Parsing CTMesh Error.");
 
                         CTMeshData kRLMesh = kMeshReader.GetRLMesh();
 
@@ -476,6 +476,8 @@ class CTToolKit : RLBaseWebReader
         catch (Exception except)
         {
             Debug.Log(except.Message);
+            GameObject.DestroyImmediate(kActor);
+            GameObject.DestroyImmediate(kRoot);
             return null;
         }
     }
@@ -555,7 +557,7 @@ class CTToolKit : RLBaseWebReader
             return null;
         }
 
-        Texture2D kTempTexture2D = new Texture2D(10, 10);
+        Texture2D kTempTexture2D = null;
         kTempTexture2D = ReadTexture();
 
         return kTempTexture2D;
@@ -761,7 +763,7 @@ class CTToolKit : RLBaseWebReader
     {
         float[] afRange = new float[4];
         for (int i = 0; i < afRange.Length; i++)
-            afRange[i] = 0;
+            afRange[i] = (i % 2 == 0) ? float.MinValue : float.MaxValue;
 
         foreach (Vector2 k in akUV)
         {

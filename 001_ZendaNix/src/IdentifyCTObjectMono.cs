@@ -705,9 +705,9 @@ public class IdentifyCTObjectMono : MonoBehaviour
         }
 
         {
-            // A banned number is swapped for the lowest free one from 1 up, which is then banned.
-            // Example: if another actor holds 1, 2 and 3, this actor gets left eye 4, right eye 5
-            // and mouth 6.
+            // A banned number is swapped for the lowest free one from 1 up; the number kept or taken
+            // is then banned. Example: if another actor holds 1, 2 and 3, this actor gets left eye 4,
+            // right eye 5 and mouth 6; if it holds only 2, left eye 1, right eye 3 and mouth 4.
             PickFreeIDDelegate Pick_Free_ID = delegate (int nID)
             {
                 if (aIsBanID[nID])
@@ -721,6 +721,7 @@ public class IdentifyCTObjectMono : MonoBehaviour
                         }
                     }
                 }
+                aIsBanID[nID] = true;
                 return nID;
             };
 

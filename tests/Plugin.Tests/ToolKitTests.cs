@@ -189,5 +189,83 @@ namespace Plugin.Tests
 			string sHex = new string(kRC4.Encrypt("s\u00e9cret".ToCharArray(), aKey)).TrimEnd('\0');
 			Assert.Equal("s\u00e9cret", kRC4.DecryptToString(sHex.ToCharArray(), aKey));
 		}
+
+		/// <summary>
+		/// A rigid mesh named Teeth_Up loads with its own materials (no head renderer is at hand), and
+		/// FitBgToActor sizes the background by the face's UV range: UVs over the middle half of the texture
+		/// give a background twice the face's width.
+		/// </summary>
+		[Fact]
+		public void GetCTProject_LoadsRigidTeeth_AndFitBgToActorScalesByTheFaceUvRange()
+		{
+			UctMesh kBackground = UctMesh.Quad("Background", null);
+			kBackground.Skinned = false;
+			kBackground.BasisR = Quaternion.Euler(90f, 0f, 0f);
+			UctMesh kFace = Face();
+			kFace.UV = new[] { new Vector2(0.25f, 0.25f), new Vector2(0.75f, 0.25f), new Vector2(0.75f, 0.75f), new Vector2(0.25f, 0.75f) };
+			UctMesh kTeeth = UctMesh.Quad("Teeth_Up", null);
+			kTeeth.Skinned = false;
+			kTeeth.RefBone = 3;
+			byte[] aFile = UctWriter.Project("Proj", kBackground, "Tester", UctBone.Chain("Head"), new[] { kFace, kTeeth }, HeadTurn(), null);
+
+			GameObject kRoot = new GameObject("Root");
+			GameObject kActor = null;
+			try
+			{
+				CTToolKit kKit = new CTToolKit(kRoot);
+				Assert.True(kKit.LoadFile(aFile));
+				float? fProgress = 0f;
+				kActor = kKit.GetCTProject(s_kNoBar, ref fProgress);
+				Assert.True(kActor);
+				Assert.NotEmpty(GameObject.Find("Teeth_Up").GetComponent<MeshRenderer>().sharedMaterials);
+
+				kKit.FitBgToActor();
+				Bounds kFaceBounds = kActor.transform.Find("CtActor/CtmRoot/Face").GetComponent<Renderer>().bounds;
+				Bounds kBgBounds = kKit.BackGroundObject.GetComponent<Renderer>().bounds;
+				Assert.Equal(2f * kFaceBounds.size.x, kBgBounds.size.x, 3);
+				Assert.Equal(2f * kFaceBounds.size.z, kBgBounds.size.z, 3);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(kActor);
+				UnityEngine.Object.DestroyImmediate(kRoot);
+			}
+		}
+
+		/// <summary>
+		/// ResetMaskID: another actor holds stencil number 2 only, so this actor's left eye keeps 1, the right
+		/// eye (2 is taken) gets 3, not 1 again, and the mouth 4.
+		/// </summary>
+		[Fact]
+		public void ResetMaskID_GivesEachMaskItsOwnNumber_WhenAnotherActorHolds2()
+		{
+			GameObject[] aRoots = { new GameObject("RootA"), new GameObject("RootB") };
+			GameObject[] aActors = new GameObject[2];
+			try
+			{
+				for (int i = 0; i < 2; i++)
+				{
+					UctMesh kBackground = UctMesh.Quad("Background", null);
+					kBackground.Skinned = false;
+					UctMesh[] aMeshes = { Face(), UctMesh.Quad("Eye_Mask_L", "Head"), UctMesh.Quad("Eye_Mask_R", "Head"), UctMesh.Quad("Mouth_Mask", "Head") };
+					CTToolKit kKit = new CTToolKit(aRoots[i]);
+					kKit.LoadFile(UctWriter.Project("Proj" + i, kBackground, "Actor" + i, UctBone.Chain("Head"), aMeshes, HeadTurn(), null));
+					float? fProgress = 0f;
+					aActors[i] = kKit.GetCTProject(s_kNoBar, ref fProgress);
+				}
+				IdentifyCTObjectMono.SetStencilRefID(2, 2, 2, aActors[0]);
+
+				IdentifyCTObjectMono.ResetMaskID(aActors[1]);
+
+				int[] aIDs = System.Array.ConvertAll(new[] { "Eye_Mask_L", "Eye_Mask_R", "Mouth_Mask" },
+					s => aActors[1].transform.Find("CtActor/CtmRoot/" + s).GetComponent<SkinnedMeshRenderer>().sharedMaterial.GetInt("_MaskID"));
+				Assert.Equal(new[] { 1, 3, 4 }, aIDs);
+			}
+			finally
+			{
+				foreach (GameObject k in aActors) UnityEngine.Object.DestroyImmediate(k);
+				foreach (GameObject k in aRoots) UnityEngine.Object.DestroyImmediate(k);
+			}
+		}
 	}
 }
