@@ -315,7 +315,11 @@ class CTToolKit : RLBaseWebReader
                     // - Parse Bone Data
                     CTBoneReader kBoneReader = new CTBoneReader();
                     if (!kBoneReader.LoadFile(ReadBytes(ReadInt32())))
-                        throw new Exception("Parsing CTBone Error.");
+                    {
+                        GameObject.DestroyImmediate(kActor);
+                        GameObject.DestroyImmediate(kRoot);
+                        return null;
+                    }
 
                     nObjectCount--; // BoneData는 배제
 
@@ -335,7 +339,11 @@ class CTToolKit : RLBaseWebReader
                     {
                         CTMeshReader kMeshReader = new CTMeshReader();
                         if (!kMeshReader.LoadFile(ReadBytes(ReadInt32())))
-                            throw new Exception("Parsing CTMesh Error.");
+                        {
+                            GameObject.DestroyImmediate(kActor);
+                            GameObject.DestroyImmediate(kRoot);
+                            return null;
+                        }
 
                         CTMeshData kRLMesh = kMeshReader.GetRLMesh();
 
