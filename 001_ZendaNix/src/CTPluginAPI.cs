@@ -430,15 +430,14 @@ public class CTPluginAPI:MonoBehaviour
 
 	/// <summary>
 	/// Plays m_kAnimationlist[m_iCount] and then advances. When either list is missing or the queue
-	/// is exhausted, it resets the queue and sets playStateChanged to null, which drops external
-	/// subscribers as well as the queue callback.
+	/// is exhausted, it resets the queue and removes the queue callback from playStateChanged.
 	/// </summary>
 	void AutoPlay()
 	{
 		if(m_kAnimationlist == null || m_kDelaylist == null)
 		{
 			m_iCount = 0;
-			playStateChanged = null;
+			playStateChanged -= new PlayStateChangedDelegate(this.PlayCallBackFunction);
 			m_kAnimationlist = null;
 			m_kDelaylist = null;
 			return;
@@ -447,7 +446,7 @@ public class CTPluginAPI:MonoBehaviour
 		if(m_iCount >= m_kAnimationlist.Length || m_iCount <0)
 		{
 			m_iCount = 0;
-			playStateChanged = null;
+			playStateChanged -= new PlayStateChangedDelegate(this.PlayCallBackFunction);
 			m_kAnimationlist = null;
 			m_kDelaylist = null;
 			return;
@@ -467,14 +466,15 @@ public class CTPluginAPI:MonoBehaviour
 	}
 
 	/// <summary>
-	/// Each call adds another PlayCallBackFunction to the delegate. Only the reset in AutoPlay
-	/// removes it.
+	/// Adds PlayCallBackFunction to the delegate once, however often it is called. Only the reset in
+	/// AutoPlay removes it.
 	/// </summary>
 	public void PlayQueue(string[] animationlist,float[] delaylist)
 	{
 		m_iCount = 0;
 		m_kAnimationlist = animationlist;
 		m_kDelaylist = delaylist;
+		playStateChanged -= new PlayStateChangedDelegate(this.PlayCallBackFunction);
 		playStateChanged += new PlayStateChangedDelegate(this.PlayCallBackFunction);
 		AutoPlay();
 	}
@@ -1062,7 +1062,7 @@ public class CTPluginAPI:MonoBehaviour
 				Debug.LogWarning("Missing Animation :"+sMotionName);
 				// During a queue, a missing clip still reports Eof so that AutoPlay moves on to
 				// the next clip instead of stalling.
-				if(m_kAnimationlist != null && m_kAnimationlist.Length>m_iCount)
+				if(m_kAnimationlist != null && m_kAnimationlist.Length>=m_iCount)
 				{
 					if(m_kPlayDelegate != null)
 					{
@@ -1326,7 +1326,7 @@ public class CTPluginAPI:MonoBehaviour
         // clip is not reported as ending twice.
         if (m_kPlayDelegate != null && !m_bEof)
         {
-            m_kPlayDelegate(PlayState.Stop, sMotionName, m_kAnimation[sMotionName].time*2.0f);
+            m_kPlayDelegate(PlayState.Stop, sMotionName, m_kAnimation[sMotionName].time);
         }
 
 		SetDefaultPos();

@@ -171,7 +171,8 @@ namespace Plugin.Tests
 		}
 
 		/// <summary>PlayQueue plays the clips in turn, each after its delay, while SetIdleMotion's clip loops below them
-		/// on layer -1; SetIdleMotion("") stops it.</summary>
+		/// on layer -1; SetIdleMotion("") stops it. The game's own playStateChanged subscriber outlives the queue, and a
+		/// queue asked for twice plays each clip once.</summary>
 		[Fact]
 		public void PlayQueue_PlaysTheClipsInTurnAfterTheirDelays_OverTheIdle()
 		{
@@ -191,6 +192,12 @@ namespace Plugin.Tests
 			Assert.Equal(-1, m_kAnimation["Rest"].layer);
 			m_kApi.SetIdleMotion("");
 			Assert.False(m_kAnimation.IsPlaying("Rest"));
+
+			m_aEvents.Clear();
+			m_kApi.PlayQueue(new[] { k_sClip, "Nod", k_sClip }, new float[0]);
+			m_kApi.PlayQueue(new[] { k_sClip, "Nod", k_sClip }, new float[0]);
+			Frames(100);
+			Assert.Equal(new[] { "Start " + k_sClip, "Eof " + k_sClip, "Start Nod", "Eof Nod", "Start " + k_sClip, "Eof " + k_sClip }, Changes());
 		}
 
 		/// <summary>After Pause of one clip, Play of another starts that one from its beginning and reports it.</summary>
