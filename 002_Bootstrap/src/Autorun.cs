@@ -78,10 +78,11 @@ public class Autorun {
 		// detect patch version, eg. "f2"
 		if( array1[2].Length >= 2 )
 		{
-			// For "2f2" the patch becomes "f2" and the small version 2; only a single leading
-			// digit is read, so a two-digit build number is cut.
-			m_kUnityVerPatch = array1[2].Substring(1, array1[2].Length-1);			
-			int.TryParse( array1[2].Substring(0, 1), out m_nUnitySmallVer );
+			// For "2f2" the patch becomes "f2" and the small version 2; all leading digits are
+			// read, so "12f1" gives 12 and "f1".
+			int nDigits = array1[2].Length - array1[2].TrimStart("0123456789".ToCharArray()).Length;
+			m_kUnityVerPatch = array1[2].Substring(nDigits);			
+			int.TryParse( array1[2].Substring(0, nDigits), out m_nUnitySmallVer );
 		}			
 		
 		// big, middle
@@ -163,7 +164,7 @@ public class Autorun {
             }
         }
         DragAndDrop.visualMode = DragAndDropVisualMode.Copy; //Always activate the copy mode during the drag-drop process (when the mouse cursor is over the window).
-        if (Event.current.type == EventType.DragPerform) {
+        if (Event.current.type == EventType.DragPerform && DragAndDrop.objectReferences.Length > 0) {
 			UnityEngine.Object[] kDragObjs = DragAndDrop.objectReferences;
             // Only the first dragged object's extension decides how the whole drop is handled.
             string path = AssetDatabase.GetAssetPath(kDragObjs[0]);
@@ -185,7 +186,7 @@ public class Autorun {
             else if (string.Compare(ext, ".uctMotion", true) == 0 || string.Compare(ext, ".uctScript", true) == 0 || string.Compare(ext, ".uctIdle", true) == 0) {
 				// Motions and scripts need an existing character under the cursor; otherwise the
 				// drop is accepted and discarded.
-				if (trans != null)
+				if (trans != null && IdentifyCTObjectMono.IdentifyCTActor(trans.gameObject))
 					ClasifyAndParse(trans.gameObject, kDragObjs);
                 DragAndDrop.AcceptDrag();
                 Event.current.Use();

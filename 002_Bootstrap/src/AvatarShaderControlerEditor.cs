@@ -59,6 +59,7 @@ public class AvatarShaderControlerEditor : Editor {
 	{
 	  	bool bLastIsIlluminated = m_bIsIlluminatedShder;
     	float fLastZDepth = m_fZDepth;
+		bool bLastGUIEnabled = GUI.enabled;
 		
 		m_bIsIlluminatedShder = kMyTarget.IsIlluminatedShder;
 		m_fZDepth = kMyTarget.ZDepth;
@@ -99,12 +100,14 @@ public class AvatarShaderControlerEditor : Editor {
 
 			if (m_bIsIlluminatedShder == true)
 			{
-				m_kCTProperty.m_bIlluminatedShader = true;
+				if (m_kCTProperty != null)
+					m_kCTProperty.m_bIlluminatedShader = true;
 				IdentifyCTObjectMono.ChangeToLightShaderPath(kMyTarget.gameObject, PlayerSettings.useDirect3D11);
 			}
 			else
 			{
-				m_kCTProperty.m_bIlluminatedShader = false;
+				if (m_kCTProperty != null)
+					m_kCTProperty.m_bIlluminatedShader = false;
 				IdentifyCTObjectMono.ChangeToUnLightShaderPath(kMyTarget.gameObject, PlayerSettings.useDirect3D11);
 			}
 		}
@@ -168,6 +171,7 @@ public class AvatarShaderControlerEditor : Editor {
 		// The chosen values are written back so they survive the next inspector redraw.
 		kMyTarget.IsIlluminatedShder = m_bIsIlluminatedShder;
         kMyTarget.ZDepth = m_fZDepth;
+		GUI.enabled = bLastGUIEnabled;
     }
 
 	void OnSceneGUI () 

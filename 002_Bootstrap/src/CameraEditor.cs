@@ -117,11 +117,14 @@ public partial class CameraEditor
         m_kCamTranV3 *= 100.0f;
         m_kCamTranV3.x = Mathf.Round(m_kCamTranV3.x);
         m_kCamTranV3.y = Mathf.Round(m_kCamTranV3.y);
-        m_fScale = kSelectGameObj.transform.localScale.x;
+        CTActorProperty property = kSelectGameObj.GetComponent<CTActorProperty>();
+        Vector3 kBaseScale = (null != property) ? property.m_kActorBaseScale : Vector3.one;
+        m_fScale = kSelectGameObj.transform.localScale.x / kBaseScale.x;
 
-        // Takes the larger of X and Z scale as the single scale value.
+        // Takes the larger of X and Z scale as the single scale value, as a factor of the base
+        // scale (SetScale writes base times factor).
         if (kSelectGameObj.transform.localScale.x < kSelectGameObj.transform.localScale.z)
-            m_fScale = kSelectGameObj.transform.localScale.z;
+            m_fScale = kSelectGameObj.transform.localScale.z / kBaseScale.z;
     }
 
     void SetScaleValue(Camera kCTCam, GameObject kSelectGameObj)
@@ -132,10 +135,12 @@ public partial class CameraEditor
             return;
         }    
 
-        m_fScale = kSelectGameObj.transform.localScale.x;
+        CTActorProperty property = kSelectGameObj.GetComponent<CTActorProperty>();
+        Vector3 kBaseScale = (null != property) ? property.m_kActorBaseScale : Vector3.one;
+        m_fScale = kSelectGameObj.transform.localScale.x / kBaseScale.x;
 
         if (kSelectGameObj.transform.localScale.x < kSelectGameObj.transform.localScale.z)
-            m_fScale = kSelectGameObj.transform.localScale.z;
+            m_fScale = kSelectGameObj.transform.localScale.z / kBaseScale.z;
     }
 
     /// <summary>
@@ -160,7 +165,7 @@ public partial class CameraEditor
 
         if (null != m_kOurCam)
         {
-            SetScaleValue(m_kOurCam, m_kSelectGameObj);
+            SetXYValue(m_kOurCam, m_kSelectGameObj);
         }
     }
 
@@ -309,9 +314,11 @@ public partial class CameraEditor
         // value onto it.
         if(true == m_bNewLoad)  //因為一開啟載入已有座標, 會又送資料來
         {
-            m_fScale = kSelectGameObj.transform.localScale.x; ;
-            if (kSelectGameObj.transform.localScale.x < kSelectGameObj.transform.localScale.y)
-                m_fScale = kSelectGameObj.transform.localScale.y;
+            CTActorProperty property = kSelectGameObj.GetComponent<CTActorProperty>();
+            Vector3 kBaseScale = (null != property) ? property.m_kActorBaseScale : Vector3.one;
+            m_fScale = kSelectGameObj.transform.localScale.x / kBaseScale.x; ;
+            if (kSelectGameObj.transform.localScale.x < kSelectGameObj.transform.localScale.z)
+                m_fScale = kSelectGameObj.transform.localScale.z / kBaseScale.z;
             m_bNewLoad = false;
         }
         else
@@ -370,7 +377,8 @@ public partial class CameraEditor
         m_bUnDoReDo = true;
 
         CTActorProperty property = m_kSelectGameObj.transform.GetComponent<CTActorProperty>();
-        m_fScale = property.m_fActorScale;
+        if (null != property)
+            m_fScale = property.m_fActorScale;
 
         Vector3 kWorldPos = m_kSelectGameObj.transform.position;
 

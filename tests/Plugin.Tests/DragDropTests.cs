@@ -2,6 +2,7 @@ using System;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Plugin.Tests
 {
@@ -69,20 +70,31 @@ namespace Plugin.Tests
 		/// <summary>
 		/// On an actor, a motion (Scene view) or a script (its Hierarchy row) goes through the Load Motion tab's loaders:
 		/// the test files' trailer does not validate, so each is refused with the "invalid" notice and leaves no clip
-		/// slot; an idle on a row without an actor does nothing; a project on the actor asks the Replace question and
-		/// Replace leaves one root with the new actor.
+		/// slot; an idle on a row without an actor, or a motion on a scene object that is no actor, does nothing; a
+		/// project on the actor asks the Replace question and Replace leaves one root with the new actor.
 		/// </summary>
 		[Fact]
 		public void DropsOnAnActor_ImportMotionsAndScripts_AndReplaceTheActor()
 		{
 			InProject(sProject =>
 			{
-				string[] aOut = EditorProject.Host(sProject, k_sDropped + "drop Assets/Nod.uctMotion on scene CTRoot0/Talker\n"
-					+ "drop Assets/Say.uctScript on hierarchy CTRoot0/Talker\ndrop Assets/Rest.uctIdle on hierarchy CTRoot0\n"
-					+ "answer Replace\ndrop Assets/Talker.uctProject on scene CTRoot0/Talker\nframes 1\n");
+				Transform kProp = new GameObject("Hand", typeof(BoxCollider)).transform;
+				foreach (string sName in new[] { "Arm", "Body", "Prop" })
+					kProp = kProp.parent = new GameObject(sName).transform;
+				kProp.position = new Vector3(1000f, 1000f, 0f);
+				string[] aOut;
+				try
+				{
+					aOut = EditorProject.Host(sProject, k_sDropped + "drop Assets/Nod.uctMotion on scene CTRoot0/Talker\n"
+						+ "drop Assets/Say.uctScript on hierarchy CTRoot0/Talker\ndrop Assets/Nod.uctMotion on scene Prop/Body/Arm/Hand\n"
+						+ "drop Assets/Rest.uctIdle on hierarchy CTRoot0\nanswer Replace\ndrop Assets/Talker.uctProject on scene CTRoot0/Talker\nframes 1\n");
+				}
+				finally { Object.DestroyImmediate(kProp.gameObject); }
 
 				Assert.Contains(aOut, s => s.StartsWith("Dialog: CrazyTalk | Motion:Nod is invalid!"));
 				Assert.Contains(aOut, s => s.StartsWith("Dialog: CrazyTalk | Motion:Say is invalid!"));
+				int i = Array.IndexOf(aOut, "> drop Assets/Nod.uctMotion on scene Prop/Body/Arm/Hand");
+				Assert.Equal(new[] { "Drag: accepted", "> drop Assets/Rest.uctIdle on hierarchy CTRoot0" }, aOut[(i + 1)..(i + 3)]);
 				Assert.Equal("> answer Replace", aOut[Array.IndexOf(aOut, "> drop Assets/Rest.uctIdle on hierarchy CTRoot0") + 1]);
 				Assert.Contains(aOut, s => s.StartsWith("Dialog: CrazyTalk |  Do you want to replace this Actor?") && s.EndsWith("-> Replace"));
 				Assert.DoesNotContain(aOut, s => s.StartsWith("Error"));

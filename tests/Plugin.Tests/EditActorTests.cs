@@ -212,7 +212,8 @@ namespace Plugin.Tests
 				});
 		}
 
-		/// <summary>Actor Depth sets the RL Camera's depth, kept in 0..100; Edit/Undo puts the last depth back.</summary>
+		/// <summary>Actor Depth sets the RL Camera's depth, kept in 0..100; Edit/Undo puts the last depth back. An Edit/Undo
+		/// while the Load Motion tab is open and the actor has lost its CTActorProperty passes without an error.</summary>
 		[Fact]
 		public void ActorDepth_SetsTheCameraDepth_Clamped_Undone()
 		{
@@ -222,7 +223,9 @@ namespace Plugin.Tests
 				{
 					Assert.Equal(100f, RLCamera().depth);
 					Assert.Equal("[CrazyTalk] FloatField | Actor Depth: | 100 | enabled", Line("FloatField | Actor Depth:"));
-				});
+				},
+				"click Load Motion\nframes 1", () => Object.DestroyImmediate(Actor().GetComponent<CTActorProperty>()),
+				"undo\nframes 1", () => Assert.DoesNotContain("Error", s_kOut.ToString()));
 		}
 
 		/// <summary>The layer popup puts the actor, its children and its background on the picked layer and makes the RL

@@ -85,10 +85,11 @@ namespace Plugin.Tests
 			});
 		}
 
-		/// <summary>The version check at Awake and the preview flag: an actor of another version than "1.2" shows the
-		/// warning and its controls are disabled; while a preview runs they are disabled without the warning; a current
-		/// actor outside a preview takes the toggle.</summary>
+		/// <summary>The version check at Awake and the preview flag: an actor of another version than "1.2", or an object
+		/// without CTActorProperty (null), shows the warning and its controls are disabled; while a preview runs they are
+		/// disabled without the warning; a current actor outside a preview takes the toggle.</summary>
 		[Theory]
+		[InlineData(null, false, true, false)]
 		[InlineData("1.1", false, true, false)]
 		[InlineData("", false, true, false)]
 		[InlineData("1.2", true, false, false)]
@@ -99,7 +100,8 @@ namespace Plugin.Tests
 			Editor kEditor = null;
 			try
 			{
-				kActor.AddComponent<CTActorProperty>().m_kVersion = sVersion;
+				if (sVersion != null)
+					kActor.AddComponent<CTActorProperty>().m_kVersion = sVersion;
 				AvatarShaderControl kControl = kActor.AddComponent<AvatarShaderControl>();
 				kControl.IsPreview = bPreview;
 				kEditor = Editor.CreateEditor(kControl, typeof(AvatarShaderControlerEditor));
@@ -109,7 +111,7 @@ namespace Plugin.Tests
 				Assert.Equal(bWarning, a.Contains("Label | The version of this actor is not latest. Please parse it again. |  | enabled"));
 				Assert.EndsWith("| " + bEnabled + " | " + (bEnabled ? "enabled" : "disabled"), a.Single(s => s.StartsWith("Toggle |", StringComparison.Ordinal)));
 				Assert.Equal(bEnabled, kControl.IsIlluminatedShder);
-				Assert.Equal(bEnabled, kActor.GetComponent<CTActorProperty>().m_bIlluminatedShader);
+				Assert.Equal(bEnabled, kActor.GetComponent<CTActorProperty>()?.m_bIlluminatedShader ?? false);
 			}
 			finally
 			{
