@@ -44,7 +44,7 @@ namespace ZendaNix
             int[] Value = kMap.ValueTerm;
             for (int i = 0; i < kMap.lenth; i++)
             {
-                kDic.Add(key[i], (Int32)Value[i]);
+                kDic.Add(key[i], Value[i]);
             }
             return kDic;
         }
