@@ -76,16 +76,12 @@ namespace ZendaNix
         {
             Dictionary<int, float[]> kDic = new Dictionary<int, float[]>();
             int[] key = kMap.key;
-            CFloatArr[] Value = new CFloatArr[kMap.lenth];
-            // The array made on the line above is replaced here; the loop reads the wrapper's
-            // ValueTerm directly.
-            Value = kMap.ValueTerm;
+            CFloatArr[] Value = kMap.ValueTerm;
             for (int i = 0; i < kMap.lenth; i++)
             {
                 // The stored float[] is the wrapper's own array, so writing to a value in the
                 // returned dictionary also changes the serialized data.
-                float[] kfarr = Value[i].farr;
-                kDic.Add(key[i], kfarr); 
+                kDic.Add(key[i], Value[i].farr); 
             }
             return kDic;
         }
@@ -275,12 +271,9 @@ namespace ZendaNix
             {
                 kCFloatArr[kCount] = new CFloatArr();
                 // Throws NullReferenceException when a key maps to a null array.
-                int tstateSpaceLenth = kDmap[kkeyWord].Length;
-                float[] tttarr = new float[tstateSpaceLenth];
-                // The new array made on the line above is replaced here, so the wrapper keeps the
-                // dictionary's own float[] rather than a copy.
-                tttarr = kDmap[kkeyWord];
-                kCFloatArr[kCount].farr = tttarr;
+                int nValueLength = kDmap[kkeyWord].Length;
+                // The wrapper keeps the dictionary's own float[] rather than a copy.
+                kCFloatArr[kCount].farr = kDmap[kkeyWord];
                 kCount++;
             }
             m_aKey = kkey;
