@@ -424,11 +424,7 @@ namespace ZendaNix
             if (m_bLeftSys)
                 return kSource;
             
-            float rx = kSource.x;
-            float ry = kSource.y;
-            float rz = kSource.z;
-            
-            kSource.Set(rx, -ry, -rz);
+            kSource.Set(kSource.x, -kSource.y, -kSource.z);
             return kSource;
         }
 
