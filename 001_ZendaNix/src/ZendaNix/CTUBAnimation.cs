@@ -1325,10 +1325,7 @@ namespace ZendaNix
 		{
 			if( !m_bLeftSys )
 			{
-				float fTx = kSource.x;
-				float fRy = kSource.y;
-				float fRz = kSource.z;
-				kSource.Set( fTx , -fRy , -fRz );
+				kSource.Set( kSource.x , -kSource.y , -kSource.z );
 				return kSource;
 			}
 			return kSource;
