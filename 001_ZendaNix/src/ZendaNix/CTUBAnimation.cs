@@ -264,14 +264,11 @@ namespace ZendaNix
 		//////////////////////////////////////////////////////////////////////////
 		public void UpdateActorClip(Transform kSpriteRoot, WrapMode kMode)
 		{
-			DateTime loadBoneBeginTime = System.DateTime.Now;
-
 			if(kSpriteRoot.childCount == 0)
 			{
 				return;
 			}
-			Transform parentnode = kSpriteRoot.GetChild(0);
-			Transform node = parentnode;
+			Transform node = kSpriteRoot.GetChild(0);
 			// The old clip is removed before the curves change, and AddClip at the end registers
 			// the new one under the same name.
 			GetComponent<Animation>().RemoveClip(m_sNowAnimation);
@@ -637,7 +634,6 @@ namespace ZendaNix
 					Debug.Log( "Sorry, you’ve experienced a data transfer error. Please try again. If this issue continues, contact Contoso Customer Support here: https://support.contoso.example/CustomerSupport/UserEx/QForm.aspx");
 				}
 			}
-			int test = m_aBlinkIndex.Count;
 		}
 
 		//////////////////////////////////////////////////////////////////////////
@@ -859,7 +855,6 @@ namespace ZendaNix
 						// from AddBlinkKeys after the blink control has updated them.
 						int nBlinkWeightIndex = m_aBlinkIndex.FindIndex( n => n == iNodeNumber );
 
-						string sNodePath = m_Nodes[iNodeNumber].GetNodeName();
 						for( int j = 0; j < m_Nodes[iNodeNumber].sAnimationData.Count; j++ )
 						{
 							sController		= m_Nodes[iNodeNumber].sAnimationData[j];
@@ -1570,7 +1565,6 @@ namespace ZendaNix
 			clip.legacy = true;
 			clip.wrapMode = kMode;
 			animation.AddClip( clip , sAnimationName );
-			AnimationClip kClip = animation.GetClip(sAnimationName);
 
 			AnimationState state = animation[sAnimationName];
 			state.speed = 1.0f;
