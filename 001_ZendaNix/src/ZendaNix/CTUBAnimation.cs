@@ -251,8 +251,8 @@ namespace ZendaNix
 			bool isSet = LoadData( kMotionData );
 			loadBoneEndTime = System.DateTime.Now;
 			TimeSpan loadBoneTime = loadBoneEndTime - loadBoneBeginTime;
-			double loadBoneMilliseconds = loadBoneTime.TotalSeconds;
-			string sLoadBone = loadBoneMilliseconds.ToString() + " s";
+			double loadBoneSeconds = loadBoneTime.TotalSeconds;
+			string sLoadBone = loadBoneSeconds.ToString() + " s";
 
 			loadBoneBeginTime = System.DateTime.Now;
 			AddClip(sAnimationName, WrapMode.Once);
