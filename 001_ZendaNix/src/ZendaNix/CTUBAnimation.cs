@@ -594,7 +594,7 @@ namespace ZendaNix
 				if( node != null )
 				{
 					RLKeyframeControl[] akCtrls = node.GetComponents<RLKeyframeControl>();
-					RLBlinkControl akBlinkCtrls = node.GetComponent<RLBlinkControl>();
+					RLBlinkControl kBlinkCtrl = node.GetComponent<RLBlinkControl>();
 					// With a single control, that control is the bone pose and there is no deform
 					// offset. With several, the one whose Channel is "Deform" is kept separately
 					// and the last of the others is taken as the pose.
@@ -617,13 +617,13 @@ namespace ZendaNix
 							}
 						}
 					}
-					if( akBlinkCtrls != null )
+					if( kBlinkCtrl != null )
 					{
 						m_aBlinkIndex.Add( i );
 						// The weight map must contain an entry for every node index that carries a
 						// blink control, otherwise the dictionary lookup throws.
-						akBlinkCtrls.Weights = m_kBlinkWeightMap[i];
-						m_akBlinkCtrls[i] = akBlinkCtrls;
+						kBlinkCtrl.Weights = m_kBlinkWeightMap[i];
+						m_akBlinkCtrls[i] = kBlinkCtrl;
 					}
 					m_aBones[i] = node;
 				}
