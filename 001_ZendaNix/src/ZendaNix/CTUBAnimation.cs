@@ -1445,14 +1445,14 @@ namespace ZendaNix
 				if( m_aActorLocalRTS[i].length == 0  )
 				{
 					m_aActorLocalRTS[i].AddKey( 0.0f, 0.0f);
-					int iQuaternionXKeyIndex = m_aActorLocalRTS[i].AddKey( fTime , 0.0f );
+					m_aActorLocalRTS[i].AddKey( fTime , 0.0f );
 				}
 			}
 
 			if( m_aActorLocalRTS[3].length == 0  )
 			{
-				int iQuaternionXKeyIndex = m_aActorLocalRTS[3].AddKey( 0.0f, 1.0f);
-				iQuaternionXKeyIndex = m_aActorLocalRTS[3].AddKey( fTime , 1.0f );
+				m_aActorLocalRTS[3].AddKey( 0.0f, 1.0f);
+				m_aActorLocalRTS[3].AddKey( fTime , 1.0f );
 			}
 
 			for( int i = 4 ; i < 7 ; i++ )
@@ -1468,8 +1468,8 @@ namespace ZendaNix
 			{
 				if( m_aActorLocalRTS[i].length == 0  )
 				{
-					int iQuaternionXKeyIndex = m_aActorLocalRTS[i].AddKey( 0.0f, 1.0f);
-					iQuaternionXKeyIndex = m_aActorLocalRTS[i].AddKey( fTime , 1.0f );
+					m_aActorLocalRTS[i].AddKey( 0.0f, 1.0f);
+					m_aActorLocalRTS[i].AddKey( fTime , 1.0f );
 				}
 			}
 			
