@@ -441,8 +441,8 @@ public class CTMouseLookAt : MonoBehaviour
         Vector3 kL2TempR3 = m_kCP35.transform.localPosition;
         Vector3 kL2TempR4 = m_kCP38.transform.localPosition;
         Quaternion kTempH = m_kHead.transform.rotation;
-        Quaternion kTempER = m_kEyeBallL.transform.rotation;
-        Quaternion kTempEL = m_kEyeBallR.transform.rotation;
+        Quaternion kTempEL = m_kEyeBallL.transform.rotation;
+        Quaternion kTempER = m_kEyeBallR.transform.rotation;
         kTempL1.CoverLocaleRTS();
         kTempL2.CoverLocaleRTS();
         kTempR1.CoverLocaleRTS();
@@ -496,8 +496,8 @@ public class CTMouseLookAt : MonoBehaviour
         m_kCP35.transform.localPosition = kL2TempR3;
         m_kCP38.transform.localPosition = kL2TempR4;
         m_kHead.transform.rotation = kTempH;
-        m_kEyeBallL.transform.rotation = kTempER;
-        m_kEyeBallR.transform.rotation = kTempEL;
+        m_kEyeBallL.transform.rotation = kTempEL;
+        m_kEyeBallR.transform.rotation = kTempER;
 
     }
 
@@ -1822,7 +1822,7 @@ public class CTMouseLookAt : MonoBehaviour
     //紀錄當下的凝視角度
     private void SaveBonesRotation()
     {
-        Quaternion kTempBonScale = transform.rotation;
+        Quaternion kTempRotation = transform.rotation;
 		transform.rotation = Quaternion.Euler(new Vector3(270, 0.0f, 0));//即ik機制的額外一層EuelerAngles
         //Record the Head Bones
         m_akRecordStatus[0] = m_kHead.transform.rotation;
@@ -1830,7 +1830,7 @@ public class CTMouseLookAt : MonoBehaviour
         m_akRecordStatus[2] = m_kEyeBallR.transform.rotation;        
         m_akRecordStatus[3] = m_kEyeBallWL.transform.rotation;
         m_akRecordStatus[4] = m_kEyeBallWR.transform.rotation;
-        transform.rotation = kTempBonScale;
+        transform.rotation = kTempRotation;
     }
 
     /// <summary>
