@@ -465,22 +465,16 @@ public class CTMouseLookAt : MonoBehaviour
         m_kEyeBallL.transform.LookAt(kMidPointL1);
         Quaternion kTempELLocal = m_kEyeBallL.transform.localRotation;
         m_kEyeBallL.transform.LookAt(kMidPointL2);
-        Quaternion kTempELR = m_kEyeBallL.transform.rotation;
         
         m_kEyeBallR.transform.LookAt(kMidPointR1);
         Quaternion kTempERLocal = m_kEyeBallR.transform.localRotation;
         m_kEyeBallR.transform.LookAt(kMidPointR2);
-        Quaternion kTempERR = m_kEyeBallR.transform.rotation;
 
         m_kEyeBallL.transform.LookAt(kMidPointL3);
-        Quaternion kTempELL = m_kEyeBallL.transform.rotation;
         m_kEyeBallL.transform.LookAt(kMidPointL4);
-        Quaternion kTempELHR = m_kEyeBallL.transform.rotation;
         
         m_kEyeBallR.transform.LookAt(kMidPointR3);
-        Quaternion kTempERL = m_kEyeBallR.transform.rotation;
         m_kEyeBallR.transform.LookAt(kMidPointR4);
-        Quaternion kTempERR15 = m_kEyeBallR.transform.rotation;
         
         // Only pitch values at or above 345 replace the default limit, so an aim that wraps to a
         // small angle leaves the default in place.
@@ -1128,10 +1122,6 @@ public class CTMouseLookAt : MonoBehaviour
         }
 
         fRadiusTemp = fApothem * 0.5f * ((float)nRadiusRatio * 0.01f);
-        Rect kScrOfRect;
-        kScrOfRect = m_kCamera.pixelRect;
-        float fPixelWidth = kScrOfRect.center.x;
-        float fPixelHeight = m_kCamera.pixelRect.center.y;
 
         //更換為取得CTActor位置
         kCTActorRoot = transform.FindChild("CtActor/CtmRoot");
@@ -1347,9 +1337,6 @@ public class CTMouseLookAt : MonoBehaviour
 
         Quaternion[] akBoneRot = new Quaternion[3];
         
-        Quaternion kHeadRot = m_kHead.transform.rotation;
-        Quaternion kEyeLRot = m_kEyeBallL.transform.rotation;
-
         akBoneRot[0] = m_kHead.transform.rotation;
         akBoneRot[1] = m_kEyeBallL.transform.rotation;
         akBoneRot[2] = m_kEyeBallR.transform.rotation;
