@@ -231,8 +231,7 @@ public class CTMouseLookAt : MonoBehaviour
         {
             if(m_nMode == 3 && m_kLookTarget != null && m_kCamera != null)
             {     
-                Vector3 kPos = m_kCamera.WorldToScreenPoint(m_kLookTarget.transform.position) + Vector3.one * (float)m_nPara;
-                return kPos;
+                return m_kCamera.WorldToScreenPoint(m_kLookTarget.transform.position) + Vector3.one * (float)m_nPara;
             }
             else
             {   
@@ -1219,8 +1218,7 @@ public class CTMouseLookAt : MonoBehaviour
         Transform[] kRoot = gameObject.transform.GetComponentsInChildren<Transform>();
 
         Vector3 v3DefaultPos = m_kCamera.ViewportToScreenPoint(new Vector3(0.5f, 0.5f, 0));//change for Screen can chage size in game 
-        Vector3 v3ActorPos = m_kCamera.WorldToScreenPoint(kRoot[1].position) + new Vector3(m_kScreenWH.x / 2, m_kScreenWH.y / 2, 0) - v3DefaultPos;
-        return v3ActorPos;
+        return m_kCamera.WorldToScreenPoint(kRoot[1].position) + new Vector3(m_kScreenWH.x / 2, m_kScreenWH.y / 2, 0) - v3DefaultPos;
     }
     #endregion
     #region Rotation
@@ -1734,8 +1732,7 @@ public class CTMouseLookAt : MonoBehaviour
         float fTemp = kReturnVec.y;
         kReturnVec.y = kReturnVec.z;
         kReturnVec.z = -fTemp;
-        kWorldPos = kReturnVec;
-        return kWorldPos;
+        return kReturnVec;
     }
 
     /// <summary>
