@@ -13,7 +13,7 @@ namespace ZendaNix
 public class CTMouseLookAt : MonoBehaviour 
 {
     //滑鼠看我，我四動的API變數
-    public int m_nMode = 0x2;//眼神模式
+    public int m_nMode = (int)LookAtMode.FullScreen;//眼神模式
     /////////////////////////////////////////////////////
     [HideInInspector]
     public Vector2 m_kScreenWH = Vector2.zero;//Editor 模式下，輸入現在Game視窗的大小
@@ -229,7 +229,7 @@ public class CTMouseLookAt : MonoBehaviour
     {
         if (Application.isPlaying)
         {
-            if(m_nMode == 3 && m_kLookTarget != null && m_kCamera != null)
+            if(m_nMode == (int)LookAtMode.TargetTracking && m_kLookTarget != null && m_kCamera != null)
             {     
                 return m_kCamera.WorldToScreenPoint(m_kLookTarget.transform.position) + Vector3.one * (float)m_nPara;
             }
@@ -387,11 +387,11 @@ public class CTMouseLookAt : MonoBehaviour
         // 1 also requires the pointer to be inside the viewport area.
         if (UsePlugInMousePos() != m_kMouseStartPos)
         {
-            if (m_nMode == 2)
+            if (m_nMode == (int)LookAtMode.FullScreen)
             {
                 m_bActive = true;
             }
-            else if (m_nMode == 1)
+            else if (m_nMode == (int)LookAtMode.GameView)
             {
                 if (UsePlugInMousePos().x <= m_fWidth && UsePlugInMousePos().x >= 0 && UsePlugInMousePos().y <= m_fHeight && UsePlugInMousePos().y >= 0)
                 {
@@ -400,7 +400,7 @@ public class CTMouseLookAt : MonoBehaviour
             }
         }
         //追蹤目標
-        if(m_nMode == 3 && m_kLookTarget != null)
+        if(m_nMode == (int)LookAtMode.TargetTracking && m_kLookTarget != null)
         {
             m_bActive = true;
         }
@@ -703,7 +703,7 @@ public class CTMouseLookAt : MonoBehaviour
             //Mouse outside the window.
             for (int i = 0; i < m_akMousePos.Length; ++i)
             {
-                if (m_bMouseInView[i] == false && m_nMode == 1)
+                if (m_bMouseInView[i] == false && m_nMode == (int)LookAtMode.GameView)
                 {
                     m_akMousePos[i] = m_akLastMousePos[i];
                 }
@@ -798,7 +798,7 @@ public class CTMouseLookAt : MonoBehaviour
     {
         switch (m_nMode)
         {
-            case 1:
+            case (int)LookAtMode.GameView:
                 for (int i = 0; i < m_akMousePos.Length; ++i)
                 {
                     if (m_akMousePos[i].x < 0 || 
@@ -859,7 +859,7 @@ public class CTMouseLookAt : MonoBehaviour
                 }//for end
                 break;
 
-            case 2:
+            case (int)LookAtMode.FullScreen:
                
                 for (int i = 0; i < m_akMousePos.Length; ++i)
                 {
@@ -881,7 +881,7 @@ public class CTMouseLookAt : MonoBehaviour
                 }//for end
                 break;
 
-            case 3:
+            case (int)LookAtMode.TargetTracking:
                 for (int i = 0; i < m_akMousePos.Length; ++i)
                 {
                     if (m_bMouseIsIdle[i] == true)
@@ -1778,19 +1778,19 @@ public class CTMouseLookAt : MonoBehaviour
         if (Input.anyKeyDown == false) { return; }
         if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.F1))
         {
-            m_nMode = 1;
+            m_nMode = (int)LookAtMode.GameView;
             return;
         }
 
         if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.F2))
         {
-            m_nMode = 2;
+            m_nMode = (int)LookAtMode.FullScreen;
             return;
         }
 
         if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.F3))
         {
-            m_nMode = 0;
+            m_nMode = (int)LookAtMode.Off;
         }
         }
 
@@ -1950,7 +1950,7 @@ public class CTMouseLookAt : MonoBehaviour
     /// </summary>
     public void SetLookAtTarget(GameObject kTarget)
     {
-        m_nMode = 3;
+        m_nMode = (int)LookAtMode.TargetTracking;
         m_kLookTarget = kTarget;
         Awake();
         Start();
