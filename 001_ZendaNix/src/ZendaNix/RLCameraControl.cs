@@ -96,8 +96,7 @@ namespace ZendaNix
             // This leaves a small margin around the target.
             GetComponent<Camera>().fov += 0.05f;
             float fWidth, fHeight, fRWH, fYMin, fRSC, fdistance;	// RSC: Ratio Screen to Camera
-            Bounds S = m_kViewTarget.GetComponent<Renderer>().bounds;
-            fWidth = S.max.x - m_kViewTarget.GetComponent<Renderer>().bounds.min.x;
+            fWidth = m_kViewTarget.GetComponent<Renderer>().bounds.max.x - m_kViewTarget.GetComponent<Renderer>().bounds.min.x;
             fHeight = m_kViewTarget.GetComponent<Renderer>().bounds.max.y - m_kViewTarget.GetComponent<Renderer>().bounds.min.y;
 
             // Original one
@@ -107,7 +106,6 @@ namespace ZendaNix
             // 1920x1080 with yMin 0 gives about 1.78.
             fRSC = Screen.width / (Screen.height*(1 - fYMin));
             fdistance = 0.0f;
-            MeshFilter mMesh = m_kViewTarget.GetComponent<MeshFilter>();
 
             // use different FOV checker
             if ((nMode == FIT_MODE_FIT && fRWH > fRSC) || (nMode == FIT_MODE_FILL && fRWH < fRSC))
