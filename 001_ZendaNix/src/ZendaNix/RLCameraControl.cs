@@ -13,7 +13,7 @@ namespace ZendaNix
         private int m_nScreenWidth = 0;
         private int m_nScreenHeight = 0;
         private int m_nFitMode = 0;
-        private GameObject m_ksphere = null;
+        private GameObject m_kViewMarker = null;
 
         public static readonly int FIT_MODE_FIT = 0;
         public static readonly int FIT_MODE_FILL = 1;
@@ -121,13 +121,13 @@ namespace ZendaNix
             GetComponent<Camera>().fov -= 0.05f;
 
             // Create a view marker for best view point in screen
-            if (m_ksphere == null)
+            if (m_kViewMarker == null)
             {
                 // The marker is created once and reused on each refit.
-                m_ksphere = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                m_kViewMarker = GameObject.CreatePrimitive(PrimitiveType.Cube);
             }
-            m_ksphere.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
-            m_ksphere.transform.position = m_kViewTarget.GetComponent<Renderer>().bounds.center;
+            m_kViewMarker.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
+            m_kViewMarker.transform.position = m_kViewTarget.GetComponent<Renderer>().bounds.center;
 
             transform.position = new Vector3(
                m_kViewTarget.GetComponent<Renderer>().bounds.center.x,
