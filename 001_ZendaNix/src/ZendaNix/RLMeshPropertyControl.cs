@@ -23,18 +23,18 @@ namespace ZendaNix
 		public void RestoreOpacity() 
 		{
 			//get exit component
-			Renderer kthis = this.GetComponent<Renderer>();
+			Renderer kRenderer = this.GetComponent<Renderer>();
 			//component == null
-			if( !kthis )
+			if( !kRenderer )
 				return;				
 			
 			// Writes to the shared material, so every renderer using it gets the same alpha.
-			Color color = kthis.sharedMaterial.color;
+			Color color = kRenderer.sharedMaterial.color;
 			//設定欄位顏色
 			color.a = m_fOpacity;
 			
 			//返值
-			kthis.sharedMaterial.color = color;
+			kRenderer.sharedMaterial.color = color;
 
 		}
 
