@@ -864,11 +864,11 @@ public partial class LoadTab
 				m_bUseDefaultFilterWindowPos = false;
 			}
 			window.SetLoadTab = this;
-			Loadingdelegate aa = new Loadingdelegate(Loading);
+			Loadingdelegate kLoadingCallback = new Loadingdelegate(Loading);
 			window.SetFilterMode = 0;
 			
 			// Set the call back script
-			window.ConnectLoadingActorFunction( aa );
+			window.ConnectLoadingActorFunction( kLoadingCallback );
 		}
 		GUILayout.EndArea();
 		
