@@ -1287,28 +1287,28 @@ public partial class LoadTab
 			if( kComponent == null )continue;
 			
 			// Get the type name
-			string sString1 = kComponent.ToString();
+			string sComponentText = kComponent.ToString();
 			// ToString on a component yields "name (Type)"; skipping the name plus one space and
 			// then trimming the first and last characters leaves the bare type name, which the
 			// exclusion list below is matched against.
-			string sString2 = sString1.Substring( kComponent.name.Length + 1 );
+			string sTypeName = sComponentText.Substring( kComponent.name.Length + 1 );
 			// This assumes the ToString format holds; a component whose text is shorter than the
 			// name plus the parentheses would make Substring throw.
-			sString2 = sString2.Substring( 1, sString2.Length - 2 );
+			sTypeName = sTypeName.Substring( 1, sTypeName.Length - 2 );
 			
 			// Not copy CTActorProperty component because is already add
 			// Not copy RLKeyframe because call another Copy function do
 			// Not copy CTPluginAPI because is in script memory and need remove.
 			// not copy Animation because we must re-add with CTUB Animation which will be copy in CopyCTMotion
-			if( string.Compare( sString2, "CTActorProperty" ) == 0 ||
-				string.Compare( sString2, "ZendaNix.CTUBAnimation" ) == 0 ||
-				string.Compare( sString2, "ZendaNix.RLKeyframeControl" ) == 0 ||
-				string.Compare( sString2, "ZendaNix.CTMouseLookAt" ) == 0 ||
-				string.Compare( sString2, "CTPluginAPI" ) == 0 ||
-				string.Compare( sString2, "UnityEngine.Animation" ) == 0 ||
-				string.Compare( sString2, "UnityEngine.AudioSource" ) == 0 || 
-				string.Compare( sString2, "CTReferee" ) == 0 ||
-				string.Compare( sString2, "AvatarShaderControl" ) == 0
+			if( string.Compare( sTypeName, "CTActorProperty" ) == 0 ||
+				string.Compare( sTypeName, "ZendaNix.CTUBAnimation" ) == 0 ||
+				string.Compare( sTypeName, "ZendaNix.RLKeyframeControl" ) == 0 ||
+				string.Compare( sTypeName, "ZendaNix.CTMouseLookAt" ) == 0 ||
+				string.Compare( sTypeName, "CTPluginAPI" ) == 0 ||
+				string.Compare( sTypeName, "UnityEngine.Animation" ) == 0 ||
+				string.Compare( sTypeName, "UnityEngine.AudioSource" ) == 0 || 
+				string.Compare( sTypeName, "CTReferee" ) == 0 ||
+				string.Compare( sTypeName, "AvatarShaderControl" ) == 0
 				)
 			{
 				continue;
