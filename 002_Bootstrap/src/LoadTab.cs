@@ -1319,14 +1319,14 @@ public partial class LoadTab
 		}
 		
 		// Resize CTMouseLookAt Strenth
-		CTMouseLookAt kNewStrenth = kNewActor.GetComponent<CTMouseLookAt>();
-		CTMouseLookAt kOriStrenth = kOrigActor.GetComponent<CTMouseLookAt>();
+		CTMouseLookAt kNewMouseLookAt = kNewActor.GetComponent<CTMouseLookAt>();
+		CTMouseLookAt kOriMouseLookAt = kOrigActor.GetComponent<CTMouseLookAt>();
 		CTActorProperty kOrigProp = kOrigActor.GetComponent<CTActorProperty>();
 		
-		if( kNewStrenth != null && kOriStrenth != null )
+		if( kNewMouseLookAt != null && kOriMouseLookAt != null )
 		{
-			kNewStrenth.m_nMode = kOriStrenth.m_nMode;
-			kNewStrenth.SetLookStrength( kOriStrenth.GetLookStrength() );
+			kNewMouseLookAt.m_nMode = kOriMouseLookAt.m_nMode;
+			kNewMouseLookAt.SetLookStrength( kOriMouseLookAt.GetLookStrength() );
 		}
 
 		//Respond the basedistance
