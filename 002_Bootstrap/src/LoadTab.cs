@@ -57,7 +57,7 @@ public partial class LoadTab
 		if( m_kSelectGameObj == null && m_iLayer == -1 )
 		{
 			// Load the texture of warning
-			Texture2D kAlert = (Texture2D)CTPluginResource.GetResourceTexture( "Alert" );
+			Texture2D kAlert = CTPluginResource.GetResourceTexture( "Alert" );
 			if( kAlert != null )
 			{
 				// Set the label style
@@ -925,7 +925,7 @@ public partial class LoadTab
 		// Look at mouse
 		GUILayout.BeginHorizontal();
 		GUILayout.Label( "Preview mouse look at:", GUILayout.Width( 145 ) );
-		bool bResult = GUILayout.Toggle(  m_bLookPreview , ( Texture2D )CTPluginResource.GetResourceTexture( "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(22));
+		bool bResult = GUILayout.Toggle(  m_bLookPreview , CTPluginResource.GetResourceTexture( "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(22));
 		GUILayout.EndHorizontal();
 		
 		GUILayout.EndArea();
@@ -990,7 +990,7 @@ public partial class LoadTab
 					GUILayout.BeginHorizontal();
 					bool bDrawGameView = m_bLookPreview;
 					GUILayout.Label( "Preview mouse look at:", GUILayout.Width( 145 ) );
-					m_bLookPreview = GUILayout.Toggle(  m_bLookPreview , ( Texture2D )CTPluginResource.GetResourceTexture( ( m_bLookPreview )? "playBT_icon_20x20_click" : "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(17));
+					m_bLookPreview = GUILayout.Toggle(  m_bLookPreview , CTPluginResource.GetResourceTexture( ( m_bLookPreview )? "playBT_icon_20x20_click" : "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(17));
 					Autorun.m_bIsPreviewing = m_bLookPreview;
 					GUILayout.EndHorizontal();
 					
