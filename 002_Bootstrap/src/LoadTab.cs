@@ -196,12 +196,11 @@ public partial class LoadTab
 			}
 			
 			// Depth Slider
-			float fDepthSlider = 0;
 			// With no camera, a dummy slider and field are drawn so the layout keeps its place.
 			// Their values are discarded.
-			fDepthSlider = GUILayout.HorizontalSlider( 0, 0, 2.0f, GUILayout.Width( 165 ) );
+			GUILayout.HorizontalSlider( 0, 0, 2.0f, GUILayout.Width( 165 ) );
 			
-			float fDepthEditor = EditorGUI.FloatField( new Rect( 170, 20, 50, 17 ) , 0.0f );
+			EditorGUI.FloatField( new Rect( 170, 20, 50, 17 ) , 0.0f );
 		}
 		GUILayout.EndArea();
 		
@@ -250,7 +249,7 @@ public partial class LoadTab
 		GameObject kOrigSelectGameObj = kSelectGameObj;
 		
 		// load actor process
-		bool bIsNewActor = CheckModelAndLoad( kActorObj , m_kRootObj , ref kSelectGameObj );
+		CheckModelAndLoad( kActorObj , m_kRootObj , ref kSelectGameObj );
 		
 		// if load project fail
 		if( kSelectGameObj == null ) return;
@@ -420,7 +419,7 @@ public partial class LoadTab
 		{
 			// Clean the Preview Camera
 			UnityEngine.Object.DestroyImmediate( m_kPreviewCam.gameObject );
-			AsyncOperation temp = Resources.UnloadUnusedAssets( );
+			Resources.UnloadUnusedAssets( );
 		}
 		
 		RemoveLookPreview( this );
@@ -514,7 +513,7 @@ public partial class LoadTab
 		if( m_aSaveBonesP.Length == 0 || m_aSaveBonesR.Length == 0 || m_aSaveBonesS.Length == 0 ) return;
 		
 		// Do Set back the transform		
-		bool bResult = CUnityGUIFunction.ResetBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
+		CUnityGUIFunction.ResetBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
 		
 		// Clear the useless data
 		m_aSaveBonesP = null;
@@ -661,7 +660,6 @@ public partial class LoadTab
 			if( sTempName != m_sActorName )
 			{
 				m_kSelectGameObj.name = m_sActorName;
-				sTempName = m_sActorName;
 			}
 		}
 		
@@ -759,7 +757,7 @@ public partial class LoadTab
 		{
 			// Choosing "Add Layer..." opens the Tags and Layers settings, and the popup then
 			// resets to -1, so it never stays selected.
-			bool bResult = EditorApplication.ExecuteMenuItem ("Edit/Project Settings/Tags and Layers");
+			EditorApplication.ExecuteMenuItem ("Edit/Project Settings/Tags and Layers");
 		}	
 		
 		GUILayout.EndArea();
@@ -918,14 +916,14 @@ public partial class LoadTab
 		// Look at Strength
 		GUILayout.BeginHorizontal();
 		GUILayout.Label( "Look at Strength:", GUILayout.Width( 145 ) );
-		float fStrenth = GUILayout.HorizontalSlider( m_fStrenth, 0.0f, 2, GUILayout.Width( 163 ) );
+		GUILayout.HorizontalSlider( m_fStrenth, 0.0f, 2, GUILayout.Width( 163 ) );
 		EditorGUI.FloatField( new Rect( 318, 20, 48, 17 ), m_fStrenth );
 		GUILayout.EndHorizontal();
 		
 		// Look at mouse
 		GUILayout.BeginHorizontal();
 		GUILayout.Label( "Preview mouse look at:", GUILayout.Width( 145 ) );
-		bool bResult = GUILayout.Toggle(  m_bLookPreview , CTPluginResource.GetResourceTexture( "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(22));
+		GUILayout.Toggle(  m_bLookPreview , CTPluginResource.GetResourceTexture( "playBT_icon_20x20" ) , "button" , GUILayout.Width( 22 )  , GUILayout.Height(22));
 		GUILayout.EndHorizontal();
 		
 		GUILayout.EndArea();
@@ -1012,7 +1010,7 @@ public partial class LoadTab
 							m_kPreSelectGameObj2 = m_kSelectGameObj;
 							
 							// Get the original transform data
-							bool bIsSuccess = CUnityGUIFunction.SaveBones( m_kSelectGameObj, ref m_kBoneTrans, 
+							CUnityGUIFunction.SaveBones( m_kSelectGameObj, ref m_kBoneTrans, 
 												 ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
 							
 							// fixed bounding box side effection
@@ -1047,7 +1045,7 @@ public partial class LoadTab
 							if( m_aSaveBonesP != null && m_aSaveBonesR != null && m_aSaveBonesS != null )
 							{
 								// Do Set back the transform		
-								bool bResult = CUnityGUIFunction.ResetBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
+								CUnityGUIFunction.ResetBones( ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS );
 								
 								// Clear the useless data
 								m_aSaveBonesP = null;
@@ -1468,7 +1466,7 @@ public partial class LoadTab
 			if( iCount == iTotal ) kMotion = kNewActor.AddComponent<CTUBAnimation>();						
 			
 			// copy the ctmotion
-			bool bResult = kMotions[ i ].CopyTo( kMotion );
+			kMotions[ i ].CopyTo( kMotion );
 			kMotion.AddAnimationClip();
 
 			// Prevent the animation clip haven't wrape mode							
@@ -1530,7 +1528,7 @@ public partial class LoadTab
 									// into the new project's Audio folder. Files already present
 									// at the destination are never overwritten.
 									kOrigActor.GetComponent<AudioSource>().clip = null;
-									bool bResult = AssetDatabase.CopyAsset( sFile , sDest );
+									AssetDatabase.CopyAsset( sFile , sDest );
 								}
 							}
 						}
@@ -1539,7 +1537,7 @@ public partial class LoadTab
 			}
 				
 			// Copy animations
-			bool bFlag = CUnityGUIFunction.SaveAnimation( kNewActor, sProjectRoot + "/Animation" );
+			CUnityGUIFunction.SaveAnimation( kNewActor, sProjectRoot + "/Animation" );
 			
 			// Refresh the asset path
 			AssetDatabase.Refresh();
@@ -1617,7 +1615,7 @@ public partial class LoadTab
 		AssetDatabase.Refresh();
 		
 		// Clear the memery
-		AsyncOperation kAO = Resources.UnloadUnusedAssets();
+		Resources.UnloadUnusedAssets();
 	}
 	
 	/// <summary>
