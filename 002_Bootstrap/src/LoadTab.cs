@@ -1207,12 +1207,11 @@ public partial class LoadTab
 		// Respond the scale
 		float fTargetScaleY = kTargetRender.bounds.size.y;
 		float fSourceScaleY = kSourceRender.bounds.size.y;
-		float fScale = 1.0f;
 		
 		// The result is target height over source height, so a 2.0 face over a 1.0 face gives 2.0.
 		// A zero source height gives infinity or NaN, and the check below only catches values at
 		// or below zero.
-		fScale = fTargetScaleY / fSourceScaleY;
+		float fScale = fTargetScaleY / fSourceScaleY;
 		if( fScale <= 0 )fScale = 1;
 
 		return fScale;
@@ -1372,11 +1371,9 @@ public partial class LoadTab
 	{
 		if( kNewActor == null || kOrigActor == null ) return;
 		
-		Transform kNTransform = null;
-		kNTransform = kNewActor.transform.parent;
+		Transform kNTransform = kNewActor.transform.parent;
 		
-		Transform kOTransform = null;
-		kOTransform = kOrigActor.transform.parent;
+		Transform kOTransform = kOrigActor.transform.parent;
 		
 		// If the father or the other father's father is null , stop
 		if( kNTransform == null || kOTransform == null ) return;
@@ -1559,8 +1556,7 @@ public partial class LoadTab
 		CUnityGUIFunction.DrawPressBar( "Replacing", 0.0f );
 		
 		// The original CrazyTalk actors's father
-		Transform kNTransform = null;
-		kNTransform = kNewActor.transform.parent;
+		Transform kNTransform = kNewActor.transform.parent;
 		
 		// If have something wrong , stop.
 		if( kOrigActor == null || kOrigActor.transform.parent == null ) 
