@@ -25,15 +25,15 @@ public partial class CameraEditor
         }
         // Cell centres in viewport percent, indexed like the grid: index 0 is the top-left cell
         // (high Y), index 8 the bottom-right.
-        m_kC[0] = new Vector2(17, 83);
-        m_kC[1] = new Vector2(50, 83);
-        m_kC[2] = new Vector2(83, 83);
-        m_kC[3] = new Vector2(17, 50);
-        m_kC[4] = new Vector2(50, 50);
-        m_kC[5] = new Vector2(83, 50);
-        m_kC[6] = new Vector2(17, 17);
-        m_kC[7] = new Vector2(50, 17);
-        m_kC[8] = new Vector2(83, 17);
+        m_kCellCentre[0] = new Vector2(17, 83);
+        m_kCellCentre[1] = new Vector2(50, 83);
+        m_kCellCentre[2] = new Vector2(83, 83);
+        m_kCellCentre[3] = new Vector2(17, 50);
+        m_kCellCentre[4] = new Vector2(50, 50);
+        m_kCellCentre[5] = new Vector2(83, 50);
+        m_kCellCentre[6] = new Vector2(17, 17);
+        m_kCellCentre[7] = new Vector2(50, 17);
+        m_kCellCentre[8] = new Vector2(83, 17);
     }
 
     void SetXYValeOnPreviewStartAndEnd(bool bIsOn)
@@ -217,7 +217,7 @@ public partial class CameraEditor
                         // nodes, flipping the row because grid rows run top-down while viewport Y
                         // runs bottom-up. Example: the top-left cell (0,0) averages nodes 12 and
                         // 9, (0,100.6) and (33.4,66.9), giving about (17,84) after rounding, close
-                        // to m_kC[0].
+                        // to m_kCellCentre[0].
                         m_kCamTranV3 = (m_k4by4RegionNode[(3 - y) * 4 + x] + m_k4by4RegionNode[(3 - y) * 4 + x - 3]) / 2;
                         m_kCamTranV3.x = Mathf.Round(m_kCamTranV3.x);
                         m_kCamTranV3.y = Mathf.Round(m_kCamTranV3.y);
@@ -244,9 +244,9 @@ public partial class CameraEditor
                 {
                     // Nearest-centre search using Manhattan distance on the current position; a
                     // strict less-than keeps the lower index on ties.
-                    if (System.Math.Abs(m_kCamTranV3.x - m_kC[i].x) + System.Math.Abs(m_kCamTranV3.y - m_kC[i].y) < fMinGapCount)
+                    if (System.Math.Abs(m_kCamTranV3.x - m_kCellCentre[i].x) + System.Math.Abs(m_kCamTranV3.y - m_kCellCentre[i].y) < fMinGapCount)
                     {
-                        fMinGapCount = System.Math.Abs(m_kCamTranV3.x - m_kC[i].x) + System.Math.Abs(m_kCamTranV3.y - m_kC[i].y);
+                        fMinGapCount = System.Math.Abs(m_kCamTranV3.x - m_kCellCentre[i].x) + System.Math.Abs(m_kCamTranV3.y - m_kCellCentre[i].y);
                         iMinIndex = i;
                         m_k3by3Grid[i] = true;    
                     }
@@ -437,7 +437,7 @@ public partial class CameraEditor
     [SerializeField]
     List<bool> m_k3by3Grid = new List<bool>();
 
-    Vector2[] m_kC = new Vector2[9];
+    Vector2[] m_kCellCentre = new Vector2[9];
     Vector3[] m_k4by4RegionNode = new Vector3[4 * 4];
      
     [SerializeField]
