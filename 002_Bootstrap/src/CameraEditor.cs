@@ -74,7 +74,7 @@ public partial class CameraEditor
                 GUILayout.BeginArea(m_k3by3GridRect[y * 3 + x]);
                 {
                     temp = Resources.Load<Texture2D>("position_0" + (y * 3 + x + 1));
-                    bool tb = GUILayout.Toggle(false, temp, "button", GUILayout.Width(iGridWidth), GUILayout.Height(iGridHeight));
+                    GUILayout.Toggle(false, temp, "button", GUILayout.Width(iGridWidth), GUILayout.Height(iGridHeight));
                 }
                 GUILayout.EndArea();
             }
@@ -83,15 +83,15 @@ public partial class CameraEditor
         {
             GUILayout.Label("X:", GUILayout.Width(15));
             GUILayout.HorizontalSlider(50, -100, 200, GUILayout.Width(165));
-            float fShow1 = EditorGUI.FloatField(new Rect(170, 17, 50, 17), 50);
+            EditorGUI.FloatField(new Rect(170, 17, 50, 17), 50);
 
             GUILayout.Label("Y:", GUILayout.Width(15));
-            float fTempYV3 = GUILayout.HorizontalSlider(50, -100, 200, GUILayout.Width(165));
-            float fShow2 = EditorGUI.FloatField(new Rect(170, 56, 50, 17), 50);
+            GUILayout.HorizontalSlider(50, -100, 200, GUILayout.Width(165));
+            EditorGUI.FloatField(new Rect(170, 56, 50, 17), 50);
 
             GUILayout.Label("Scale:", GUILayout.Width(40));
-            float fScale = GUILayout.HorizontalSlider(1.0f, 0.0f, 10.0f, GUILayout.Width(165));
-            float fScaleShow = EditorGUI.FloatField(new Rect(170, 95, 50, 17), 1.0f);
+            GUILayout.HorizontalSlider(1.0f, 0.0f, 10.0f, GUILayout.Width(165));
+            EditorGUI.FloatField(new Rect(170, 95, 50, 17), 1.0f);
         }
         GUILayout.EndArea();
         GUILayout.EndArea();
