@@ -362,9 +362,7 @@ public partial class CameraEditor
         m_fBaseDistance = CUnityGUIFunction.CalculateBaseDistance(kSelectGameObj, kOurCam);
         // Percent is turned back into 0..1 viewport units, with the base distance used as depth in
         // front of the camera.
-        Vector3 kDestinationWorldV3 = kOurCam.ViewportToWorldPoint(new Vector3(m_kCamTranV3.x / 100f, m_kCamTranV3.y / 100f, m_fBaseDistance));
-
-        return kDestinationWorldV3;
+        return kOurCam.ViewportToWorldPoint(new Vector3(m_kCamTranV3.x / 100f, m_kCamTranV3.y / 100f, m_fBaseDistance));
     }
 
     public void UnDoReDoProcess(string kCommand)
