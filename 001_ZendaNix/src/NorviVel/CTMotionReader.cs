@@ -414,22 +414,22 @@ namespace NorviVel
             bool bTranslation = ReadBoolean();
             bool bScaling = ReadBoolean();
 
+            Vector3[] vEulers = new Vector3[1];
             Vector3[] vPositions = new Vector3[1];
             Vector3[] vScales = new Vector3[1];
-            Vector3[] vEulers = new Vector3[1];
             float[] fTimes = new float[iGlobalRTSTotal];
 
             if (bRotation)
             {
-                vPositions = new Vector3[iGlobalRTSTotal];
+                vEulers = new Vector3[iGlobalRTSTotal];
             }
             if (bTranslation)
             {
-                vScales = new Vector3[iGlobalRTSTotal];
+                vPositions = new Vector3[iGlobalRTSTotal];
             }
             if (bScaling)
             {
-                vEulers = new Vector3[iGlobalRTSTotal];
+                vScales = new Vector3[iGlobalRTSTotal];
             }
 
             for (int i = 0; i < iGlobalRTSTotal; i++)
@@ -441,28 +441,29 @@ namespace NorviVel
                     float x = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f);
                     float y = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f);
                     float z = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f);
-                    vPositions[i] = new Vector3(x, y, z);
+                    vEulers[i] = new Vector3(x, y, z);
                 }
                 if (bTranslation || (!bTranslation && i == 0))
                 {
                     float x = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f) * (1.0f / 100.0f);
                     float y = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f) * (1.0f / 100.0f);
                     float z = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f) * (1.0f / 100.0f);
-                    vScales[i] = new Vector3(x, y, z);
+                    vPositions[i] = new Vector3(x, y, z);
                 }
                 if (bScaling || (!bScaling && i == 0))
                 {
                     float x = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f);
                     float y = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f);
                     float z = Convert.ToSingle(ReadInt32()) * (1.0f / 10000.0f);
-                    vEulers[i] = new Vector3(x, y, z);
+                    vScales[i] = new Vector3(x, y, z);
                 }
             }
 
             m_aActorGlobalRTS = new Array[(int)CTDefine.SPRITE_SRT.NONE];
-            m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_T] = vPositions;
-            m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_R] = vEulers;
-            m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_S] = vScales;
+            // CTUBAnimation.UpdateActorGlobalKeys reads slot KEY_T as rotation, KEY_S as position and KEY_R as scale.
+            m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_T] = vEulers;
+            m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_R] = vScales;
+            m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_S] = vPositions;
             m_aActorGlobalRTS[(int)CTDefine.SPRITE_SRT.KEY_TIME] = fTimes;
             return true;
         }
