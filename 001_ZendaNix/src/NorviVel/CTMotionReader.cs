@@ -150,10 +150,10 @@ namespace NorviVel
 
                 int nUID = ReadInt32();
                 short nNodeNameL = System.Convert.ToInt16(ReadByte());
-                String nActorName = new string(ReadChars(nNodeNameL));
-                if (nActorName == "Actor")
+                String sNodeName = new string(ReadChars(nNodeNameL));
+                if (sNodeName == "Actor")
                 {
-                    nActorName = "CtActor";
+                    sNodeName = "CtActor";
                 }
                 // Create the root node 
                 if (!bFirst)
@@ -162,8 +162,8 @@ namespace NorviVel
 
                     CTNode node;
                     node = new CTNode();
-                    node.SetNodeName(nActorName);
-                    node.SetRootPath(nActorName);
+                    node.SetNodeName(sNodeName);
+                    node.SetRootPath(sNodeName);
                     m_Nodes.Add(node);
 
                     m_nParentNumber = 0;
@@ -176,8 +176,8 @@ namespace NorviVel
                     m_Nodes[m_nParentNumber].AddChild(m_nNowNumber);
                     CTNode node;
                     node = new CTNode();
-                    node.SetNodeName(nActorName);
-                    node.SetRootPath("CtActor/CtmRoot/" + nActorName);
+                    node.SetNodeName(sNodeName);
+                    node.SetRootPath("CtActor/CtmRoot/" + sNodeName);
                     m_Nodes.Add(node);
                 }
                 // Create following node ,using CtActor/CtmRoot/...	path
@@ -188,7 +188,7 @@ namespace NorviVel
 
                     CTNode node;
                     node = new CTNode();
-                    node.SetNodeName(nActorName);
+                    node.SetNodeName(sNodeName);
                     node.SetNodePath(m_Nodes[m_nParentNumber].GetNodePath());
                     m_Nodes.Add(node);
                 }
