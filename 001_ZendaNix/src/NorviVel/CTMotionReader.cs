@@ -243,7 +243,7 @@ namespace NorviVel
                 }
 
                 //T:      Q,Rx,Ry,Rz,Tx,Ty,Tz,Sx,Sy,Sz					
-                byte nAllAniTypeC = System.Convert.ToByte(ReadByte());
+                byte nAllAniTypeC = ReadByte();
                 for (int i = 0; i < sAnimation.Length; i++)
                 {
                     bAnimationData[i] = false;
@@ -344,7 +344,7 @@ namespace NorviVel
                 }
             }
             //T: M
-            byte nM = ReadByte();
+            ReadByte();
             //T:F
             m_nFrame = ReadInt32();
             m_fFrameTime = ReadFloat();
