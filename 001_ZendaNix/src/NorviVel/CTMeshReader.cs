@@ -106,7 +106,7 @@ namespace NorviVel
 
             for (int i = 0; i < (int)m_kMeshData.MaterialQuantity; i++)
             {
-                si += (int)m_kMeshData.TextureQuantity[i];
+                si += m_kMeshData.TextureQuantity[i];
             }
 
             m_wTexture = new WWW[si];
@@ -118,7 +118,7 @@ namespace NorviVel
             {
                 arr_sName = ((string[])m_kMeshData.TextureImageName[i]);
 
-                for (int j = 0; j < (int)m_kMeshData.TextureQuantity[i]; j++)
+                for (int j = 0; j < m_kMeshData.TextureQuantity[i]; j++)
                 {
                     if (!IsInTextureFolder(arr_sName[j]))
                     {
@@ -487,7 +487,7 @@ namespace NorviVel
             int nTotalTexture=0;
             for (int i=0; i<(int)m_kMeshData.MaterialQuantity; i++)
             {
-                nTotalTexture += (int)m_kMeshData.TextureQuantity[i];
+                nTotalTexture += m_kMeshData.TextureQuantity[i];
             }
 
             if (m_kMeshData.MaterialQuantity > 1)
