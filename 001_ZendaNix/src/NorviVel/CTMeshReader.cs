@@ -292,13 +292,13 @@ namespace NorviVel
 
         private void SetVertexXYZData()
         {
-             uint normal_count = m_kMeshData.XYZMapSize;
+             uint xyz_map_size = m_kMeshData.XYZMapSize;
 
              m_kMeshData.VerticesData = new Array[1];
 
-             Vector3[] VertexData = new Vector3[normal_count];
+             Vector3[] VertexData = new Vector3[xyz_map_size];
 
-             for (int i=0; i<(int)normal_count; i++)
+             for (int i=0; i<(int)xyz_map_size; i++)
              {
                   VertexData[i] = m_kMeshData.XYZBuffer[m_kMeshData.XYZMap[i]];
              }
@@ -312,14 +312,14 @@ namespace NorviVel
 
              m_kMeshData.NormalsData = new Array[1];
 
-             Vector3[] VertexData = new Vector3[normal_count];
+             Vector3[] NormalData = new Vector3[normal_count];
 
              for (int i=0; i<(int)normal_count; i++)
              {
-                  VertexData[i] = m_kMeshData.NormalBuffer[m_kMeshData.NormalMap[i]];
+                  NormalData[i] = m_kMeshData.NormalBuffer[m_kMeshData.NormalMap[i]];
              }
 
-             m_kMeshData.NormalsData[0] = VertexData;
+             m_kMeshData.NormalsData[0] = NormalData;
         }             
 
         private void ReadBoneInfo()
