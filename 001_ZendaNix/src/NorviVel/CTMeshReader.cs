@@ -541,7 +541,7 @@ namespace NorviVel
             if (bBlinkData)
             {
                 int nBlinkQuantity = ReadInt32();
-                Dictionary<int, int> dicTemp = new Dictionary<int, int>();
+                Dictionary<int, int> dicTemp;
 
                 m_kMeshData.BlinkQuantity = nBlinkQuantity;
 

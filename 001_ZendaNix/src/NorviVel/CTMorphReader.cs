@@ -42,7 +42,7 @@ namespace NorviVel
         {
             InitializeTheData();
 
-            IEnumerator tr = LoadFile(sPath);
+            LoadFile(sPath);
 
             if (CheckFile())
             {
@@ -145,7 +145,7 @@ namespace NorviVel
         {
             uint frames = m_kMorphData.Frames;
 
-            Dictionary<uint, float> weightmap = new Dictionary<uint, float>();
+            Dictionary<uint, float> weightmap;
 
             for (uint i = 0; i < frames; i++)      
             {
