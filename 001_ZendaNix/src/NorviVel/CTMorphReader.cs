@@ -113,11 +113,11 @@ namespace NorviVel
 
                 for (int j = 0; j < (int)size; j++)
                 {
-                    int a = ReadInt32();
-                    int b = ReadInt32();
+                    int nOffset = ReadInt32();
+                    int nCount = ReadInt32();
 
-                    data[0,j] = a;
-                    data[1,j] = b;
+                    data[0,j] = nOffset;
+                    data[1,j] = nCount;
                 }
 
                 m_kMorphData.OffsetIndexData[i] = data;
