@@ -122,7 +122,7 @@ namespace ZendaNix
                 if (i == nStart)
                     m_akTotalBones[i].parent = m_kCharacterBone.GetChild(0);
                 else
-                    m_akTotalBones[i].parent = m_akTotalBones[(int)m_akRLBones[i].ParentNumber];
+                    m_akTotalBones[i].parent = m_akTotalBones[m_akRLBones[i].ParentNumber];
                 // Set local to initial
                 m_akTotalBones[i].localRotation = m_akRLBones[i].LocalRotation;
                 m_akTotalBones[i].localPosition = m_akRLBones[i].LocalPosition;
