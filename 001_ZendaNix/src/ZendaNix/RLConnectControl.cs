@@ -379,7 +379,7 @@ namespace ZendaNix
 
         private bool SetConnectVertex()
         {
-            Dictionary<int, int> kTemp = new Dictionary<int, int>();
+            Dictionary<int, int> kDstVertexMap = new Dictionary<int, int>();
             int i;
 
             for (i = 0; i < m_aDstXYZMap.Length; i++)
@@ -387,9 +387,9 @@ namespace ZendaNix
                 // Keeps the first destination vertex for each connected position ID. Later
                 // duplicates at the same position are ignored.
                 if (m_kXYZIndexMap.ContainsValue(m_aDstXYZMap[i])
-                    && !kTemp.ContainsKey(m_aDstXYZMap[i]))
+                    && !kDstVertexMap.ContainsKey(m_aDstXYZMap[i]))
                 {
-                    kTemp.Add(m_aDstXYZMap[i], i);
+                    kDstVertexMap.Add(m_aDstXYZMap[i], i);
                 }
             }
             Vector3[] avTempVertices = m_kSrcMeshRenderer.sharedMesh.vertices;
@@ -403,7 +403,7 @@ namespace ZendaNix
 
                     int nXYZ = m_kXYZIndexMap[m_aSrcXYZMap[i]];
                     // Throws when the destination has no vertex with the connected ID.
-                    m_kVertexIndexMap.Add(i, kTemp[nXYZ]);
+                    m_kVertexIndexMap.Add(i, kDstVertexMap[nXYZ]);
                 }
             }
 
