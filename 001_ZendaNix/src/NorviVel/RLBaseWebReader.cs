@@ -747,13 +747,13 @@ namespace NorviVel
 			float l5 = z * kSource.y;
 			float l6 = z * kSource.z;
 			kMatrix[0, 0] = (float)(1.0 - (l4 + l6));
-			kMatrix[1, 0] = (float)(l2 - hz);
-			kMatrix[2, 0] = (float)(l3 + hy);
-			kMatrix[0, 1] = (float)(l2 + hz);
+			kMatrix[1, 0] = l2 - hz;
+			kMatrix[2, 0] = l3 + hy;
+			kMatrix[0, 1] = l2 + hz;
 			kMatrix[1, 1] = (float)(1.0 - (l1 + l6));
-			kMatrix[2, 1] = (float)(l5 - hx);
-			kMatrix[0, 2] = (float)(l3 - hy);
-			kMatrix[1, 2] = (float)(l5 + hx);
+			kMatrix[2, 1] = l5 - hx;
+			kMatrix[0, 2] = l3 - hy;
+			kMatrix[1, 2] = l5 + hx;
 			kMatrix[2, 2] = (float)(1.0 - (l1 + l4));
 			return kMatrix;
 		}
