@@ -645,13 +645,13 @@ namespace NorviVel
 			Vector3 kP = ReadVector3f(bLeftSys, bChangUnit);
 			Vector3 kS = ReadScale();
 			Quaternion kQ = ReadQuaternion(bLeftSys);
-			float kF = ReadFloat();
+			float fFactor = ReadFloat();
 
 			Matrix4x4 kMatrixQ = ToRotationMatrix(kQ);
 			// Builds Qᵀ · (S·f) · Q · R, which applies scale along the Q axes and then rotation R.
 			// Reordering these products changes the result.
 			kMatrix = kMatrix * kMatrixQ.transpose;
-			AccuScale(ref kMatrix, kS * kF);
+			AccuScale(ref kMatrix, kS * fFactor);
 			kMatrix = kMatrix * kMatrixQ; 
 			kMatrix = kMatrix * ToRotationMatrix(kR);
 			
