@@ -266,13 +266,13 @@ internal class RLBaseReader
         float zzAxis = zAxis * kSource.z;
 
         kMatrix[0, 0] = (float)(1.0 - (yyAxis + zzAxis));
-        kMatrix[1, 0] = (float)(yxAxis - wzAxis);
-        kMatrix[2, 0] = (float)(zxAxis + wyAxis);
-        kMatrix[0, 1] = (float)(yxAxis + wzAxis);
+        kMatrix[1, 0] = yxAxis - wzAxis;
+        kMatrix[2, 0] = zxAxis + wyAxis;
+        kMatrix[0, 1] = yxAxis + wzAxis;
         kMatrix[1, 1] = (float)(1.0 - (xxAxis + zzAxis));
-        kMatrix[2, 1] = (float)(zyAxis - wxAxis);
-        kMatrix[0, 2] = (float)(zxAxis - wyAxis);
-        kMatrix[1, 2] = (float)(zyAxis + wxAxis);
+        kMatrix[2, 1] = zyAxis - wxAxis;
+        kMatrix[0, 2] = zxAxis - wyAxis;
+        kMatrix[1, 2] = zyAxis + wxAxis;
         kMatrix[2, 2] = (float)(1.0 - (xxAxis + yyAxis));
         return kMatrix;
     }
