@@ -116,20 +116,18 @@ internal class RLBaseReader
 
     protected Vector2 ReadVector2f()
     {
-        Vector2 kTraslation = new Vector2();
         float x = m_kReader.ReadSingle();
         float y = m_kReader.ReadSingle();
-        kTraslation = new Vector2(x, y);
+        Vector2 kTraslation = new Vector2(x, y);
         return kTraslation;
     }
 
     protected Vector3 ReadVector3f()
     {
-        Vector3 kTransform = new Vector3();
         float x = m_kReader.ReadSingle();
         float y = m_kReader.ReadSingle();
         float z = m_kReader.ReadSingle();
-        kTransform = new Vector3(x, y, z);
+        Vector3 kTransform = new Vector3(x, y, z);
         return kTransform;
     }
 
@@ -157,18 +155,16 @@ internal class RLBaseReader
 
     protected Vector4 ReadVector4f()
     {
-        Vector4 kTransform = new Vector4();
         float x = m_kReader.ReadSingle();
         float y = m_kReader.ReadSingle();
         float z = m_kReader.ReadSingle();
         float w = m_kReader.ReadSingle();
-        kTransform = new Vector4(x, y, z, w);
+        Vector4 kTransform = new Vector4(x, y, z, w);
         return kTransform;
     }
 
     protected Vector4 ReadVector4f(bool bChangeUnit)
     {
-        Vector4 kTransform = new Vector4();
         float uUnitTime = 1;
         if (bChangeUnit)
         {
@@ -178,17 +174,16 @@ internal class RLBaseReader
         float y = m_kReader.ReadSingle() * uUnitTime;
         float z = m_kReader.ReadSingle() * uUnitTime;
         float w = m_kReader.ReadSingle() * uUnitTime;
-        kTransform = new Vector4(x, y, z, w);
+        Vector4 kTransform = new Vector4(x, y, z, w);
         return kTransform;
     }
     protected Quaternion ReadQuaternion()
     {
-        Quaternion kQuaternion = new Quaternion();
         float x = m_kReader.ReadSingle();
         float y = m_kReader.ReadSingle();
         float z = m_kReader.ReadSingle();
         float w = m_kReader.ReadSingle();
-        kQuaternion = new Quaternion(x, y, z, w);
+        Quaternion kQuaternion = new Quaternion(x, y, z, w);
         return kQuaternion;
     }
 
