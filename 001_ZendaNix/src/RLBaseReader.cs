@@ -165,15 +165,15 @@ internal class RLBaseReader
 
     protected Vector4 ReadVector4f(bool bChangeUnit)
     {
-        float uUnitTime = 1;
+        float fUnit = 1;
         if (bChangeUnit)
         {
-            uUnitTime = m_fUnit;
+            fUnit = m_fUnit;
         }
-        float x = m_kReader.ReadSingle() * uUnitTime;
-        float y = m_kReader.ReadSingle() * uUnitTime;
-        float z = m_kReader.ReadSingle() * uUnitTime;
-        float w = m_kReader.ReadSingle() * uUnitTime;
+        float x = m_kReader.ReadSingle() * fUnit;
+        float y = m_kReader.ReadSingle() * fUnit;
+        float z = m_kReader.ReadSingle() * fUnit;
+        float w = m_kReader.ReadSingle() * fUnit;
         Vector4 kTransform = new Vector4(x, y, z, w);
         return kTransform;
     }
