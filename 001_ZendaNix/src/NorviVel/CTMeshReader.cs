@@ -185,7 +185,7 @@ namespace NorviVel
 
             SetVertexXYZData();
 
-            if (m_nProductID != 1)
+            if (m_nProductID != CTDef.RL_PRODUCT_CT7)
             {
                 ReadNormalBuffer();
 
@@ -211,7 +211,7 @@ namespace NorviVel
             
             ReadUVMap();
 
-            if (m_nProductID == 1)
+            if (m_nProductID == CTDef.RL_PRODUCT_CT7)
             {
                 ReadControlData();
             }

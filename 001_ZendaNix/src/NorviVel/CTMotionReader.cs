@@ -287,7 +287,7 @@ namespace NorviVel
                 if (flags[7] == 1) m_Nodes[m_nNowNumber].bInheritedScale = true;
 
                 //T:Blink key
-                if (m_nProductID == 1 && ReadBoolean())
+                if (m_nProductID == CTDef.RL_PRODUCT_CT7 && ReadBoolean())
                 {
                     uint uiTotalFloats = ReadUint32();
                     uint uiTotalPacks = ReadUint32();

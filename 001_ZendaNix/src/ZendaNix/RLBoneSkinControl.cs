@@ -83,7 +83,7 @@ namespace ZendaNix
             int nStart = 0;
             // For product ID 1 the first two bones are not created as new objects: they are the
             // character root and its first child, which must already exist.
-            if (nProductID == 1)
+            if (nProductID == CTDef.RL_PRODUCT_CT7)
             {
                 nStart = 2;
                 // Copies pose 0 onto the root and pose 1 onto its first child so these two
