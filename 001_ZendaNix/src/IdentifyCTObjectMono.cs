@@ -37,7 +37,7 @@ public class IdentifyCTObjectMono : MonoBehaviour
         {
             if (IdentifyCTMeshObj(kAToB.gameObject))
             {
-                if (((GameObject)kAToB.parent.gameObject).Equals((GameObject)kActor.transform.parent.gameObject))
+                if (kAToB.parent.gameObject.Equals(kActor.transform.parent.gameObject))
                 {
                     kBackground = kAToB.gameObject;
                     break;
