@@ -386,17 +386,6 @@ public class IdentifyCTObjectMono : MonoBehaviour
         }
 
 
-        GetMeshDelegate Get_Mesh = delegate (string kPath)
-        {
-            Mesh kMesh = null;
-            Transform kTF = kCTActor.transform.FindChild(kPath);
-            SkinnedMeshRenderer kSKDMeshR = kTF ? kTF.GetComponent<SkinnedMeshRenderer>() : null;
-            MeshFilter kMF = kSKDMeshR ? null : (kTF ? kTF.GetComponent<MeshFilter>() : null);
-            kMesh = kMF ? kMF.sharedMesh : null;
-            kMesh = kMesh || !kSKDMeshR ? kMesh : kSKDMeshR.sharedMesh;
-
-            return kMesh;
-        };
         int nEyeMaskIDL = GetMaskID(kCTActor, "CtActor/CtmRoot/Eye_Mask_L");
         int nEyeMaskIDR = GetMaskID(kCTActor, "CtActor/CtmRoot/Eye_Mask_R");
         int nMouthMskID = GetMaskID(kCTActor, "CtActor/CtmRoot/Mouth_Mask");
