@@ -635,8 +635,7 @@ public class IdentifyCTObjectMono : MonoBehaviour
         if (!kSkiRen || !kSkiRen.sharedMaterial)
             return -1;
 
-        int nMaskID = kSkiRen.sharedMaterial.GetInt("_MaskID");
-        return nMaskID;
+        return kSkiRen.sharedMaterial.GetInt("_MaskID");
     }
 
     static public bool IdentifyCTMeshObj(GameObject kTestGameObj)
