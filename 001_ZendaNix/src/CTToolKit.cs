@@ -286,7 +286,7 @@ class CTToolKit : RLBaseWebReader
         GameObject kCtmRoot = new GameObject("CtmRoot");
 
         // Add Character Property
-        CTActorProperty kRLCharacter = kActor.AddComponent<CTActorProperty>() as CTActorProperty;
+        CTActorProperty kRLCharacter = kActor.AddComponent<CTActorProperty>();
         kRLCharacter.hideFlags = HideFlags.HideInInspector; // 인스팩터에서는 감춘다.
         // Add Animation Component. 이것이 모션으로 사용 될 것이다. Default는 3D Studio Max 모션을 재생한다.
         kActor.AddComponent<Animation>();
@@ -972,7 +972,7 @@ class CTToolKit : RLBaseWebReader
         {
             if (kRLMesh.Name != "Face")
             {
-                RLConnectControl kCharaConnectMesh = kMeshObj.AddComponent<RLConnectControl>() as RLConnectControl;
+                RLConnectControl kCharaConnectMesh = kMeshObj.AddComponent<RLConnectControl>();
                 kCharaConnectMesh.SetXYZIndexMap(kRLMesh.XYZMap, kRLMesh.ConnectXYZMap);
                 kCharaConnectMesh.DstMeshName = kRLMesh.ConnectMeshName;
             }
@@ -981,13 +981,13 @@ class CTToolKit : RLBaseWebReader
         // Attach Blink Morph Operation
         if (kRLMesh.BlinkMorphXYZMap.Length != 0)
         {
-            RLBlinkMorphControl kCharaBlinkMorphMesh = kMeshObj.AddComponent<RLBlinkMorphControl>() as RLBlinkMorphControl ;
+            RLBlinkMorphControl kCharaBlinkMorphMesh = kMeshObj.AddComponent<RLBlinkMorphControl>();
             kCharaBlinkMorphMesh.SetMapData(kRLMesh.XYZMap, kRLMesh.BlinkMorphXYZMap);
         }
 
         // Attach Character Property
         // - Must Last Component!!
-        RLMeshPropertyControl kCharaMeshOper = kMeshObj.AddComponent<RLMeshPropertyControl>() as RLMeshPropertyControl;
+        RLMeshPropertyControl kCharaMeshOper = kMeshObj.AddComponent<RLMeshPropertyControl>();
 
         // Opacity를 위해서 추가됨.
         if (kMeshObj.GetComponent<Renderer>() && kMeshObj.GetComponent<Renderer>().sharedMaterial)
