@@ -78,9 +78,7 @@ class CTToolKit : RLBaseWebReader
         RLCompressor kCompress = new RLCompressor();
         try
         {
-            DateTime kTime5 = DateTime.Now;
             m_aData = kCompress.LZMADeCompress(m_aData);
-            DateTime kTime6 = DateTime.Now;
         }
         catch (Exception e)
         {
@@ -291,7 +289,7 @@ class CTToolKit : RLBaseWebReader
         // Add Animation Component. 이것이 모션으로 사용 될 것이다. Default는 3D Studio Max 모션을 재생한다.
         kActor.AddComponent<Animation>();
         // Add Audio Source
-        AudioSource kActorAudioSource = kActor.AddComponent<AudioSource>();
+        kActor.AddComponent<AudioSource>();
 
         // Create Hierachy
         kCtmRoot.transform.parent = kRoot.transform;
@@ -413,7 +411,7 @@ class CTToolKit : RLBaseWebReader
                             }
 
                             // Adjust Material Layer Queue
-                            bool check = AdjustMeshLayer(kRLMesh.Name, ref akSrc);
+                            AdjustMeshLayer(kRLMesh.Name, ref akSrc);
 
                             // Set Material
                             kRenderer.sharedMaterials = akSrc;
@@ -436,7 +434,7 @@ class CTToolKit : RLBaseWebReader
                         }
 
                         // Attach Mesh Control
-                        bool checkv = AttachControl(kMeshObj, kRLMesh);
+                        AttachControl(kMeshObj, kRLMesh);
 
                         nObjectCount--;
 
@@ -456,7 +454,7 @@ class CTToolKit : RLBaseWebReader
 
                     // 각 메쉬에 대한 CTReference 들이 모두 로딩 된후에 이것을 초기화 해야 한다. 한번에 다 안되면
                     // 두번 접근해도 되지만 일단, 자료 성향상 한번에 묶음.
-                    bool bValidated = ValidateControl(kCtmRoot);
+                    ValidateControl(kCtmRoot);
                 }
             }
 
@@ -466,10 +464,10 @@ class CTToolKit : RLBaseWebReader
             // Attach Actor Management
             RLKeyframeControl kKeyControl = kActor.AddComponent<RLKeyframeControl>();
             kKeyControl.Channel = "SpriteRTS";
-            CTMouseLookAt kMouseLookAtControl = kActor.AddComponent<CTMouseLookAt>();
+            kActor.AddComponent<CTMouseLookAt>();
 
             // Attach Action Management - Used Optimizer.
-            CTPluginAPI kPluginControl = kActor.AddComponent<CTPluginAPI>();
+            kActor.AddComponent<CTPluginAPI>();
             CTReferee kReReferee = kActor.AddComponent<CTReferee>();
             kReReferee.hideFlags = HideFlags.HideInInspector; // 인스팩터에서는 감춘다.
 
@@ -537,8 +535,6 @@ class CTToolKit : RLBaseWebReader
 
             m_sMotionName = kMotionName;
 
-            // Get All Component
-            CTUBAnimation[] akAnimation = kCharacter.GetComponents<CTUBAnimation>();
             CTUBAnimation kAnimation = kCharacter.AddComponent<CTUBAnimation>();
             kAnimation.m_Channel = sChannel;
 
@@ -565,10 +561,7 @@ class CTToolKit : RLBaseWebReader
             return null;
         }
 
-        Texture2D kTempTexture2D = null;
-        kTempTexture2D = ReadTexture();
-
-        return kTempTexture2D;
+        return ReadTexture();
     }
 
     /// <summary>
@@ -645,7 +638,7 @@ class CTToolKit : RLBaseWebReader
             kBgObj.GetComponent<Renderer>().material.color = kBackgroundColor;
         }
 
-        bool bChecked = ChangeBgDisplayMode(kBgObj, nFitMode, kCamera);
+        ChangeBgDisplayMode(kBgObj, nFitMode, kCamera);
 
         return true;
     }
@@ -802,7 +795,7 @@ class CTToolKit : RLBaseWebReader
         MeshFilter kFilter = kMeshObj.AddComponent<MeshFilter>();
         kFilter.sharedMesh = kRLMesh.GetMesh();
         Material[] akSrc = kRLMesh.GetMaterial();
-        bool returnValue = AdjustMeshLayer(kMeshObj.name, ref akSrc);
+        AdjustMeshLayer(kMeshObj.name, ref akSrc);
         kRenderer.sharedMaterials = akSrc;
 
         // Set Bound
