@@ -876,34 +876,34 @@ class CTToolKit : RLBaseWebReader
         // 위에서 구한 비율을 이용해 x,y값 변환해주자
         // low hanging fruit : x, y 구한 비율값 직접 대입해주기
         // 상하 벙벙 ex) -0.1346 v 0.1484 : 0.0138 ~~ => 0.2968(실 길이) * 비율(a) = 0.0138 => a = 0.04650
-        float fSecAuc = kActMin.x + (-afRange[1] * fBackScaleXRange);
-        float fSecAut = kActMin.z + (-afRange[3] * fBackScaleYRange);
-        float fFirAuc = fSecAuc + fBackScaleXRange;
-        float fFirAut = fSecAut + fBackScaleYRange;
+        float fMinX = kActMin.x + (-afRange[1] * fBackScaleXRange);
+        float fMinZ = kActMin.z + (-afRange[3] * fBackScaleYRange);
+        float fMaxX = fMinX + fBackScaleXRange;
+        float fMaxZ = fMinZ + fBackScaleYRange;
 
         // Vector3 구성
-        kActMin.x = fSecAuc;
-        kActMin.z = fSecAut;
-        kActMax.x = fFirAuc;
-        kActMax.z = fFirAut;
+        kActMin.x = fMinX;
+        kActMin.z = fMinZ;
+        kActMax.x = fMaxX;
+        kActMax.z = fMaxZ;
 
         kActorCenter = (kActMax + kActMin) * 0.5f;      // 각 Vector 대입
-        Vector3 vTemp = new Vector3(kActorCenter.x, kActorCenter.y + 0.1f, kActorCenter.z); // 뒤로 돌리기..
+        Vector3 vBgPosition = new Vector3(kActorCenter.x, kActorCenter.y + 0.1f, kActorCenter.z); // 뒤로 돌리기..
 
         // x*x / z*z = Vector 변환(hig hanging fruit 방식에서 기반했다.)
-        Vector3 vTemp_ = new Vector3(fBackScaleXRange / (kBGMax.x - kBGMin.x),
+        Vector3 vBgScale = new Vector3(fBackScaleXRange / (kBGMax.x - kBGMin.x),
                                     fBackScaleYRange / (kBGMax.z - kBGMin.z),
                                     fBackScaleYRange / (kBGMax.z - kBGMin.z));
 
         // 계산된 값들을 실제 레이어 조작을 위해 최종적인 대입부분 구현...
-        m_kPropBg.transform.position = vTemp;
-        m_kPropBg.transform.localScale = vTemp_;
+        m_kPropBg.transform.position = vBgPosition;
+        m_kPropBg.transform.localScale = vBgScale;
 
         kActMax = new Vector3();
         kActMin = new Vector3();
         kActorCenter = new Vector3();
-        vTemp = new Vector3();
-        vTemp_ = new Vector3();
+        vBgPosition = new Vector3();
+        vBgScale = new Vector3();
         afRange = null;
 
         akUV = null; // 메모리 비우기..
