@@ -892,8 +892,8 @@ class CTToolKit : RLBaseWebReader
 
         // x*x / z*z = Vector 변환(hig hanging fruit 방식에서 기반했다.)
         Vector3 vBgScale = new Vector3(fBackScaleXRange / (kBGMax.x - kBGMin.x),
-                                    fBackScaleYRange / (kBGMax.z - kBGMin.z),
-                                    fBackScaleYRange / (kBGMax.z - kBGMin.z));
+                                      fBackScaleYRange / (kBGMax.z - kBGMin.z),
+                                      fBackScaleYRange / (kBGMax.z - kBGMin.z));
 
         // 계산된 값들을 실제 레이어 조작을 위해 최종적인 대입부분 구현...
         m_kPropBg.transform.position = vBgPosition;
