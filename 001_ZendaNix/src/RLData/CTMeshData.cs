@@ -454,8 +454,6 @@ namespace RLData
             // Only the first entry of the vertex, normal and UV arrays is used for the mesh.
             Vector3[] temp_vertices = m_aVertexData[0] as Vector3[];
             Vector2[] temp_uv = UVMap[0] as Vector2[];
-            Vector4[] temp_tangents = Tangents;
-            BoneWeight[] temp_boneweights = BoneWeights;
 
             m_mSrcMesh.vertices = temp_vertices;
             if (ProductID == 1)
@@ -472,7 +470,6 @@ namespace RLData
             m_mSrcMesh.boneWeights = BoneWeights;
             m_mSrcMesh.bindposes = BoneXForm;
 
-            int nTempChannelCount = UVChannelQunatity;
             m_mSrcMesh.tangents = Tangents;
             if (m_uMaterialQuantity == 1)
             {
@@ -784,10 +781,9 @@ namespace RLData
         private void ConvertToNormalTexture(Texture2D tLoadedTexture)
         {
             int l = tLoadedTexture.GetPixels().Length;
-            Color[] c = new Color[l];
             Color[] d = new Color[l];
 
-            c = tLoadedTexture.GetPixels();
+            Color[] c = tLoadedTexture.GetPixels();
             for (int i = 0; i < l; ++i) {
                 // The green channel goes to r, g and b and the old red to alpha. g and b copy the
                 // new r, so all three colour channels end up equal.
@@ -1080,7 +1076,7 @@ namespace RLData
             {
                 // Each Unity vertex adds its recalculated normal to the bucket of the position it
                 // maps to, so split vertices along UV seams end up in the same bucket.
-                int zero = tmpSharedVertexNormalBuffer[m_aXYZMap[i]].Add(m_mSrcMesh.normals[i]);
+                tmpSharedVertexNormalBuffer[m_aXYZMap[i]].Add(m_mSrcMesh.normals[i]);
             }
             //caculate
             for (int i = 0; i < nSharedVertex; ++i)
