@@ -207,8 +207,7 @@ namespace RLData
 
 	    public void ResetNodePath( int iRootLength )
 		{
-			string sName = sPath;
-			sPath = sName.Remove( 0, iRootLength + 1 );  
+			sPath = sPath.Remove( 0, iRootLength + 1 );  
 		}
 
 		public string GetNodePath()
