@@ -186,18 +186,15 @@ public class RLBlinkMorphControl : MonoBehaviour
 						// Takes the partner's skinned world position back into this vertex's bind
 						// space through its own skinning inverse; once written to the mesh, the
 						// vertex skins onto the partner.
-						Vector3 lkVector0 = lkFromMatrix.inverse.MultiplyPoint3x4(lkM) ;
-
-						m_akVertices[lnKey] = lkVector0;
+						m_akVertices[lnKey] = lkFromMatrix.inverse.MultiplyPoint3x4(lkM) ;
 					}	
 				}
 				else
 				{
 					//Traversed vertex side of the projected.
-					foreach(int lindex in m_kVertexIndexMap[i].Keys)
+					foreach(int lnKey in m_kVertexIndexMap[i].Keys)
 					{
-						int lnKey = lindex;
-						int lnValueTerm = m_kVertexIndexMap[i][lindex];
+						int lnValueTerm = m_kVertexIndexMap[i][lnKey];
 						
 							lkToMatrix = m_kZero;
 						lkFromMatrix = m_kZero;
@@ -205,8 +202,7 @@ public class RLBlinkMorphControl : MonoBehaviour
 						this.UpdateBonesEffectMatrix(ref m_aBoneWeight[lnKey], ref lkFromMatrix);
 						this.UpdateBonesEffectMatrix(ref m_aBoneWeight[lnValueTerm], ref lkToMatrix);
 						lkM = lkToMatrix.MultiplyPoint3x4(m_akVertices[lnValueTerm]);
-						Vector3 lkVector0 = lkFromMatrix.inverse.MultiplyPoint3x4(lkM);
-						m_akVertices[lnKey] = lkVector0;
+						m_akVertices[lnKey] = lkFromMatrix.inverse.MultiplyPoint3x4(lkM);
 					}
 				}
 					
@@ -247,10 +243,9 @@ public class RLBlinkMorphControl : MonoBehaviour
 			else
 			{
 				//Traversed vertex side of the projected.
-				foreach(int lindex in m_kVertexIndexMap[i].Keys)
+				foreach(int lnKey in m_kVertexIndexMap[i].Keys)
 				{
-					int lnKey = lindex;
-					int lnValueTerm = m_kVertexIndexMap[i][lindex];
+					int lnValueTerm = m_kVertexIndexMap[i][lnKey];
 					
 						lkToMatrix = m_kZero;
 					lkFromMatrix = m_kZero;
