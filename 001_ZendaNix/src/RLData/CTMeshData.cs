@@ -456,7 +456,7 @@ namespace RLData
             Vector2[] temp_uv = UVMap[0] as Vector2[];
 
             m_mSrcMesh.vertices = temp_vertices;
-            if (ProductID == 1)
+            if (ProductID == CTDef.RL_PRODUCT_CT7)
             {
                 // For product 1 the vertex positions are assigned as normals;
                 // CaculateSharedVertexNormal later replaces them with recalculated normals.
@@ -527,7 +527,7 @@ namespace RLData
                 }
                 // Tangents are computed only after the sub-mesh triangles are in place, since
                 // CalculateMeshTangents reads mesh.triangles.
-                if (ProductID != 1)
+                if (ProductID != CTDef.RL_PRODUCT_CT7)
                 {
                     CalculateMeshTangents(m_mSrcMesh);
                 }
@@ -536,7 +536,7 @@ namespace RLData
             else
             {
                 SetMesh();
-                if (ProductID != 1)
+                if (ProductID != CTDef.RL_PRODUCT_CT7)
                 {
                     CalculateMeshTangents(m_mSrcMesh);
                 }
@@ -552,7 +552,7 @@ namespace RLData
 
             // Product 1 enables the stencil and opacity shader paths and the layer-based render
             // queue.
-            bool bStencilSupport = (ProductID == 1);
+            bool bStencilSupport = (ProductID == CTDef.RL_PRODUCT_CT7);
             
             for (int i = 0; i < sz; i++)
             {
