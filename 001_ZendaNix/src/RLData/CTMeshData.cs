@@ -889,15 +889,15 @@ namespace RLData
                     v_pix_left = intex.GetPixel(leftx, ycoord);
                     y_pixel = intex.GetPixel(xcoord, lefty);
                     y_pix_left = intex.GetPixel(leftx, lefty);
-                    float new_blue_1 = left_xscale * v_pixel.b + xscale * v_pix_left.b;
-                    float new_blue_2 = left_xscale * y_pixel.b + xscale * y_pix_left.b;
-                    float new_blue = left_yscale * new_blue_1 + yscale * new_blue_2;
-                    new_blue_1 = left_xscale * v_pixel.g + xscale * v_pix_left.g;
-                    new_blue_2 = left_xscale * y_pixel.g + xscale * y_pix_left.g;
-                    float new_green = left_yscale * new_blue_1 + yscale * new_blue_2;
-                    new_blue_1 = left_xscale * v_pixel.r + xscale * v_pix_left.r;
-                    new_blue_2 = left_xscale * y_pixel.r + xscale * y_pix_left.r;
-                    float new_red = left_yscale * new_blue_1 + yscale * new_blue_2;
+                    float new_row_1 = left_xscale * v_pixel.b + xscale * v_pix_left.b;
+                    float new_row_2 = left_xscale * y_pixel.b + xscale * y_pix_left.b;
+                    float new_blue = left_yscale * new_row_1 + yscale * new_row_2;
+                    new_row_1 = left_xscale * v_pixel.g + xscale * v_pix_left.g;
+                    new_row_2 = left_xscale * y_pixel.g + xscale * y_pix_left.g;
+                    float new_green = left_yscale * new_row_1 + yscale * new_row_2;
+                    new_row_1 = left_xscale * v_pixel.r + xscale * v_pix_left.r;
+                    new_row_2 = left_xscale * y_pixel.r + xscale * y_pix_left.r;
+                    float new_red = left_yscale * new_row_1 + yscale * new_row_2;
                     // Only red, green and blue are interpolated; the output alpha is always 1.
                     outtex.SetPixel(y, x, new Color(new_red, new_green, new_blue));
                 }
