@@ -548,7 +548,7 @@ namespace RLData
         {
             int sz = System.Convert.ToInt32(MaterialQuantity);
             Material[] tmpMaterial = new Material[sz];
-            string[] cTemp = new string[sz];
+            string[] aShaderName = new string[sz];
 
             // Product 1 enables the stencil and opacity shader paths and the layer-based render
             // queue.
@@ -574,8 +574,8 @@ namespace RLData
                         if (Name.Contains("Mask"))
                         {
                             // access to stencil buffer is here;
-                            cTemp[i] = m_sStencilMask;
-                            tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+                            aShaderName[i] = m_sStencilMask;
+                            tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
                             if (Name == "Eye_Mask_L")
                             {
                                 tmpMaterial[i].SetFloat("_MaskID", 1);
@@ -623,7 +623,7 @@ namespace RLData
 
 		        // Determine shader by type
 		        if (bBDiffuse && bBumpDiffuse) 
-			        cTemp[i] = m_sBumpDiffuse;
+			        aShaderName[i] = m_sBumpDiffuse;
 		        else if (bOpacity && bStencilSupport) 
 		        {
 			        if (Name.Contains("Face"))
@@ -632,25 +632,25 @@ namespace RLData
                         // falls back to a non-stencil opacity shader.
                         if (SystemInfo.supportsStencil != 1)
                         {
-                            cTemp[i] = m_kOpacity;
+                            aShaderName[i] = m_kOpacity;
                         }
                         else
                         {
-                            cTemp[i] = m_kStencilOpactiy;
+                            aShaderName[i] = m_kStencilOpactiy;
                         }
 			        }
 			        else
 			        {
-				        cTemp[i] = m_kOpacityDep;
+				        aShaderName[i] = m_kOpacityDep;
 			        }
 		        }
 		        else if (bStencilSupport) 
 		        {
-			        cTemp[i] = m_kOpacityDep;
+			        aShaderName[i] = m_kOpacityDep;
 		        }
 		        else 
 		        {
-			        cTemp[i] = m_sDiffuse;
+			        aShaderName[i] = m_sDiffuse;
 		        }
 
 
@@ -660,13 +660,13 @@ namespace RLData
 			        {
                         if (SystemInfo.supportsStencil != 1)
                         {
-                            cTemp[i] = m_kOpacityDep;
-                            tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+                            aShaderName[i] = m_kOpacityDep;
+                            tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
                         }
                         else
                         {
-                            cTemp[i] = m_kStencilSoftOpacityDep;
-                            tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+                            aShaderName[i] = m_kStencilSoftOpacityDep;
+                            tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
 
                             // The last character of the name picks which eye mask this eyeball
                             // reads; a name ending in neither L nor R leaves _RefMaskID at its
@@ -685,13 +685,13 @@ namespace RLData
 			        {
                         if (SystemInfo.supportsStencil != 1)
                         {
-                            cTemp[i] = m_kOpacityDep;
-                            tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+                            aShaderName[i] = m_kOpacityDep;
+                            tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
                         }
                         else
                         {
-                            cTemp[i] = m_kStencilSoftOpacityDep;
-                            tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+                            aShaderName[i] = m_kStencilSoftOpacityDep;
+                            tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
                             // Teeth and throat read mask 3, the value written by masks not named
                             // Eye_Mask_L or Eye_Mask_R.
                             tmpMaterial[i].SetFloat("_RefMaskID", 3);
@@ -699,17 +699,17 @@ namespace RLData
 			        }
 			        else
 			        {
-				        tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+				        tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
 			        }
 		        }
 		        else
 		        {
-			        tmpMaterial[i] = new Material(Shader.Find(cTemp[i]));
+			        tmpMaterial[i] = new Material(Shader.Find(aShaderName[i]));
 		        }
 
 		        // The bump branch compares against the literal stored in m_sBumpDiffuse, so both
 		        // must stay the same text.
-		        if (cTemp[i] == "Bumped Diffuse") 
+		        if (aShaderName[i] == "Bumped Diffuse") 
 		        {
 			        tmpMaterial[i].SetTexture("_MainTex", tmpTexture[0]);
 			        for(int t = 0;t < ShaderType.Length; t++)
