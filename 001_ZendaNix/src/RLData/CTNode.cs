@@ -249,8 +249,8 @@ namespace RLData
 			Offset_UW = fW;
 		}
 
-		public void SetOffset_D(float iD){
-			Offset_D = iD;
+		public void SetOffset_D(float fD){
+			Offset_D = fD;
 		}
 
 		public void AddChild(int iNumber)
