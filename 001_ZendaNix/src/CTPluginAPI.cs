@@ -161,7 +161,7 @@ public class CTPluginAPI:MonoBehaviour
 			if(kObj.name == "Background")
 			{
 				Destroy(kObj);
-				AsyncOperation ao = Resources.UnloadUnusedAssets();
+				Resources.UnloadUnusedAssets();
 			}
 		}
 
@@ -387,7 +387,7 @@ public class CTPluginAPI:MonoBehaviour
 	private System.Collections.IEnumerator MPrivateActor3DTran(Vector3 position,float scale,float waitTime,float duration)
 	{		
 		yield return new WaitForSeconds(waitTime);
-		bool bState = AddSpriteRTSTarget(position,Vector3.one*scale,duration);
+		AddSpriteRTSTarget(position,Vector3.one*scale,duration);
 		StopCoroutine("MPrivateActor3DTran");
 	}
 	//--------------------------------------------------------
@@ -395,7 +395,7 @@ public class CTPluginAPI:MonoBehaviour
 	{		
 		yield return new WaitForSeconds(waitTime);
 		position = this.gameObject.transform.TransformPoint(position);
-		bool bState = AddSpriteRTSTarget(position,Vector3.one*scale,duration);
+		AddSpriteRTSTarget(position,Vector3.one*scale,duration);
 		StopCoroutine("MPrivateActor3DTran");
 	}
 	//--------------------------------------------------------
@@ -540,7 +540,7 @@ public class CTPluginAPI:MonoBehaviour
 			this.gameObject.GetComponent<Animation>()[animation].layer = -1;
 			this.gameObject.GetComponent<Animation>()[animation].wrapMode = UnityEngine.WrapMode.Loop;
 			
-			bool bState = this.gameObject.GetComponent<Animation>().Play(animation,PlayMode.StopSameLayer);
+			this.gameObject.GetComponent<Animation>().Play(animation,PlayMode.StopSameLayer);
 			m_strIdleMotion = animation;
 		}else if(string.IsNullOrEmpty(animation) && m_strIdleMotion!=null)
 		{
@@ -559,7 +559,7 @@ public class CTPluginAPI:MonoBehaviour
 	/// 
 	public void Stop(float delay)
 	{
-		Coroutine tCoroutine = StartCoroutine(MPivateStop(delay));
+		StartCoroutine(MPivateStop(delay));
 
 	}
 
@@ -674,7 +674,7 @@ public class CTPluginAPI:MonoBehaviour
 			                 "only available on Unity Pro version; Please use ShowActor(Show - bool, Delay - float, Duration - float) instead.");
 			return;
 		}
-		Coroutine tCoroutine = StartCoroutine(MPivateShowActorOpacity(Opacity,delay,duration));
+		StartCoroutine(MPivateShowActorOpacity(Opacity,delay,duration));
 	}
 	
 	/// <summary>
@@ -686,7 +686,7 @@ public class CTPluginAPI:MonoBehaviour
 	/// <param name="duration">Duration.</param>
 	public void Actor3DTransform(Vector3 position, float scale , float delay , float duration)
 	{
-		Coroutine tCoroutine = StartCoroutine(MPrivateActor3DTran(position, scale,  delay , duration));
+		StartCoroutine(MPrivateActor3DTran(position, scale,  delay , duration));
 	}
 	
 	/// <summary>
@@ -698,7 +698,7 @@ public class CTPluginAPI:MonoBehaviour
 	/// <param name="duration">Duration.</param>
 	public void ActorTransform(Vector2 position, float scale , float delay , float duration)
 	{
-		Coroutine tCoroutine = StartCoroutine(MPrivateActorTran( position,  scale ,  delay , duration));
+		StartCoroutine(MPrivateActorTran( position,  scale ,  delay , duration));
 	}
 	
 	/// <summary>
@@ -900,10 +900,10 @@ public class CTPluginAPI:MonoBehaviour
 					kKeyframeRotateW.value = 
 						kActor.transform.localRotation.w;
 					
-					int iActiveX = kcurveRotateX.AddKey(kKeyframeRotateX);
-					int iActiveY = kcurveRotateY.AddKey(kKeyframeRotateY);
-					int iActiveZ = kcurveRotateZ.AddKey(kKeyframeRotateZ);
-					int iActiveW = kcurveRotateW.AddKey(kKeyframeRotateW);
+					kcurveRotateX.AddKey(kKeyframeRotateX);
+					kcurveRotateY.AddKey(kKeyframeRotateY);
+					kcurveRotateZ.AddKey(kKeyframeRotateZ);
+					kcurveRotateW.AddKey(kKeyframeRotateW);
 
 				}
 				
@@ -931,7 +931,6 @@ public class CTPluginAPI:MonoBehaviour
 		{
 			return false;
 		}
-		Vector3 kPos = this.gameObject.transform.localPosition;
 		int fX = (int)afPos[0];
 		int fY = (int)afPos[1];
 		return true;
@@ -1043,7 +1042,7 @@ public class CTPluginAPI:MonoBehaviour
 	/// <param name="delay">Delay.</param>
 	public void Play(float delay)
 	{
-		Coroutine tCoroutine	=  StartCoroutine(MPivatePlayQueue(delay));
+		StartCoroutine(MPivatePlayQueue(delay));
 	}
 	
 	/// <summary>
@@ -1053,7 +1052,7 @@ public class CTPluginAPI:MonoBehaviour
 	{
 		if(!this.gameObject ||  string.IsNullOrEmpty(sMotionName))
 		{
-			bool bisplay = m_kAnimation.Play();
+			m_kAnimation.Play();
 		}else
 		{			
 			
@@ -1390,7 +1389,6 @@ public class CTPluginAPI:MonoBehaviour
 		{//largest step : first the head
 			for(int i = 0;i<kRLMEOthers.Count;i++)
 			{
-				string sName = kRLMEOthers[i].name;
 				//seize the property of the eyelash and make_up ,to make them appear more soft
 				bool bislash = kRLMEOthers[i].name.Contains("Eyelash");
 				bool bisMake_up = kRLMEOthers[i].name.Contains("Make_up");
@@ -1409,13 +1407,13 @@ public class CTPluginAPI:MonoBehaviour
 						kRLMEOthers[i].AlphaRoof = 0.8f;
 					}
 				}
-				bool bRes = kRLMEOthers[i].ShowHideMesh(iMode ,duration ,bSmartFade , Opacity);
+				kRLMEOthers[i].ShowHideMesh(iMode ,duration ,bSmartFade , Opacity);
 
 			}
 			
 			for(int i = 0;i<kRLMErs.Count;i++)
 			{
-				bool bRes = kRLMErs[i].ShowHideMesh(iMode ,duration ,bSmartFade , Opacity);
+				kRLMErs[i].ShowHideMesh(iMode ,duration ,bSmartFade , Opacity);
 				
 			}
 			
@@ -1454,8 +1452,7 @@ public class CTPluginAPI:MonoBehaviour
 	                                   )
 	{
 		// Flips y before the screen conversion, so an input of y = 25 is handled as 75.
-		float ftemp = 100.0f-kScreenTargetT.Value.y;
-		kScreenTargetT = new Vector2(kScreenTargetT.Value.x,ftemp);
+		kScreenTargetT = new Vector2(kScreenTargetT.Value.x,100.0f-kScreenTargetT.Value.y);
 		Vector2? kScreenTargetS = new Vector2(fScale,fScale);
 		AddSpriteScreenTarget(kScreenTargetT,kScreenTargetS,fDuration);
 	}
