@@ -131,26 +131,26 @@ public class CTPluginAPI:MonoBehaviour
 			m_kActorAllMaterials.Add(kRdrs[i].sharedMaterial);
 		}
 
-		ZendaNix.CTMouseLookAt gz = this.GetComponent<ZendaNix.CTMouseLookAt>();
-		if(gz != null)
+		ZendaNix.CTMouseLookAt kFacial = this.GetComponent<ZendaNix.CTMouseLookAt>();
+		if(kFacial != null)
 		{
-			gz.LookAtDelegate += new LookAtStateChangedDelegate(APILookAtDelegate);
-			gz.GazeDelegate += new GazeStateChangedDelegate(APIgazeDelegate);
+			kFacial.LookAtDelegate += new LookAtStateChangedDelegate(APILookAtDelegate);
+			kFacial.GazeDelegate += new GazeStateChangedDelegate(APIgazeDelegate);
 		}
 		    
 		
-		ZendaNix.RLKeyframeControl rl = this.GetComponent<ZendaNix.RLKeyframeControl>();
-		if(rl != null)
+		ZendaNix.RLKeyframeControl kKeyTool = this.GetComponent<ZendaNix.RLKeyframeControl>();
+		if(kKeyTool != null)
 		{
-			rl.TranDelegate += new TranStateChangedDelegate(APItranDelegate);
+			kKeyTool.TranDelegate += new TranStateChangedDelegate(APItranDelegate);
 		}
 		
 		// FindChild returns null when there is no "Face" child. The .gameObject access then
 		// throws, so this path must exist on every actor.
-		ZendaNix.RLMeshEffectControl rm = this.transform.FindChild("CtActor/CtmRoot/Face").gameObject.GetComponent<ZendaNix.RLMeshEffectControl>();
-		if(rm != null)
+		ZendaNix.RLMeshEffectControl kFaceEffect = this.transform.FindChild("CtActor/CtmRoot/Face").gameObject.GetComponent<ZendaNix.RLMeshEffectControl>();
+		if(kFaceEffect != null)
 		{
-			rm.showDelegate += new ShowStateChangedDelegate(APIshowDelegate);
+			kFaceEffect.showDelegate += new ShowStateChangedDelegate(APIshowDelegate);
 		}
 
 		// Any child named "Background" is destroyed, and unused assets are unloaded so that its
@@ -1241,12 +1241,12 @@ public class CTPluginAPI:MonoBehaviour
 			IEnumerator kItr = kActor.GetComponent<Animation>().GetEnumerator();
 			while(kItr.MoveNext())
 			{
-				AnimationState itr = (AnimationState)(kItr.Current);
-				if(m_kAnimation.IsPlaying(itr.clip.name))
+				AnimationState state = (AnimationState)(kItr.Current);
+				if(m_kAnimation.IsPlaying(state.clip.name))
 				{
-					if(m_kAnimation[itr.clip.name].layer != -1)
+					if(m_kAnimation[state.clip.name].layer != -1)
 					{
-						sMotionName = itr.clip.name;
+						sMotionName = state.clip.name;
 						break;
 					}
 				}
