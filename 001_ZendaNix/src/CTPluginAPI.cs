@@ -1346,10 +1346,10 @@ public class CTPluginAPI:MonoBehaviour
 		int iMode = -1;
 		if(show == true)
 		{
-			iMode = 1;//Show
+			iMode = CTMaterialControl.MODE_FADE_IN;//Show
 		}else
 		{
-			iMode = 0;//Hide
+			iMode = CTMaterialControl.MODE_FADE_OUT;//Hide
 		}
 		
 		GameObject kActor = this.gameObject;
