@@ -29,8 +29,6 @@ public class CameraFogControl : MonoBehaviour
             return;
         }
 
-        Camera cameraNode = GetComponent<Camera>();
-
         // Saved before clearing so OnPostRender can put back whatever fog state the scene had.
         revertFogState = RenderSettings.fog;
 
@@ -41,8 +39,6 @@ public class CameraFogControl : MonoBehaviour
 
     void OnPostRender()
     {
-        Camera cameraNode = GetComponent<Camera>();
-
         RenderSettings.fog = revertFogState;
 
         m_eCurrentStatus = EFogCtrlStatus.POST_RENDER;
