@@ -76,9 +76,8 @@ public class CTActorProperty : MonoBehaviour
         
         for (int nLoop=0; nLoop<m_kXYZMap.Count; ++nLoop)
         {
-            int[] iArr = m_kXYZMap[nLoop];
             m_aIntarr[nLoop] = new ZendaNix.CIntArr();
-            m_aIntarr[nLoop].iarr = iArr;
+            m_aIntarr[nLoop].iarr = m_kXYZMap[nLoop];
         }
     }
 
