@@ -453,7 +453,7 @@ public class MotionTab
                         m_aSaveBonesR = null;
                         m_aSaveBonesS = null;
                     }
-                    bool bSetParentBone = CUnityGUIFunction.SaveBones(m_kSelectGameObj, ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
+                    CUnityGUIFunction.SaveBones(m_kSelectGameObj, ref m_kBoneTrans, ref m_aSaveBonesP, ref m_aSaveBonesR, ref m_aSaveBonesS);
                     
 
                     m_kSelectGameObj.GetComponent<Animation>().wrapMode = WrapMode.Loop;
@@ -607,10 +607,10 @@ public class MotionTab
                 string sWarmingMessageMotion = "Motion:";
                 sWarmingMessageMotion += m_aListMotionScript[ListIndex].name + ", ";
                 sWarmingMessageMotion += " is invalid!You cannot parse this motion with the free version of CrazyTalk Unity Plug-in.";
-                bool bWarm = EditorUtility.DisplayDialog("CrazyTalk", sWarmingMessageMotion, "OK");
+                EditorUtility.DisplayDialog("CrazyTalk", sWarmingMessageMotion, "OK");
             }
             if (m_kSelectGameObj.GetComponent<Animation>().GetClipCount() > iClipCount) { RemoveAnimation(m_kSelectGameObj, m_kSelectGameObj.GetComponent<Animation>().GetClipCount() - 1); }
-            AsyncOperation kClear = Resources.UnloadUnusedAssets();
+            Resources.UnloadUnusedAssets();
         }
     }
 
@@ -839,7 +839,7 @@ public class MotionTab
         if (m_kPreviewCamera != null)
         {
             GameObject.DestroyImmediate(m_kPreviewCamera.gameObject);
-            AsyncOperation kClear = Resources.UnloadUnusedAssets();
+            Resources.UnloadUnusedAssets();
         }
     }
 
