@@ -233,9 +233,8 @@ public class MotionTab
         if (bLoadMotio == true)
         {
             sAssetMotionPath = AssetDatabase.GetAssetPath(m_kMotionScriptObj);
-            int iResult = 2;
             int iClipCount = m_kSelectGameObj.GetComponent<Animation>().GetClipCount();
-            iResult = CUnityGUIFunction.LoadScriptOrMotion(ref m_kSelectGameObj, m_kMotionScriptObj, sAssetMotionPath);
+            int iResult = CUnityGUIFunction.LoadScriptOrMotion(ref m_kSelectGameObj, m_kMotionScriptObj, sAssetMotionPath);
             // On -1 the new clip at the end moves into the first null slot, which is then dropped
             // from the end. On failure only a slot the loader appended is dropped.
             if (iResult == -1)
@@ -631,11 +630,10 @@ public class MotionTab
         float fTopLoc = kFace.GetComponent<Renderer>().bounds.max.y;
         float fDbLoc = kFace.GetComponent<Renderer>().bounds.min.y;
         float fShowMaxRangeDegree = fTopLoc - fDbLoc;
-        float fBaseD = 0f;
         // Distance at which the face's height exactly fills the vertical field of view is height /
         // (2 * tan(fov / 2)). It is then tripled so the whole head fits with margin. For example,
         // a 0.3 high face at fov 60 gives 0.3 / (2 * 0.577) ≈ 0.26, and 0.78 after tripling.
-        fBaseD = fShowMaxRangeDegree / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * Mathf.Deg2Rad));
+        float fBaseD = fShowMaxRangeDegree / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * Mathf.Deg2Rad));
         fBaseD *= 3f;
         m_kSelectGameObj.transform.localScale = scale;
         return fBaseD;
