@@ -629,11 +629,11 @@ public class MotionTab
 
         float fTopLoc = kFace.GetComponent<Renderer>().bounds.max.y;
         float fDbLoc = kFace.GetComponent<Renderer>().bounds.min.y;
-        float fShowMaxRangeDegree = fTopLoc - fDbLoc;
+        float fFaceHeight = fTopLoc - fDbLoc;
         // Distance at which the face's height exactly fills the vertical field of view is height /
         // (2 * tan(fov / 2)). It is then tripled so the whole head fits with margin. For example,
         // a 0.3 high face at fov 60 gives 0.3 / (2 * 0.577) ≈ 0.26, and 0.78 after tripling.
-        float fBaseD = fShowMaxRangeDegree / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * Mathf.Deg2Rad));
+        float fBaseD = fFaceHeight / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * Mathf.Deg2Rad));
         fBaseD *= 3f;
         m_kSelectGameObj.transform.localScale = scale;
         return fBaseD;
