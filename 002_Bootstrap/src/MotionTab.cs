@@ -139,12 +139,12 @@ public class MotionTab
             Event kCurrentEvent = Event.current;
             if (kCurrentEvent.type == EventType.KeyUp)
             {
-                if ((kCurrentEvent.keyCode == KeyCode.Return || (int)kCurrentEvent.keyCode == 271) && m_kSelectGameObj != null)
+                if ((kCurrentEvent.keyCode == KeyCode.Return || kCurrentEvent.keyCode == KeyCode.KeypadEnter) && m_kSelectGameObj != null)
                 {
                     CTActorProperty kCTAP = m_kSelectGameObj.GetComponent<CTActorProperty>();
                     Undo.RecordObject(kCTAP, "MotionTab");
                     // The IntField only edits m_iTemCountOfMotionList. The real list length
-                    // changes only when Return or key code 271 is released, and that change is
+                    // changes only when Return or KeypadEnter is released, and that change is
                     // recorded for undo on CTActorProperty. Without an avatar nothing is committed.
                     m_iCountOfMotionList = m_iTemCountOfMotionList;
                 }
