@@ -281,8 +281,7 @@ public class MotionTab
                 // buttons, so indexing by i below stays in range.
                 if (i + 1 > m_aListMotionScript.Count)
                 {
-                    UnityEngine.Object kTemObj = new UnityEngine.Object();
-                    m_aListMotionScript.Add(kTemObj);
+                    m_aListMotionScript.Add(new UnityEngine.Object());
                     m_aListButtonState.Add(false);
                     AddEmptyAnimation(m_kSelectGameObj);
                 }
