@@ -604,7 +604,7 @@ class LogTab
 			pRequest.strPath = strPath;
 			m_eDownloadStatus = DownloadStatus.Downloading;
 			m_fDownloadProgress = 0;
-			var result = m_kRequest.BeginGetResponse(new AsyncCallback(GetDownloadCallback), pRequest);
+			m_kRequest.BeginGetResponse(new AsyncCallback(GetDownloadCallback), pRequest);
 		}
 		catch (WebException error)
 		{
