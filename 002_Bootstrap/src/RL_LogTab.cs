@@ -623,12 +623,12 @@ class LogTab
 		// Avoid a WebException happen which cause exit Editor.
 		try
 		{
-			DownloadRequest pAsyncResult = (DownloadRequest)kAsyncResult.AsyncState;
-			HttpWebRequest request = pAsyncResult.request;
+			DownloadRequest pDownloadRequest = (DownloadRequest)kAsyncResult.AsyncState;
+			HttpWebRequest request = pDownloadRequest.request;
 
 			using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(kAsyncResult))
 			using (Stream s = response.GetResponseStream())
-			using (FileStream of = new FileStream(pAsyncResult.strPath, FileMode.Create, FileAccess.Write))
+			using (FileStream of = new FileStream(pDownloadRequest.strPath, FileMode.Create, FileAccess.Write))
 			{
 				byte[] buffer = new byte[0x2000];
 				int iBytesSize = 0;
@@ -643,7 +643,7 @@ class LogTab
 
 			m_eDownloadStatus = DownloadStatus.EndDownload;
 
-			OpenInFileBrowser(pAsyncResult.strPath);
+			OpenInFileBrowser(pDownloadRequest.strPath);
 
 		}
 		catch (WebException error)
