@@ -459,7 +459,7 @@ public class CTFilterList : EditorWindow
 			RemoveAnimation(kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
 		}
 
-		AsyncOperation ao = Resources.UnloadUnusedAssets();
+		Resources.UnloadUnusedAssets();
 		return exitStatus;
 	}
 
