@@ -342,8 +342,8 @@ public class CTFilterList : EditorWindow
 				// Turns an absolute path into a project-relative one by keeping "Assets/...". The
 				// dataPath ends with "Assets", which is 6 characters. Example: "/p/Assets" has
 				// length 9, so Substring(3) of "/p/Assets/a.uctMotion" gives "Assets/a.uctMotion".
-				string unityTmp = file.Substring(length - 6);
-				UnityEngine.Object obj = AssetDatabase.LoadAssetAtPath(unityTmp, typeof(UnityEngine.Object));
+				string assetPath = file.Substring(length - 6);
+				UnityEngine.Object obj = AssetDatabase.LoadAssetAtPath(assetPath, typeof(UnityEngine.Object));
 	
 				if (obj != null)
 				{
@@ -423,10 +423,10 @@ public class CTFilterList : EditorWindow
 		}
 		leftClips = AnimationUtility.GetAnimationClips(kSelectGameObj);
 		// The clip just loaded is expected to be the last one, at index count-1.
-		int nmotionCount = kSelectGameObj.GetComponent<Animation>().GetClipCount()-1;
-		if (nmotionCount >= 0 && leftClips[nmotionCount] != null)
+		int nLastClipIndex = kSelectGameObj.GetComponent<Animation>().GetClipCount()-1;
+		if (nLastClipIndex >= 0 && leftClips[nLastClipIndex] != null)
 		{
-			if( leftClips[nmotionCount].name == kMotionObj.name)
+			if( leftClips[nLastClipIndex].name == kMotionObj.name)
 			{
 				if(iOrder != kSelectGameObj.GetComponent<Animation>().GetClipCount()-1)
 				{
@@ -454,7 +454,7 @@ public class CTFilterList : EditorWindow
 		leftClips = AnimationUtility.GetAnimationClips(kSelectGameObj);
 		// The trailing slot is dropped either when it is empty or when it holds the clip displaced
 		// by the swap. With no clip left there is no slot to drop.
-		if (nmotionCount >= 0 && (leftClips[kSelectGameObj.GetComponent<Animation>().GetClipCount()-1] == null || findMotion))
+		if (nLastClipIndex >= 0 && (leftClips[kSelectGameObj.GetComponent<Animation>().GetClipCount()-1] == null || findMotion))
 		{
 			RemoveAnimation(kSelectGameObj, kSelectGameObj.GetComponent<Animation>().GetClipCount()-1);
 		}
@@ -471,13 +471,13 @@ public class CTFilterList : EditorWindow
     void RemoveAnimation(GameObject kGameObj, int iIndex)
     {
         AnimationClip[] leftClips = AnimationUtility.GetAnimationClips(kGameObj);
-        AnimationClip[] leftClips1 = new AnimationClip[kGameObj.GetComponent<Animation>().GetClipCount()-1];
+        AnimationClip[] keptClips = new AnimationClip[kGameObj.GetComponent<Animation>().GetClipCount()-1];
         int j = 0;
         for (int i = 0; i < kGameObj.GetComponent<Animation>().GetClipCount(); i++)
         {
             if (i != iIndex)
             {
-                leftClips1[j] = leftClips[i];
+                keptClips[j] = leftClips[i];
                 j++;
             }
         }
@@ -494,7 +494,7 @@ public class CTFilterList : EditorWindow
                 }
             }
         }
-        AnimationUtility.SetAnimationClips(kGameObj.GetComponent<Animation>(), leftClips1);
+        AnimationUtility.SetAnimationClips(kGameObj.GetComponent<Animation>(), keptClips);
     }
 
 	/// <summary>
