@@ -427,7 +427,7 @@ public class Autorun {
             kCTActor = kTestObj.GetComponent<CTActorProperty>();
             // Dictionary.Add throws if the same actor appears twice.
             m_kCTActorList.Add(kTestObj, kCTActor.m_kMainFolderPath);
-            bool okRL = IdentifyCTObjectMono.CheckShaderTypeAndProperty(kTestObj, kCTActor, PlayerSettings.useDirect3D11);
+            IdentifyCTObjectMono.CheckShaderTypeAndProperty(kTestObj, kCTActor, PlayerSettings.useDirect3D11);
         }
         EditorApplication.update -= ShaderChecker;
     }
