@@ -71,23 +71,23 @@ public class Autorun {
 		String version = Application.unityVersion;
 		// Only a three-part version string is parsed; any other form leaves the fields at their
 		// defaults.
-		String[] array1 = version.Split(new char[1] { '.' });
-		if( array1.Length != 3 )
+		String[] aVersionParts = version.Split(new char[1] { '.' });
+		if( aVersionParts.Length != 3 )
 			return;
 		
 		// detect patch version, eg. "f2"
-		if( array1[2].Length >= 2 )
+		if( aVersionParts[2].Length >= 2 )
 		{
 			// For "2f2" the patch becomes "f2" and the small version 2; all leading digits are
 			// read, so "12f1" gives 12 and "f1".
-			int nDigits = array1[2].Length - array1[2].TrimStart("0123456789".ToCharArray()).Length;
-			m_kUnityVerPatch = array1[2].Substring(nDigits);			
-			int.TryParse( array1[2].Substring(0, nDigits), out m_nUnitySmallVer );
+			int nDigits = aVersionParts[2].Length - aVersionParts[2].TrimStart("0123456789".ToCharArray()).Length;
+			m_kUnityVerPatch = aVersionParts[2].Substring(nDigits);			
+			int.TryParse( aVersionParts[2].Substring(0, nDigits), out m_nUnitySmallVer );
 		}			
 		
 		// big, middle
-		int.TryParse( array1[0], out m_nUnityBigVer );
-		int.TryParse( array1[1], out m_nUnityMidVer );
+		int.TryParse( aVersionParts[0], out m_nUnityBigVer );
+		int.TryParse( aVersionParts[1], out m_nUnityMidVer );
 	}	
 
     private static void DoPlayModeChange () {
