@@ -1820,7 +1820,7 @@ public partial class LoadTab
 	
 	// preset's member
 	private string[]              m_aOptions 	       = new string[3] { "Off", "Game View Mode", "Full Screen" };
-	private int                   m_iLookAtMode      = 2;
+	private int                   m_iLookAtMode      = (int)LookAtMode.FullScreen;
 	
 	// Call Back of look at preview
 	[SerializeField]
