@@ -510,9 +510,9 @@ internal class CUnityGUIFunction
         }
         Bounds kBounds = kFace.GetComponent<Renderer>().bounds;
         float fHeight = kBounds.max.y - kFace.GetComponent<Renderer>().bounds.min.y;
-        // distance = height / (2·tan(fov/2)); 0.017453292 converts degrees to radians. Example:
+        // distance = height / (2·tan(fov/2)); Mathf.Deg2Rad converts degrees to radians. Example:
         // height 0.2 at 1 degree gives 0.2 / 0.01745 ≈ 11.46.
-        float fDistance = fHeight / (2f * Mathf.Tan(kCamera.GetComponent<Camera>().fieldOfView * 0.5f * 0.017453292f));
+        float fDistance = fHeight / (2f * Mathf.Tan(kCamera.GetComponent<Camera>().fieldOfView * 0.5f * Mathf.Deg2Rad));
         kCamera.transform.position = kCTActor.transform.TransformPoint(new Vector3(0f, -fDistance, 0f));
         // The actor's local +z, in world space, is used as the camera's up vector.
         kCamera.transform.LookAt(kFace.GetComponent<Renderer>().bounds.center, kCTActor.transform.TransformPoint(Vector3.forward) - kCTActor.transform.TransformPoint(Vector3.zero));
@@ -549,7 +549,7 @@ internal class CUnityGUIFunction
             kSelectGameObj.transform.localScale = kBackground.m_kBaseScale;
             kTarget = kSelectGameObj;
             fHeight = kTarget.GetComponent<Renderer>().bounds.max.y - kTarget.GetComponent<Renderer>().bounds.min.y;
-            fDistance = fHeight / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * 0.017453292f));
+            fDistance = fHeight / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * Mathf.Deg2Rad));
             // Three times the fit distance, so the measured part fills about a third of the view
             // height.
             fDistance *= 3f;
@@ -564,7 +564,7 @@ internal class CUnityGUIFunction
             else
             {
                 fHeight = kTarget.GetComponent<Renderer>().bounds.max.y - kTarget.GetComponent<Renderer>().bounds.min.y;
-                fDistance = fHeight / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * 0.017453292f));
+                fDistance = fHeight / (2f * Mathf.Tan(kOurCam.fieldOfView * 0.5f * Mathf.Deg2Rad));
                 fDistance *= 3f;
             }
         }
