@@ -498,8 +498,7 @@ internal class CUnityGUIFunction
         // returning.
         kCamera.GetComponent<Camera>().nearClipPlane = 0.01f;
         kCamera.GetComponent<Camera>().fieldOfView = 1f;
-        GameObject kFace = null;
-        kFace = kCTActor.transform.FindChild("CtActor/CtmRoot/Face").gameObject;
+        GameObject kFace = kCTActor.transform.FindChild("CtActor/CtmRoot/Face").gameObject;
         if (kFace == null)
         {
             return false;
