@@ -2015,7 +2015,7 @@ internal class CUnityGUIFunction
     /// both must be in the same order. Example: sameAs {-1, 0, -1} becomes {0, 0, 2}, and entry 1
     /// writes and loads entry 0's path.
     /// </summary>
-    private static void Classify(Dictionary<string, byte[]> kDatas, List<Material> kMaterial, ref float fP)
+    private static void Classify(Dictionary<string, byte[]> kDatas, List<Material> kMaterial, ref float fProgress)
     {
         string[] aPaths = new string[kDatas.Count];
         Dictionary<int, byte[]> kBytes = new Dictionary<int, byte[]>();
@@ -2046,7 +2046,7 @@ internal class CUnityGUIFunction
         }
         for (int i = 0; i < aSameAs.Length; i++)
         {
-            DrawPressBar("Save Materials Mesh...", fP = fP + 0.005f);
+            DrawPressBar("Save Materials Mesh...", fProgress = fProgress + 0.005f);
             if (aSameAs[i] == -1)
             {
                 aSameAs[i] = i;
